@@ -1,0 +1,17 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public partial class CoinStartAnim : MonoBehaviour {
+
+	void Start () {
+
+        GetComponent<Image>().color = new Color(0,0,0,0.5f);
+        foreach(Transform child in transform)
+        {
+            child.GetComponent<CoinRewIngame>().RewToGive = RewPerCoin;
+            child.gameObject.SetActive(true);
+        }
+	}
+	
+
+}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class DebugAnimationEvent : MonoBehaviour
+{
+    public void PrintPosition()
+    {
+        print(gameObject.name + " position: "+transform.position);
+    }
+}

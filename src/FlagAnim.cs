@@ -1,0 +1,21 @@
+using UnityEngine;
+using UnityEngine.UI;
+
+public partial class FlagAnim : MonoBehaviour {
+
+    private void Start()
+    {
+        InvokeRepeating("SwitchFlag", speed, speed);
+
+    }
+
+    private void SwitchFlag()
+    {
+        currflag++;
+        if (currflag >= Flags.Length)
+        {
+            currflag = 0;
+        }
+        GetComponent<Image>().sprite = Flags[currflag];
+    }
+}

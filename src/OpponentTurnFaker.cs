@@ -1,0 +1,92 @@
+using System.Collections.Generic;
+using UnityEngine;
+
+public partial class OpponentTurnFaker : MonoBehaviour 
+{
+    private void Start()
+    {
+        opponentMovement = GetComponent<OpponentShotMovement>();
+        isSimulating = false;
+        oppAnim = opponentMovement.GetComponent<Animator>();
+    }
+
+    public void AnimEventStartPath()
+    {
+        ballPath.StartPath();
+    }
+
+    internal void GetLocalPath(out List<Vector3> points)
+    {
+        points = new List<Vector3>();
+        ballPath.RetrieveLocalPath(out points);
+    }
+
+    public void StartShotAnim()
+    {
+        opponentMovement.OpponentHasShot();
+    }
+
+    internal void StopBallRec()
+    {
+        
+    }
+
+    internal void AddPathPoint(Vector3 point, bool isLast, bool gksave)
+    {
+        ballPath.ReceivePathPoint(point);
+
+        if (isLast)
+        {
+            ballPath.SetGKSave(gksave);
+            _gkFly.ReceiveGKSave(gksave);
+            ballPath.CalculatePath();
+            StartShotAnim();
+        }
+    }
+
+    internal void AddJumpDistance(float d)
+    {
+        _gkFly.ReceiveJumpDistance(d);
+    }
+
+    internal void HideBall()
+    {
+        ballPath.HideBall();
+    }
+
+    internal void ShowBall()
+    {
+        ballPath.ShowBall();
+    }
+
+    internal void SetShootTime(float time)
+    {
+        ballPath.SetShootTime(time);
+    }
+
+    internal void HideOpponent()
+    {
+        HideBall();
+        opponentMovement.Hide();
+    }
+
+    internal void BallHitPole()
+    {
+        ballPath.AddPathPoint();
+    }
+
+    internal void ReceiveGKParams(float h, float distance, float direction, Vector3 target)
+    {
+        _gkFly.ReceiveAnimParemeters(h, distance, direction, target);
+    }
+
+    internal void ForceActivate()
+    {
+        StartCoroutine(opponentMovement.ForceActivate());
+    }
+
+    internal void ActivateOpponent()
+    {
+        StartCoroutine(opponentMovement.ActivateOpponent());
+    }
+}

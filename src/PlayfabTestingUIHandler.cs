@@ -1,0 +1,110 @@
+using System.Collections.Generic;
+using UnityEngine;
+using PlayFab;
+using PlayFab.ClientModels;
+using UnityEngine.UI;
+using PlayFabStructs;
+
+public partial class PlayfabTestingUIHandler : MonoBehaviour
+{
+    void Start()
+    {
+        
+    }
+
+    private void OnEnable()
+    {
+        PlayFabHandler.onLoginEvent += OnLoginEvent;
+        PlayFabHandler.onGetVersions += OnGetVersionEvent;
+        PlayFabHandler.onGetStatisticValue += OnGetStatisticValue;
+        PlayFabHandler.onPlayerStatisticUpdated += OnUpdatedStatistic;
+        PlayFabHandler.onGetLeaderboard += OnGetLeaderboard;
+        PlayFabHandler.onNameUpdated += OnNameUpdated;
+    }
+
+    private void OnDisable()
+    {
+        PlayFabHandler.onLoginEvent -= OnLoginEvent;
+        PlayFabHandler.onGetVersions -= OnGetVersionEvent;
+        PlayFabHandler.onGetStatisticValue -= OnGetStatisticValue;
+        PlayFabHandler.onPlayerStatisticUpdated -= OnUpdatedStatistic;
+        PlayFabHandler.onGetLeaderboard -= OnGetLeaderboard;
+        PlayFabHandler.onNameUpdated -= OnNameUpdated;
+    }
+
+    public void ButtonLogin()
+    {
+        PlayFabHandler.Instance.PlayFabLogin("");
+    }
+
+    public void GetVersionButton()
+    {
+        PlayFabHandler.Instance.GetStatisticVersion("Ganancias semanales");
+    }
+
+    public void GetValueButton()
+    {
+        PlayFabHandler.Instance.GetPlayerStatisticValue("Ganancias semanales");
+    }
+
+    public void UpdatePlayerStatistic()
+    {
+        PlayFabHandler.Instance.UpdatePlayerStatistic("Ganancias semanales", int.Parse(valueInput.text));
+    }
+
+    public void GetLeaderboardButton()
+    {
+        PlayFabHandler.Instance.GetLeaderboard("Ganancias semanales");
+    }
+
+    public void UpdateName()
+    {
+        string newName = nameInput.text;
+
+        PlayFabHandler.Instance.UpdatePlayerName(newName);
+    }
+
+    void OnUpdatedStatistic(bool value)
+    {
+        if (value)
+        {
+            playFabMessage.text = "VALUE UPDATED!";
+        }
+        else
+        {
+            playFabMessage.text = "There was an error updating value.";
+        }
+    }
+
+    void OnLoginEvent(string message, bool success)
+    {
+        if (success)
+        {
+            playFabMessage.text = message;
+        }
+    }
+
+    void OnGetVersionEvent(uint version)
+    {
+        playFabMessage.text = "VERSION: " + version.ToString();
+    }
+
+    void OnGetStatisticValue(int value)
+    {
+        playFabMessage.text = "Statistic Value: " + value.ToString();
+    }
+
+    void OnGetLeaderboard(List<LeaderboardInfo> leaderboard)
+    {
+        playFabMessage.text = "LEADERBOARD: \n";
+        for (int i = 0; i < leaderboard.Count; i++)
+        {
+            playFabMessage.text += leaderboard[i].ToString() + "\n";
+        }
+    }
+
+    void OnNameUpdated(string newName)
+    {
+        playFabMessage.text = "New name: " + newName;
+    }
+}

@@ -1,0 +1,21 @@
+using UnityEngine;
+
+[ExecuteInEditMode]
+public partial class Reordenator : MonoBehaviour {
+    // Use this for initialization
+    void Start ()
+    {
+        lastChilds = transform.childCount;
+	}
+	
+	// Update is called once per frame
+	void Update ()
+    {
+        if (lastChilds < transform.childCount)
+        {
+            transform.GetChild(transform.childCount - 1).SetAsFirstSibling();
+
+            lastChilds = transform.childCount;
+        }
+    }
+}
