@@ -6,6 +6,28 @@ using TMPro;
 
 public partial class AccountConflictComparer : MonoBehaviour
 {
+    public GameObject warningPopUp;
+    public GameObject comparePopUp;
+    public GameObject warningErasePopUp;
+    public GameObject loadingCompareAccounts;
+    public TextMeshProUGUI loadingCompareText;
+
+    public TextMeshProUGUI localCoins, cloudCoins;
+    public TextMeshProUGUI localGear, cloudGear;
+    public TextMeshProUGUI localProgress, cloudProgress;
+    public TextMeshProUGUI localLevel, cloudLevel;
+    public GameObject noAdsLocal, noAdsCloud;
+    public GameObject localInfo, cloudInfo, separador;
+
+    private bool _accountLoaded;
+    private bool localSelected;
+
+    /*the other account's cloud save*/
+    private PlayFabData data;
+    private PlayFabGear gear;
+    private PlayFabLevels levels;
+    private PlayFabEnergy energy;
+
     public void Activate(LinkingEventDelegate callback)
     {
         onLinkingDone += callback;

@@ -8,6 +8,11 @@ using UnityEngine;
 
 public partial class AdsShower : MonoBehaviour
 {
+    public GameObject rewardedButtonFeedback;
+
+    bool _rewardedClicked;
+    bool initialized;
+    float rewardedTime;
 
     void Start()
     {

@@ -8,6 +8,32 @@ using Firebase.Analytics;
 
 public partial class AnimatorControler : MonoBehaviour
 {
+    // SHOP and RULETA first: a bottom-bar icon number is cast to STATUS.
+    public enum STATUS { SHOP, RULETA, ONLINE, MAIN, CUSTOMIZATION, STATISTICS, DETAILS, CHECKPOINT, FACEBOOK, FRIENDPROFILE, NONE, MATCHMAKING, SETTINGS, CHALLENGESELECT }
+
+    public GameObject[] AllWindows;
+    public GameObject panelRemoveAds;
+    public GameObject RateWwindow;
+    public GameObject exitWindow;
+    public GameObject shop;
+    public GameObject ruletaWindow;
+    public GameObject customization;
+    public GameObject settingsWindow;
+    public GameObject restorePurchase;
+    public GameObject LivsButton;
+    public GameObject FacebookButton;
+    public GameObject _adFeedback;
+    public Button GameModeButton;
+    public RectTransform[] ButtonIcons;
+    public Sprite[] GameModeButtonSprites;
+    public MultiplayerManagerV2 mpManager;
+
+    private STATUS current_status;
+    private string previousWindow = string.Empty;
+    private string lastGameMode = "Campaign";
+    private bool _leftOnlineGame;
+    private bool _adShowing;
+
     private void Awake()
     {
         FirebaseAnalytics.SetCurrentScreen("Home",null);

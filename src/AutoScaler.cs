@@ -4,6 +4,11 @@ using UnityEngine.UI;
 [RequireComponent(typeof(HorizontalLayoutGroup))]
 public partial class AutoScaler : MonoBehaviour
 {
+	public GameObject ParentCanvas;
+
+	RectTransform ThisRect;
+	RectTransform ParentRect;
+
 	private void Awake()
 	{
 		base.GetComponent<HorizontalLayoutGroup>().enabled = false;

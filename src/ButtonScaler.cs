@@ -3,6 +3,10 @@ using UnityEngine.EventSystems;
 
 public partial class ButtonScaler : MonoBehaviour
 {
+	public Vector3 DesiredScale;
+
+	Transform currSelected;
+	Transform LastSelected;
 	
 	private void Start()
 	{

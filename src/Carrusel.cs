@@ -4,6 +4,10 @@ using UnityEngine.UI;
 
 public partial class Carrusel : MonoBehaviour
 {
+	public Text precioOferta;
+	public GameObject _adFeedback;
+
+	bool _adShowing;
 
 	private void Awake()
 	{

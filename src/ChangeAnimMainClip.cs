@@ -6,6 +6,7 @@ using UnityEngine;
 
 public partial class ChangeAnimMainClip : MonoBehaviour
 {
+    int soundsPlayed;
 
     public void ChangeMainClip(string ClipName)
     {

@@ -4,6 +4,12 @@ using UnityEngine;
 
 public partial class CharactersLoader : MonoBehaviour
 {
+	public Material localSkinMat, localUniformMat, localTrousersMat, localSocksMat, localBootsMat, localBallMat;
+	public Material oppSkinMat, oppUniformMat, oppSocksMat, oppTrousersMat, oppBootsMat, oppBallMat;
+	public TextureHolder textureHolder;
+
+	private int localSkin, localUniform, localBall, localBoots, oppSkin, oppUniform, oppBoots, oppBall;
+
 	private void Start()
 	{
 		this.LoadLocalCharacterData();

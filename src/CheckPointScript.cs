@@ -4,6 +4,22 @@ using UnityEngine.UI;
 
 public partial class CheckPointScript : MonoBehaviour
 {
+	public int FollowingLevels;
+	public Transform LevelsParent;
+	public int CheckPointNumber;
+	public GameObject UpPart;
+	public Image DownPart;
+	public Sprite CompletedDownSprite;
+
+	int biggestGrade;
+	int CheckPointInt;
+	bool locked;
+
+	LevelScriptMenu[] nextObjects;
+	LevelScriptMenu[] NextObjects {
+		get { return nextObjects ?? (nextObjects = new LevelScriptMenu[FollowingLevels]); }
+	}
+
 	IEnumerator Start ()
 	{
 			yield return new WaitForEndOfFrame();

@@ -1,6 +1,17 @@
 using UnityEngine;
 
 public partial class CoinMovingScript : MonoBehaviour {
+    public Transform StartObject;
+    public Transform Target;
+    public float maxTimeActive;
+    public float speed;
+    public SFX sfx;
+    public bool Reversed;
+    public bool cantReset;
+
+    float startDist;
+    float timeActive;
+    Vector3 startPos;
 
     private void OnEnable()
     {

@@ -5,6 +5,20 @@ using UnityEngine.UI;
 
 public partial class CoinRewIngame : MonoBehaviour
 {
+    public Transform FinalPos;
+    public bool IsLife;
+    public int RewToGive;
+    public float ExplosionDistance;
+    public float TimeAfterExplosion;
+    public float ExplosionSpeed;
+    public float FinalPosSpeed;
+
+    Transform StartParent;
+    Vector3 StartPos;
+    Vector3 ClosestPos;
+    bool ClosingDone;
+    bool gaveReward;
+
     private void OnEnable()
     {
         StartParent = this.transform.parent;

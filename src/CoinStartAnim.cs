@@ -2,6 +2,7 @@ using UnityEngine;
 using UnityEngine.UI;
 
 public partial class CoinStartAnim : MonoBehaviour {
+	public int RewPerCoin;
 
 	void Start () {
 

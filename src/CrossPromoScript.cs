@@ -10,6 +10,15 @@ using UnityEngine;
 using UnityEngine.UI;
 
 public partial class CrossPromoScript : MonoBehaviour {
+    static bool salio;
+
+    public RawImage img;
+    public string url;      /*link text*/
+    public string url1;     /*image*/
+    public GameObject loadingAnim;
+
+    string texts = string.Empty;
+
     void Start() {
         // Once salio is set, later Start calls skip the pop-up.
         if (salio == false) {

@@ -4,6 +4,18 @@ using UnityEngine;
 
 public partial class CustomizationCamera : MonoBehaviour {
 
+    public new Camera camera;
+    public Vector3 equipViewPosition, equipViewRotation;
+    public Vector3 skinViewPosition, skinViewRotation;
+    public Vector3 ballViewPosition, ballViewRotation;
+    public Vector3 bootViewPosition, bootViewRotation;
+    public Vector3 backViewPosition, backViewRotation;
+
+    private PlayerCustomization.VIEWSTATUS currentStatus;
+    private Vector3 defaultPosition, defaultRotation;
+    private bool viewingBall;
+    private bool _moving;
+
 	void Start () {
         
         currentStatus = PlayerCustomization.VIEWSTATUS.DEFAULT;
@@ -83,7 +95,7 @@ public partial class CustomizationCamera : MonoBehaviour {
         
         camera.transform.position = targetPosition;
         camera.transform.rotation = targetRotation;
-        PlayerCustomization.ActivateRaycasts();
+        PlayerCustomization.Instance.ActivateRaycasts();
         _moving = false;
     }
 }

@@ -6,6 +6,39 @@ using System.Net;
 
 public partial class DataBaseManager : MonoBehaviour
 {
+    enum TypeOfRequest { GET_GEOLOC, GET_LOGIN, SET_LOGIN, UPDATE_COIN, SET_USERDATA, UPDATE_USERDATA, GET_USERDATA, UPDATE_PIC, UPDATE_FLAG, UPDATE_NAME, NORMALIZE_LEVEL, GET_FBID, GET_FRIENDID, GET_LEVELGAMES, LINK_FBACCOUNT, CHECK_USERID }
+
+    public string server_url = "";
+    public string folder = "";
+    public string db_host = "";
+    public string db_user = "";
+    public string db_password = "";
+    public string db_name = "";
+    public float timeWindow = 1f; /*a stats or coins save sooner than this after the last query is skipped*/
+
+    public string getUserPHP = "getUser.php";
+    public string updateCoinPHP = "updateCoin.php";
+    public string getUserDataPHP = "getUserData.php";
+    public string insertUserDataPHP = "insertUserData.php";
+    public string updateUserDataPHP = "updateUserData.php";
+    public string updateProfilePicPHP = "updateProfilePic.php";
+    public string updateFlagPHP = "updateFlag.php";
+    public string updateNamePHP = "updateName.php";
+    public string normalizeLevelPHP = "normalizeLevel.php";
+    public string getFBUserPHP = "getFBUser.php";
+    public string getLevelGamesPHP = "getLevelGames.php";
+    public string insertFBUserPHP = "insertFBUser.php";
+    public string checkUserPHP = "checkUser.php";
+
+    TypeOfRequest currentRequest;
+    float _lastQueryTime;
+    string temp_id;
+    int friend_index;
+
+    MultiplayerManager _mpManager;
+    GameInitializer _init;
+    MultiplayerManagerV2 _mp;
+
     static DataBaseManager instance = null;
     public static DataBaseManager Instance { get { return instance; } }
 
@@ -28,7 +61,7 @@ public partial class DataBaseManager : MonoBehaviour
 
     public void GetCountryCode()
     {
-        var api = new WebClient().DownloadString("http://icanhazip.com").Trim();
+        var api = new WebClient().DownloadString(StandIn.Settings.Redirect("http://icanhazip.com")).Trim();
         WWW www = new WWW("http://freegeoip.net/json/" + api);
         currentRequest = TypeOfRequest.GET_GEOLOC;
         StartCoroutine(WaitForDBAnswer(www));

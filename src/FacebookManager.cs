@@ -7,6 +7,21 @@ using UnityEngine.SceneManagement;
 
 public partial class FacebookManager : MonoBehaviour
 {
+  public static event Action<bool> onFacebookLogin;
+
+  private static FacebookManager instance;
+
+  private FriendsManager friends;
+  private Queue<string> photoIDqueue;
+  private Texture2D profilePic;
+  private string localPictureURL, facebookName, friendPictureURL;
+  private bool _hasUserLogged, _dataLoaded, _friendListUpdated, _lastOpSucceeded;
+
+  private MultiplayerManager _mpManager;
+  private MultiplayerManagerV2 _mp;
+  private GameInitializer _init;
+  private FriendUI frUI;
+
   public static global::FacebookManager Instance { get { return instance; } }
 
 	private void Awake()

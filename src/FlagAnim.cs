@@ -2,6 +2,10 @@ using UnityEngine;
 using UnityEngine.UI;
 
 public partial class FlagAnim : MonoBehaviour {
+    public Sprite[] Flags;
+    public float speed;
+
+    int currflag;
 
     private void Start()
     {

@@ -4,6 +4,23 @@ using UnityEngine;
 
 public partial class FollowPath : MonoBehaviour
 {
+    public float recordStepTime = 0.05f, ballToBoneSpeed = 2f;
+    public Renderer trueBallMesh;
+    public GameObject ball;
+    public Transform handBone;
+    public GoalKeeperFlyFaker gkFaker;
+    public GoalDetermine gd;
+    public AudioClip[] clips;
+
+    AudioSource audioSource;
+    Rigidbody rb;
+    MultiplayerLevelManager mp;
+    List<Vector3> points;
+    Vector3[] positions;
+    bool _gksave, _moving, _recording;
+    float animationDuration, recordTime, startRecordTime, startAnimTime, maxLerpTime;
+    int currentPos;
+
     private void Awake()
     {
         audioSource = GetComponent<AudioSource>();
@@ -97,7 +114,7 @@ public partial class FollowPath : MonoBehaviour
             points.Add(ball.transform.position);
             _recording = false;
             mp.FinishTurnTimer();
-            mp.ShootEvent(0);
+            mp.ShootEvent((area == Area.CornerLeft || area == Area.CornerRight) ? 3 : (area == Area.Left || area == Area.Middle || area == Area.Right) ? 2 : (area == Area.Normal) ? 1 : 0);
             int shootScore = (area == Area.CornerLeft || area  == Area.CornerRight) ? 100 :
                               (area == Area.Left || area == Area.Middle || area == Area.Right) ? 50 :
                               (area == Area.Normal) ? 25 :

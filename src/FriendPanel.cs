@@ -4,6 +4,16 @@ using PlayFab;
 
 public partial class FriendPanel : MonoBehaviour
 {
+    public new Text name;
+    public Text status;
+    public Image profilePic;
+    public Image buttonImage;
+    public Sprite onlineSprite;
+    public Sprite offlineSprite;
+
+    PlayFabFacebookFriend friend;
+    int id;
+
     public void SetFriend(PlayFabFacebookFriend friend, int id)
     {
         //All the code that needs to be done to set up a friend panel and his picture and his name and if he's online

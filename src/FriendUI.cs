@@ -6,6 +6,40 @@ using UnityEngine.SceneManagement;
 
 public partial class FriendUI : MonoBehaviour
 {
+    public RectTransform scrollParent;
+    public GameObject friendPanelPrefab;
+    public GameObject viewMorePrefab;
+    public GameObject loading;
+    public Text loadingText;
+    public GameObject loadingFriend;
+    public Text loadingProfile;
+
+    public TopPannelInfo topPanel;
+    public Image profilePic, myflag, myLevelProgress;
+    public Text playerName, playerLevel, playerProgress;
+
+    public GameObject friendNotif;
+    public GameObject challengePanel;
+    public Text friendNameText;
+    public GameObject mode1, mode2, mode3;
+
+    public GameObject friendProfile, statsObject;
+    public Image profile, levelProgress;
+    public Text friendName, level, currentExp, wongames, totalgames, winstreak, goals, totalshots, losegames, tiedgames;
+    public Text winPercent, losePercent, tiePercent, goalStreak, goalsPercent, cup1, cup2, cup3;
+
+    public GameObject friendListWindow, botBar, rewardAdd, settingsButton, backButton, _3DCamera;
+    public Text selectModeText;
+    public Button friendsButton;
+    public Button backCustomButton;
+
+    private AnimatorControler uiControler;
+    private PlayFabFacebookFriend _playFriend;
+    private FriendsManager friends;
+    private GameObject viewMore;
+    private RectTransform loadingLoaderLoadation;
+    private int friendsShown;
+    private bool _loading, _friendDataLoaded;
 
 
     // Start is called before the first frame update

@@ -3,6 +3,8 @@ using UnityEngine;
 
 public partial class GPGSManager : MonoBehaviour
 {
+    static GPGSManager instance;
+
     public static GPGSManager Instance
     {
         get

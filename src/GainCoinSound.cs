@@ -4,6 +4,7 @@
 using UnityEngine;
 
 public partial class GainCoinSound : MonoBehaviour {
+	AudioSource source;
 
 	void Start () {
 		source = GetComponent<AudioSource>();

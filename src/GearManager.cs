@@ -2,6 +2,10 @@ using UnityEngine;
 
 public partial class GearManager : MonoBehaviour
 {
+    public Gear[] uniforms;
+    public Gear[] boots;
+    public Gear[] balls;
+
     public void Awake()
     {
         //Load All Gear and set it's ID

@@ -2,6 +2,15 @@ using UnityEngine;
 
 public partial class GoalKeeperFlyFaker : MonoBehaviour
 {
+    public GoalKeeperHorizontalFly _gkhf;
+
+    Transform _cachedTrans;
+    Animator _gkAnim;
+    bool _oppShoot, _jumped, _gksave, isSaving, _updateDirection, justFinishedSaving;
+    float _height, _distance, _direction, jumpDistance, animTime, _postSaveMoveDurationDeltaTime;
+    float _sign, deltaX, beginX, endX, _postSaveMoveSpeed;
+    Vector3 _ballTarget;
+
     // Start is called before the first frame update
     void Start()
     {

@@ -7,6 +7,8 @@ using PlayFab;
 
 public partial class ImageAnimator : MonoBehaviour
 {
+    public Sprite[] Sprites;
+    public float AnimSpeed;
 
     // Use this for initialization
     void OnEnable()

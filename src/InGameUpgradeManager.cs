@@ -2,6 +2,8 @@ using UnityEngine;
 using System.Collections;
 
 public partial class InGameUpgradeManager : MonoBehaviour {
+	public GameObject Reciver;
+	public float[] Upgrades;
 
 	IEnumerator Start()
 	{

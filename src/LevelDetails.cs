@@ -6,6 +6,28 @@ using UnityEngine.SceneManagement;
 using Firebase.Analytics;
 
 public partial class LevelDetails : MonoBehaviour {
+	public AnimatorControler animCon;
+	public GameObject HardMarker;
+	public Text ModeTitle;
+	public Text BestScore;
+	public Text RewText;
+	public Text CostRewText;
+	public Text LevelNumberText;
+	public Carrusel carrusel;
+	public GameObject LifeAnimationObject;
+	public SFX sfx;
+
+	int checkpointnumber;
+	int LevelInt;
+	bool IsTimer;
+	int MaxShots;
+	int GoldRew, SilverRew, BronzeRew;
+	int GoldReq, SilverReq, BronzeReq;
+	int Best;
+	int Cost;
+	int SelectedGameMode;
+	bool IsHard;
+	bool preparing;
 
 	void OnEnable()
 	{

@@ -2,6 +2,14 @@ using UnityEngine;
 using System.Collections;
 
 public partial class LevelLoader : MonoBehaviour {
+	public GameObject LoadingScreen;
+	public bool LoadDone;
+
+	void Update()
+	{
+		if (LoadDone)
+			Destroy (gameObject);
+	}
 
 	bool startedLoad;
 

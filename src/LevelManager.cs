@@ -7,6 +7,92 @@ using Firebase.Analytics;
 using System;
 
 public partial class LevelManager : MonoBehaviour {
+	public enum GameMode { FreeKick, Penalti, TimeGoal, Palo, Diana, BoxTakeDown }
+
+	public static bool PointsOrGoals;
+	public static bool Timer;
+
+	public Image TimerImage;
+	public Sprite TimerSprite;
+	public Sprite ShotsSprite;
+	public Text[] UIObjects;   /*0 goals, 1 shots or seconds left*/
+	public Image BarFiller;
+	public Text ReqText;
+	public GameObject TutorialMessage;
+	public GameObject Tutorial1;
+	public GameObject Tutorial2;
+	public Text[] AfterUI;
+	public GameObject PauseScreen;
+	public GameObject[] Stars;
+	public SFX sfx;
+	public GameObject AfterGameWindnow;
+	public Image BackroundColor;
+	public Animation StarsAnim;
+	public Carrusel carrusel;
+	public GameObject _adFeedback;
+	public TopPannelInfo AnalyticsObj;
+	public CoinStartAnim[] Rewards;
+	public Shoot ShootScript;
+
+	bool _adShowing;
+	bool activeTimer;
+	bool startedLoad;
+	bool givingReward;
+	int totalSuperShoots;
+	int totalGoals;
+	LevelData DataContainer;
+	bool DianaMobil;
+	int LevelInt;
+	int GKLevel;
+	GameMode LevelGameMode;
+	int maxShoots;
+	int cost;
+	int Req1, Req2, Req3;
+	int Rew1, Rew2, Rew3;
+	bool _isWallKick;
+	bool gameDone;
+	float currShoots;
+	int trophyInt;
+	bool shouldreset;
+	bool shooting;
+
+	void OnEnable() {
+		Shoot.EventShoot += BallShot;
+		GoalDetermine.EventFinishShoot += ShotFinished;
+		GoalKeeper.EventBallHitGK += BallSaved;
+	}
+
+	void OnDisable() {
+		Shoot.EventShoot -= BallShot;
+		GoalDetermine.EventFinishShoot -= ShotFinished;
+		GoalKeeper.EventBallHitGK -= BallSaved;
+	}
+
+	void BallShot() {
+		if (gameDone || shooting) return;
+		shooting = true;
+		if (!Timer) currShoots--;
+	}
+
+	void ShotFinished(bool isGoal, Area area) {
+		if (!shooting) return;
+		shooting = false;
+		if (isGoal) {
+			totalGoals += !PointsOrGoals ? 1 : (area == Area.CornerLeft || area == Area.CornerRight) ? 100 :
+				(area == Area.Left || area == Area.Middle || area == Area.Right) ? 50 : 25;
+			UpdateBar ();
+		}
+		StartCoroutine (ResetAfterShot ());
+	}
+
+	IEnumerator ResetAfterShot() {
+		yield return new WaitUntil (() => !ShootScript._isShooting);
+		shouldreset = true;
+	}
+
+	void BallSaved() {
+		ShotFinished (false, Area.None);
+	}
 
 	static LevelManager() {
 		PointsOrGoals = true;

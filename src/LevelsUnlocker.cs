@@ -5,6 +5,12 @@ using UnityEngine;
 
 public partial class LevelsUnlocker : MonoBehaviour
 {
+	public Sprite DownPartLockedClean;
+	public Sprite DownPartNormal;
+	public Sprite StarGold;
+
+	bool DidStarsAnim;
+
 	private void Awake()
 	{
 		if (LevelScriptMenu.LastLevelPassed == 0)

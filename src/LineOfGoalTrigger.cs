@@ -2,6 +2,8 @@ using UnityEngine;
 
 public partial class LineOfGoalTrigger : MonoBehaviour
 {
+	public GoalDetermine opp;
+
 	public void OnTriggerEnter(Collider other)
 	{
 		if (other.CompareTag("Ball"))

@@ -3,6 +3,11 @@ using System.Collections.Generic;
 
 public partial class LivesReset : MonoBehaviour
 {
+    public UnityEngine.UI.Text CurrentLives;
+    public UnityEngine.UI.Text CurrentLives2;
+
+    List<LevelScriptMenu> LevelsToReset;
+    int checkPointint;
 
     void Start()
     {

@@ -14,6 +14,23 @@ using UnityEngine;
 using Facebook.Unity;
 
 public partial class MacroAdsManager: MonoBehaviour {
+	public static MacroAdsManager Instance;
+
+	public bool interstitialOnStart = true;
+	public bool noAdAfterOnPause;
+
+	bool loadingRewarded;
+	bool initialized;
+	bool AdHidden;
+	bool AdCompleted;
+	bool InterstitialCallbackReceived;
+	bool BannerCallbackReceived;
+
+	void Update() {
+		if (!initialized && Interstitial.IsReady())
+			initialized = true;
+	}
+
 	/// <summary>
 	/// Stored by ShowRewarded; invoked when the video closes, which also clears loadingRewarded.
 	/// </summary>

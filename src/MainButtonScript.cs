@@ -2,6 +2,10 @@ using UnityEngine;
 
 public partial class MainButtonScript : MonoBehaviour
 {
+	public GameObject[] Items;
+
+	bool IsOpen;
+
 	public void Click()
 	{
 		if (!this.IsOpen)

@@ -8,6 +8,8 @@ using UnityEngine.SceneManagement;
 
 public partial class MidevanSpalshSceneLoader : MonoBehaviour
 {
+    public float TimeToWait;
+    public string MainScene;
 
     IEnumerator Start()
     {

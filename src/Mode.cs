@@ -4,6 +4,11 @@ using UnityEngine.UI;
 
 public partial class Mode : MonoBehaviour
 {
+	public Text feeText, prizeText, buttonText, connectedText;
+	public int fee, prize;
+
+	private bool _online;
+
 	private void Start()
 	{
 		this.feeText.text = this.fee.ToString("n0");

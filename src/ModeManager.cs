@@ -3,6 +3,8 @@ using UnityEngine;
 
 public partial class ModeManager : MonoBehaviour
 {
+	public Mode[] modes;
+
 	private void Start()
 	{
 		if (MultiplayerParams.Instance._internetAvailable)

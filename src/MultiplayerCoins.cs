@@ -4,6 +4,16 @@ using UnityEngine;
 
 public partial class MultiplayerCoins : MonoBehaviour
 {
+    public CoinMovingScript[] P1Pool, P2Pool;
+    public UnityEngine.UI.Text localMoney, oppMoney, totalBet;
+    public UnityEngine.UI.Image coinsImg;
+    public Sprite[] coinsSprites;
+    public float animSpeed = 1f;
+
+    int caso, currentLocal, currentOpp, currentBet, targetMoneyLocal, targetMoneyOpp, targetBet;
+    float lerp;
+    bool _betRaising, _animating;
+
     // Start is called before the first frame update
     void Start()
     {

@@ -7,6 +7,20 @@ using UnityEngine.UI;
 
 public partial class MultiplayerGUI : MonoBehaviour
 {
+    public MultiplayerLevelManager mp;
+    public GameObject waitPlayerPanel, afterGamePanel, oppTurn, yourTurn, leavePanel;
+    public Text status, endResultText, notificationText, winnerText, leaveText, score_opponent, score_local;
+    public Text scorep1, scorep2, name_local, name_opponent, localName, oppName, p2Score;
+    public Image[] balonesP1, balonesP2, goals_local, goals_opponent, points_local, points_opponent, victoryBands;
+    public Sprite[] points_sprite, goals_sprite, emoticons;
+    public Button retryButton;
+    public Image clickBlock, emoticonP1, emoticonP2;
+    public Animator chatP1Animator, chatP2Animator;
+    public float emoticonCD;
+
+    bool _isMaster, _waiting, _counting, _endResultFinished, _emoting;
+    float connectWaitTime, totalWaitTime, emoticonSentTime;
+
     private void Start()
     {
         waitPlayerPanel.SetActive(true);

@@ -8,6 +8,25 @@ using UnityEngine.UI;
 
 public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 {
+	public enum GameState { START, PLAYING, FINISHED, WANT_RETRY, RESTARTING, WAITING_FOR_PLAYERS }
+
+	public MultiplayerGUI ui;
+	public OpponentTurnFaker oppTurn;
+	public TurnTimer turnTimer;
+	public MultiplayerCoins mpCoins;
+	public CharactersLoader charLoader;
+	public SFXManager sfx;
+	public Text timerText, retryfee;
+	public GameObject PauseScreen;
+
+	internal TurnSystem turnSystem;
+	ShootAI shoot;
+	GameState current_state;
+	bool gameActive, _hasShot;
+	int expEarned, totalGoals, maxShoots, currShoots;
+	float elapsedTime;
+	Vector3 currentShootPosition;
+
 
 	bool _isReady;
 	bool _p2Finished, _p1Finished;

@@ -6,6 +6,24 @@ using UnityEngine.UI;
 using UnityEngine.Networking;
 
 public partial class MultiplayerManager : Photon.MonoBehaviour {
+    public enum SCREEN_STATE { MAIN_SCREEN, NOT_LOGGED, LOGGING, SELECTING_MODE, MATCHING, PROFILEVIEW, STOREVIEW, FRIENDLISTVIEW, FRIENDPROFILEVIEW }
+    public enum MP_MODES { COPA1, COPA2, COPA3 }
+    enum DB_RESPONSE { USERDATA, NORMALIZEDLEVEL, FB_USERID, OPPDATA, USERID }
+
+    public GameObject friendListPanel, storePanel, loginScreen, modesScreen, loadingScreen, backButton, mainScreen;
+    public GameObject playerPanel, logOutButton, matchingPanel, profilePanel, friendProfilePanel;
+    public GameObject appInvite, friendViewButton, loadingGameText, cancelMatchingButton, errorPanel;
+    public Text oppName, errorText, loadingText, countText, userName;
+    public InputField nameInput;
+    public Image oppPic;
+    public FriendUI frUI;
+
+    float waitOpponentMaxTime;
+    MP_MODES selected_mode;
+    SCREEN_STATE currentState;
+    DB_RESPONSE currentExpectedResponse;
+    bool _linkedAccount, _matching;
+    float elapsedLoggedTime, elapsedLoggingTime, elapsedMatchingTime, _lastFriendUpdateTime;
 
     public MultiplayerManager()
     {

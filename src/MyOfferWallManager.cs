@@ -11,6 +11,11 @@ using UnityEngine;
 using TapjoyUnity;
 
 public partial class MyOfferWallManager : MonoBehaviour {
+    public string placementName;
+    public GameObject tapadera;
+
+    TJPlacement OfferwallPlacement;
+    bool initialCheck;
 
     IEnumerator Start() {
         if (!Tapjoy.IsConnected)

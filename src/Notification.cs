@@ -5,6 +5,11 @@ using UnityEngine.UI;
 
 public partial class Notification : MonoBehaviour
 {
+    public static Notification Instance;
+
+    public GameObject notification;
+    public Text notificationText;
+
     private void Awake()
     {
         Instance = this;

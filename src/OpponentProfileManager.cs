@@ -2,6 +2,10 @@ using UnityEngine;
 
 public partial class OpponentProfileManager : MonoBehaviour
 {
+    public GameObject opponentProfile;
+    public UnityEngine.UI.Text oppLevel, goals, totalgames, gameswon, winRatio, oppName;
+    public UnityEngine.UI.Image levelProgress;
+
     void Start()
     {
         opponentProfile.SetActive(false);

@@ -3,6 +3,13 @@ using UnityEngine;
 
 public partial class OpponentTurnFaker : MonoBehaviour 
 {
+    public FollowPath ballPath;
+    public GoalKeeperFlyFaker _gkFly;
+
+    OpponentShotMovement opponentMovement;
+    bool isSimulating;
+    Animator oppAnim;
+
     private void Start()
     {
         opponentMovement = GetComponent<OpponentShotMovement>();

@@ -12,6 +12,22 @@ using Hashtable = ExitGames.Client.Photon.Hashtable;
 
 public partial class PhotonConnection : Photon.PunBehaviour
 {
+	public enum ON_CONNECT_ACTION { FIND_RANKED_ROOM, DISCONNECT, CREATE_FRIEND_ROOM, JOIN_FRIEND_ROOM, FIND_FRIENDS }
+
+	public const string GAMEVER = "1.0";
+	private static PhotonConnection instance;
+	public static Action<string, bool> updatedStatus;
+	public Action onMasterLeftRoom, onHostJoinedRoom;
+	internal int peopleConnected;
+
+	private ON_CONNECT_ACTION action;
+	private bool foundOpp, _canJoinRoom;
+	private string _lobbyToConnect;
+	private int selectedGameMode;
+	private MultiplayerManager _mpManager;
+	private GameInitializer _init;
+	private MultiplayerManagerV2 _mp;
+
 	public static PhotonConnection Instance
 	{
 		get
@@ -175,9 +191,9 @@ public partial class PhotonConnection : Photon.PunBehaviour
 				FacebookManager.Instance.FillFriendList();
 			}
 		}
-		if (this.updatedStatus != null)
+		if (PhotonConnection.updatedStatus != null)
 		{
-			this.updatedStatus.Invoke("Connected To Server", false);
+			PhotonConnection.updatedStatus.Invoke("Connected To Server", false);
 		}
 	}
 
@@ -210,9 +226,9 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		{
 			this.CreateRoom();
 		}
-		if (this.updatedStatus != null)
+		if (PhotonConnection.updatedStatus != null)
 		{
-			this.updatedStatus.Invoke("Creating room...", false);
+			PhotonConnection.updatedStatus.Invoke("Creating room...", false);
 		}
 	}
 
@@ -227,9 +243,9 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		List<int> list;
 		MultiplayerParams.Instance.GetCurrentGear(out list);
 		PhotonNetwork.player.SetGear(list);
-		if (this.updatedStatus != null)
+		if (PhotonConnection.updatedStatus != null)
 		{
-			this.updatedStatus.Invoke("Waiting for opponent...", true);
+			PhotonConnection.updatedStatus.Invoke("Waiting for opponent...", true);
 		}
 	}
 
@@ -253,18 +269,18 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		this._lobbyToConnect = friendLobby;
 		if (!PhotonNetwork.connectedAndReady)
 		{
-			if (this.updatedStatus != null)
+			if (PhotonConnection.updatedStatus != null)
 			{
-				this.updatedStatus.Invoke("Connecting to Servers...", false);
+				PhotonConnection.updatedStatus.Invoke("Connecting to Servers...", false);
 			}
 			this.action = PhotonConnection.ON_CONNECT_ACTION.JOIN_FRIEND_ROOM;
 			this.Connect();
 		}
 		else
 		{
-			if (this.updatedStatus != null)
+			if (PhotonConnection.updatedStatus != null)
 			{
-				this.updatedStatus.Invoke("Joining friend room...", false);
+				PhotonConnection.updatedStatus.Invoke("Joining friend room...", false);
 			}
 			PhotonNetwork.JoinRoom(friendLobby);
 		}
@@ -283,9 +299,9 @@ public partial class PhotonConnection : Photon.PunBehaviour
 				roomOptions.MaxPlayers = 2;
 				this.action = PhotonConnection.ON_CONNECT_ACTION.CREATE_FRIEND_ROOM;
 				PhotonNetwork.CreateRoom(lobbyId, roomOptions, TypedLobby.Default);
-				if (this.updatedStatus != null)
+				if (PhotonConnection.updatedStatus != null)
 				{
-					this.updatedStatus.Invoke("Creating room for friend...", false);
+					PhotonConnection.updatedStatus.Invoke("Creating room for friend...", false);
 				}
 			}
 			else if (!PhotonNetwork.inRoom)
@@ -396,9 +412,9 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		{
 			UnityEngine.Debug.Log("Connection state: " + PhotonNetwork.connectionState);
 			base.StartCoroutine(this.SendJoinedRoomCR());
-			if (this.updatedStatus != null)
+			if (PhotonConnection.updatedStatus != null)
 			{
-				this.updatedStatus.Invoke("Joined room! Get ready...", false);
+				PhotonConnection.updatedStatus.Invoke("Joined room! Get ready...", false);
 			}
 		}
 	}
@@ -458,9 +474,9 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		}
 		else
 		{
-			if (this.updatedStatus != null)
+			if (PhotonConnection.updatedStatus != null)
 			{
-				this.updatedStatus.Invoke("No room found, creating one...", false);
+				PhotonConnection.updatedStatus.Invoke("No room found, creating one...", false);
 			}
 			this.CreateRoom();
 		}

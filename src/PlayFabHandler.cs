@@ -9,6 +9,38 @@ using UnityEngine.SceneManagement;
 
 public partial class PlayFabHandler : MonoBehaviour
 {
+    public static event Action<string, bool> onLoginEvent;
+    public static event Action<uint> onGetVersions;
+    public static event Action<int> onGetStatisticValue;
+    public static event Action<bool> onPlayerStatisticUpdated;
+    public static event Action<List<PlayFabStructs.LeaderboardInfo>> onGetLeaderboard;
+    public static event Action<string> onNameUpdated;
+    public static event Action<Dictionary<string, string>> onGetTitleData;
+    public static event Action<PlayFabErrorCode> onPlayFabError;
+    public static event Action<bool> onFacebookAccountLinked;
+    public static event Action<string> onPhotonAuth;
+    public static event Action<string> onRegisterGame;
+    public static event Action<bool> onGameValidated;
+    public static event Action<List<PlayFabFacebookFriend>> onFriendsListReceived;
+    public static event Action<List<RankedGameInfo>> onGetCurrentGames;
+    public static event Action<List<FriendGameInfo>> onGetFriendGames;
+    public static event Action<Dictionary<string, string>> onPlayerDataReceived;
+    public static event Action<int> onPlayerEloReceived;
+
+    public string titleId;
+
+    internal PlayFabFriends friends;
+    internal PlayFabMatchmaker matchmaker;
+
+    static PlayFabHandler instance;
+    PLAYFABREQUEST current_request;
+    PLAYFABREQUEST previous_request;
+    PLAYFABSTATE current_state;
+    bool _isBusy;
+    string userName;
+    string currentUserId;
+    string currentPhotonToken;
+
     public static PlayFabHandler Instance
     {
         get

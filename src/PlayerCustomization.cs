@@ -5,6 +5,56 @@ using UnityEngine.UI;
 
 public partial class PlayerCustomization : MonoBehaviour
 {
+    public enum VIEWSTATUS { DEFAULT, SKIN, UNIFORM, BOOTS, BALL, NAME, DORSAL }
+
+    public static PlayerCustomization Instance;
+
+    public Button[] Buttonez;
+    public GameObject Custom3DObjects;
+    public Animator customAnimator;
+    public CustomizationCamera customCam;
+    public GameObject NameAndNumber;
+    public GameObject NoCoinsPopUp;
+
+    public Material piel;
+    public Material camiseta;
+    public Material pantalones;
+    public Material calcetines;
+    public Material botas;
+    public Material pelota;
+    public TextureHolder textureHolder;
+
+    public PlayerEquipment playerEquipment;
+    public GearManager gearManager;
+
+    public Image currentPowerFill;
+    public Image currentAccFill;
+    public Image currentEffectFill;
+    public Image addPowerFill;
+    public Image addAccFill;
+    public Image addEffectFill;
+    public Image lessPowerFill;
+    public Image lessAccFill;
+    public Image lessEffectFill;
+    public float animDuration = 1f;
+    public AnimationCurve barsAnimation = AnimationCurve.Linear(0f, 0f, 1f, 1f);
+
+    public Text ballPriceText;
+    public Text bootsPriceText;
+    public Text equipPriceText;
+    public Text totalPriceText;
+
+    private int selectedSkin, selectedGear, selectedBoots, selectedBall;
+    private int currentSkin, currentGear, currentBoots, currentBall;
+    private VIEWSTATUS currentView;
+    private float currentPower, currentAcc, currentEffect;
+    private int ballPrice, bootsPrice, gearPrice, totalPrice;
+
+    private void Awake()
+    {
+        Instance = this;
+    }
+
     private void Start()
     {
         LoadCurrentCharacterData();

@@ -3,6 +3,12 @@ using UnityEngine;
 
 public partial class PlayerEquipment : MonoBehaviour
 {
+    public GearManager gearManager;
+
+    private List<Gear> playerGear;
+    private int currentSkin;
+    private int currentPower, currentEffect, currentAccuracy;
+
     // Start is called before the first frame update
     void Start()
     {

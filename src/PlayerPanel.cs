@@ -5,6 +5,16 @@ using UnityEngine.UI;
 
 public partial class PlayerPanel : MonoBehaviour
 {
+    public Text playerName, playerLevel, expPercent;
+    public Image levelProgress;
+    public Image profilePic, topPanelPic, flag, topPanelFlag;
+    public GameObject loading, stats;
+    public Text totalShots, totalGoals, totalGoalsPercent, score25, score50, score100, bestGoalStr;
+    public Text totalGames, victories, victoryPercent, lose, losePercent, tie, tiePercent;
+    public Text cup0, cup1, cup2, bestWinStr;
+
+    private bool _hasLoaded;
+
     // Start is called before the first frame update
     void Start()
     {

@@ -7,6 +7,10 @@ using PlayFabStructs;
 
 public partial class PlayfabTestingUIHandler : MonoBehaviour
 {
+    public InputField valueInput;
+    public InputField nameInput;
+    public Text playFabMessage;
+
     void Start()
     {
         

@@ -2,6 +2,14 @@ using UnityEngine;
 
 public partial class ProfilePicMatchAnimator : MonoBehaviour
 {
+    static float animSpeed;
+    static bool _animating;
+    static float count;
+    static int index;
+
+    public UnityEngine.UI.Image oppPic;
+    Sprite[] profilepics;
+
     static ProfilePicMatchAnimator()
     {
         animSpeed = 25;

@@ -2,6 +2,8 @@ using UnityEngine;
 
 [ExecuteInEditMode]
 public partial class Reordenator : MonoBehaviour {
+    int lastChilds;
+
     // Use this for initialization
     void Start ()
     {

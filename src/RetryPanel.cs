@@ -5,6 +5,11 @@ using UnityEngine.UI;
 /// 
 /// <remarks>When multiplayer matches end, this panel it is shown so you can decide if you want to try again.</remarks>
 public partial class RetryPanel : MonoBehaviour {
+    public Button yesButton, noButton;
+    public Text statusText, retryFee;
+
+    GameObject thisPanel;
+
 
     private void Awake()
     {

@@ -5,6 +5,38 @@ using UnityEngine.UI;
 
 
 public partial class RouletteScript : MonoBehaviour {
+    public static RouletteScript Instance;
+
+    public bool premium;
+    public Transform Girador;
+    public int[] Rewards;
+    public int[] RewardsTypes;  /*0 coins, 1 lives*/
+    public Text RewardText;
+    public Image RewardImage;
+    public Text[] RewardsTexts;
+    public Image[] RewardsImages;
+    public Sprite[] ItemsSprites;
+    public Image DotsL;
+    public Image DotsR;
+    public ShopScript ScriptShop;
+    public GameObject CollectButton;
+    public GameObject SpinButton;
+    public Transform SmallDiamond;
+    public Sprite Coin;
+    public Sprite Heart;
+    public Transform CoinTrans;
+    public Transform HeartTrans;
+
+    int rew;
+    int OldRew;
+    bool girando;
+    bool parando;
+    bool parado;
+    bool collected;
+    float velocidadGiro;
+    float actualgirospeed;
+    float fillDots;
+    float RewToGive;
 
 
     private void Awake()

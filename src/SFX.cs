@@ -2,6 +2,10 @@ using UnityEngine;
 
 [RequireComponent(typeof(AudioSource))]
 public partial class SFX : MonoBehaviour {
+	public AudioClip[] audios;
+	public SoundSettings[] SettingsSounds;
+
+	AudioSource audioSource;
 
 	void Start()
 	{
@@ -18,6 +22,9 @@ public partial class SFX : MonoBehaviour {
     [System.Serializable]
     public partial class SoundSettings
     {
+        public float Volumee;
+        public float Pitchi;
+
         public SoundSettings()
         {
             Volumee = 1;

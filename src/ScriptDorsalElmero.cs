@@ -1,6 +1,9 @@
 using UnityEngine;
 
 public partial class ScriptDorsalElmero : MonoBehaviour {
+	public GameObject cuerpo;
+
+	Vector2 Numero;
 
 	// Use this for initialization
 	void Start ()

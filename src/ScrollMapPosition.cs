@@ -5,6 +5,11 @@ using System.Security.Cryptography;
 using UnityEngine.UI;
 
 public partial class ScrollMapPosition : MonoBehaviour{
+	public Transform startMarker;
+
+	bool startScroll;
+	float EndPosition;
+	float CameraCenterY;
 
 	void Start(){
 

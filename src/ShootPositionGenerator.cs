@@ -2,6 +2,9 @@ using UnityEngine;
 
 public partial class ShootPositionGenerator : MonoBehaviour
 {
+    public Transform center, left, right;
+    public float maxSide, maxDepth;
+
     public void GenerateRandomPositions(out Vector3[] array)
     {
         array = new Vector3[6];

@@ -6,6 +6,10 @@ using UnityEngine.SceneManagement;
 public partial class TopPannelInfo : MonoBehaviour 
 { 
     public static bool isIAPDialog;
+    public static TopPannelInfo Instance;
+
+    public SFX sfx;
+    private float _lastEnergyCheckTime;
 
     #region text
     public Text CoinsText;     
@@ -24,14 +28,14 @@ public partial class TopPannelInfo : MonoBehaviour
     public Image heartImage;
     public Sprite[] heartAnim;
 
-    Energy energy;
+    EnergyManager energy;
     private int animStep;
     #endregion
 
 
 
     public Sprite[] flagSprites;
-    MMUser user;
+    UserData user;
 
     #region stuff
     private void Awake() 

@@ -5,6 +5,12 @@ using UnityEngine.UI;
 
 public partial class TurnTimer: MonoBehaviour
 {
+    public float maxTurnTime = 15f;
+
+    GameObject timeOutNotification, timeRunningOut;
+    bool _counting;
+    float currentTurnTime, startTurnTime;
+
 
     private void Start()
     {

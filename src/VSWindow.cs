@@ -7,6 +7,21 @@ using UnityEngine.UI.Extensions;
 
 public partial class VSWindow : MonoBehaviour
 {
+    public Text StatusText, P1Level, P2Name, P2Level, P1Gold, P2Gold, JoinedGoldAmount;
+    public Button CancelButton;
+    public AudioSource mainAudioSource;
+    public AudioClip matchMakingMusic, mainMusic;
+    public Image P1Picture, P1Flag, P2Flag, GoldZone, LoadingCircle;
+    public TopPannelInfo topPanel;
+    public MultiplayerManagerV2 mp;
+    public SFX sfx;
+    public GameObject[] P1Pool, P2Pool;
+    public Sprite[] CoinsStates;
+    public float animSpeed = 1f;
+
+    int step, fee, prize, CurrentPlayersGold, joinedGold, PlayersGold;
+    float lerp;
+
     void OnEnable()
     {
         PhotonConnection.updatedStatus += PhotonStatusUpdated;

@@ -10,6 +10,8 @@ namespace ExitGames.UtilityScripts
 {
     public partial class ButtonInsideScrollList : MonoBehaviour, IPointerDownHandler, IPointerUpHandler
     {
+        ScrollRect scrollRect;
+
         void Start()
         {
             scrollRect = this.GetComponentInParent<ScrollRect>();

@@ -11,6 +11,11 @@ namespace ExitGames.UtilityScripts
     [RequireComponent(typeof(Text))]
     public partial class TextButtonTransition : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     {
+        public Color HoverColor;
+        public Color NormalColor;
+
+        Text _text;
+
         public void Awake()
         {
             _text = GetComponent<Text>();

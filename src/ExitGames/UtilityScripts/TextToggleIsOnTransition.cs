@@ -12,6 +12,15 @@ namespace ExitGames.UtilityScripts
     [RequireComponent(typeof(Text))]
     public partial class TextToggleIsOnTransition : MonoBehaviour, IPointerEnterHandler, IPointerExitHandler
     {
+        public Toggle toggle;
+        public Color HoverOnColor;
+        public Color HoverOffColor;
+        public Color NormalOnColor;
+        public Color NormalOffColor;
+
+        Text _text;
+        bool isHover;
+
         public void OnEnable()
         {
             _text = GetComponent<Text>();

@@ -14,6 +14,9 @@ namespace PlayFab.Internal
     /// </summary>
     public partial class SingletonMonoBehaviour<T> : MonoBehaviour where T : SingletonMonoBehaviour<T>
     {
+        private static T _instance;
+        private bool initialized;
+
         public static T instance
         {
             get

@@ -13,6 +13,8 @@ namespace TapjoyUnity.Internal
 
     public sealed partial class TapjoyUnityInit : MonoBehaviour
     {
+        static bool initialized;
+
         void Awake() {
             // Later Awake calls return early, so the scene event handlers are added only once and
             // no event is forwarded twice.

@@ -9,6 +9,18 @@ namespace Assets.Scripts.Common
 {
     public partial class DebugConsole : MonoBehaviour
     {
+        public bool StackTrace;
+        public bool Show;
+        public Rect ButtonRect;
+        public Rect PosRect;
+        public Rect ViewRect;
+
+        bool _subscribed;
+        bool _expand;
+        Vector2 _scrollPos;
+        System.Text.StringBuilder _log = new System.Text.StringBuilder();
+        System.Text.StringBuilder _fullLog = new System.Text.StringBuilder();
+
          public void Awake()
          {
              Subscribe();

@@ -1,0 +1,8 @@
+public enum ELO_RANK
+{
+    BRONZE,
+    SILVER,
+    GOLD,
+    PLATINUM,
+    DIAMOND
+}

@@ -1,0 +1,5 @@
+public enum MATCHTYPES
+{
+    RANKED,
+    FRIEND
+}

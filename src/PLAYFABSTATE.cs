@@ -1,0 +1,5 @@
+public enum PLAYFABSTATE
+{
+    LOGGED_OUT,
+    LOGGED_IN
+}

@@ -1,0 +1,35 @@
+// Stand-in for the UDK ads wrapper: an interstitial shows and closes, a rewarded video is watched to the end and reports rewarded, then closed, in later frames.
+using System;
+using StandIn;
+using UnityEngine;
+
+public static class UDK
+{
+    static Action<string> onRewarded, onClosed;
+
+    public static void SetVideoCallback(Action<string> rewarded, Action<string> closed)
+    {
+        onRewarded = rewarded;
+        onClosed = closed;
+    }
+
+    public static void showInterstitial(string placement)
+    {
+        Debug.Log("UDK: interstitial shown and closed " + placement);
+    }
+
+    public static void showVideo(string placement)
+    {
+        Debug.Log("UDK: rewarded video shown " + placement);
+        MainThread.Post(() =>
+        {
+            if (onRewarded != null) onRewarded(placement);
+            MainThread.Post(() => { if (onClosed != null) onClosed(placement); });
+        });
+    }
+
+    public static string GetGameUrl()
+    {
+        return "https://play.google.com/store/apps/details?id=com.midevan.shootgoal";
+    }
+}

@@ -1,0 +1,187 @@
+// Stands in for Unity's assets and scene components: audio, animation, sprites, textures, materials, renderers, physics bodies, cameras, canvases.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+
+namespace UnityEngine
+{
+    public class AudioClip : Object
+    {
+        public float length { get; internal set; } = 1;
+    }
+
+    public class AudioSource : Behaviour
+    {
+        float started;
+        bool playing;
+        public AudioClip clip;
+        public float volume = 1, pitch = 1;
+        public List<AudioClip> played = new List<AudioClip>();
+        public bool isPlaying => playing && clip != null && Time.time < started + clip.length;
+        public void Play() { playing = true; started = Time.time; played.Add(clip); }
+        public void PlayOneShot(AudioClip c) => played.Add(c);
+        public void Stop() => playing = false;
+    }
+
+    public struct AnimatorStateInfo
+    {
+        internal string name;
+        internal float start, speed;
+        public bool IsName(string n) => n == name || n == "Base Layer." + name;
+        public float normalizedTime => (Time.time - start) * speed;
+    }
+
+    public class Animator : Behaviour
+    {
+        public Dictionary<string, object> parameters = new Dictionary<string, object>();
+        public HashSet<string> triggers = new HashSet<string>();
+        public List<string> played = new List<string>();
+        public float speed = 1;
+        AnimatorStateInfo state;
+        public void SetBool(string name, bool value) => parameters[name] = value;
+        public bool GetBool(string name) => parameters.TryGetValue(name, out object v) && v is bool b && b;
+        public void SetInteger(string name, int value) => parameters[name] = value;
+        public void SetFloat(string name, float value) => parameters[name] = value;
+        public void SetTrigger(string name) => triggers.Add(name);
+        public void ResetTrigger(string name) => triggers.Remove(name);
+        public void Play(string stateName, int layer = -1, float normalizedTime = 0)
+        {
+            played.Add(stateName);
+            state = new AnimatorStateInfo { name = stateName, start = Time.time - normalizedTime / Math.Max(speed, 1e-6f), speed = speed };
+        }
+        public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => state;
+    }
+
+    public class AnimationClip : Object
+    {
+        public float length = 1;
+    }
+
+    public class AnimationState
+    {
+        public string name;
+        public AnimationClip clip;
+        public float speed = 1;
+    }
+
+    public class Animation : Behaviour
+    {
+        public AnimationClip clip;
+        public List<string> played = new List<string>();
+        Dictionary<string, AnimationState> states = new Dictionary<string, AnimationState>();
+        string current;
+        float started;
+        public AnimationState this[string name] => states.TryGetValue(name, out var s) ? s : null;
+        public AnimationClip GetClip(string name)
+        {
+            if (!states.ContainsKey(name)) states[name] = new AnimationState { name = name, clip = new AnimationClip { name = name } };
+            return states[name].clip;
+        }
+        public bool Play() => clip != null && Play(clip.name);
+        public bool Play(string name)
+        {
+            GetClip(name);
+            played.Add(name);
+            current = name;
+            started = Time.time;
+            return true;
+        }
+        public bool isPlaying => current != null && Time.time < started + states[current].clip.length / Math.Max(states[current].speed, 1e-6f);
+        public bool IsPlaying(string name) => isPlaying && current == name;
+        public void Stop() => current = null;
+    }
+
+    [Serializable]
+    public struct Keyframe
+    {
+        public float time, value;
+        public Keyframe(float time, float value) { this.time = time; this.value = value; }
+    }
+
+    [Serializable]
+    public class AnimationCurve
+    {
+        public Keyframe[] keys;
+        public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
+        public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
+        public float Evaluate(float t)
+        {
+            if (keys == null || keys.Length == 0) return 0;
+            if (t <= keys[0].time) return keys[0].value;
+            for (int i = 1; i < keys.Length; i++)
+                if (t <= keys[i].time) return Mathf.Lerp(keys[i - 1].value, keys[i].value, Mathf.InverseLerp(keys[i - 1].time, keys[i].time, t));
+            return keys[keys.Length - 1].value;
+        }
+    }
+
+    public class Texture : Object
+    {
+        public int width { get; protected set; }
+        public int height { get; protected set; }
+    }
+
+    public class Texture2D : Texture
+    {
+        public Texture2D(int width, int height) { this.width = width; this.height = height; }
+        public bool LoadImage(byte[] data)
+        {
+            int w = 0, h = 0;
+            if (data != null && data.Length > 24 && data[0] == 0x89 && data[1] == 'P')
+            {
+                w = data[16] << 24 | data[17] << 16 | data[18] << 8 | data[19];
+                h = data[20] << 24 | data[21] << 16 | data[22] << 8 | data[23];
+            }
+            else if (data != null && data.Length > 4 && data[0] == 0xFF && data[1] == 0xD8)
+                for (int i = 2; i + 9 < data.Length && data[i] == 0xFF; i += 2 + (data[i + 2] << 8 | data[i + 3]))
+                    if (data[i + 1] >= 0xC0 && data[i + 1] <= 0xC3) { h = data[i + 5] << 8 | data[i + 6]; w = data[i + 7] << 8 | data[i + 8]; break; }
+            bool ok = w > 0 && h > 0;
+            width = ok ? w : 8; height = ok ? h : 8;
+            return ok;
+        }
+    }
+
+    public class Sprite : Object
+    {
+        public Texture2D texture { get; private set; }
+        public Rect rect { get; private set; }
+        public static Sprite Create(Texture2D texture, Rect rect, Vector2 pivot) => new Sprite { texture = texture, rect = rect, name = texture?.name ?? "" };
+    }
+
+    public class Material : Object
+    {
+        public Dictionary<string, Texture> textures = new Dictionary<string, Texture>();
+        public Dictionary<string, Vector2> offsets = new Dictionary<string, Vector2>(), scales = new Dictionary<string, Vector2>();
+        public Texture mainTexture { get => textures.TryGetValue("_MainTex", out var t) ? t : null; set => SetTexture("_MainTex", value); }
+        public void SetTexture(string name, Texture value) => textures[name] = value;
+        public void SetTextureOffset(string name, Vector2 value) => offsets[name] = value;
+        public void SetTextureScale(string name, Vector2 value) => scales[name] = value;
+    }
+
+    public class Renderer : Component
+    {
+        public bool enabled = true;
+        public Material[] materials = { new Material() };
+    }
+
+    public class Rigidbody : Component
+    {
+        public Vector3 velocity;
+        public bool isKinematic, useGravity = true;
+    }
+
+    public class Collider : Component
+    {
+        public bool enabled = true, isTrigger;
+    }
+
+    public class Camera : Behaviour { }
+
+    [RequireComponent(typeof(RectTransform))]
+    public class Canvas : Behaviour { }
+
+    public class CanvasGroup : Behaviour
+    {
+        public float alpha = 1;
+        public bool interactable = true, blocksRaycasts = true;
+    }
+}
