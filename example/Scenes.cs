@@ -109,7 +109,7 @@ namespace Example
         {
             var g = Obj(path, active);
             if (typeof(Selectable).IsAssignableFrom(typeof(T)) && g.GetComponent<Image>() == null) g.AddComponent<Image>();
-            var c = typeof(T) == typeof(Transform) ? (T)(Component)g.transform : g.AddComponent<T>();
+            var c = typeof(T) == typeof(Transform) ? (T)(Component)g.transform : IsEngine(typeof(T)) && g.GetComponent<T>() != null ? g.GetComponent<T>() : g.AddComponent<T>();
             set?.Invoke(c);
             if (IsGame(typeof(T)))
             {
@@ -186,7 +186,9 @@ namespace Example
             if (t.IsGenericType && t.GetGenericTypeDefinition() == typeof(List<>)) return Activator.CreateInstance(t);
             if (!Makeable(t)) return null;
             if (t == typeof(Material)) return new Material { name = name };
-            if (t == typeof(Sprite) || typeof(Texture).IsAssignableFrom(t) || t == typeof(AudioClip)) return Resources.Load(name, t);
+            if (t == typeof(Sprite)) return Asset<Sprite>(name);
+            if (t == typeof(AudioClip)) return Asset<AudioClip>(name);
+            if (typeof(Texture).IsAssignableFrom(t)) return Asset<Texture2D>(name);
             if (!typeof(Object).IsAssignableFrom(t))
             {
                 object part = Activator.CreateInstance(t);

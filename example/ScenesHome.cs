@@ -206,11 +206,7 @@ namespace Example
             Btn("Canvas/ShopWindow/Pages/Offer");
             Btn("Canvas/ShopWindow/Pages/OfferWall", () => Object.FindObjectOfType<MyOfferWallManager>().OnOfferWallButton());
             Add<MyOfferWallManager>("OfferWall", o => { o.placementName = "OfferWall"; o.tapadera = Obj("Canvas/OfferWallCover", false); });
-            Obj("Canvas/Carrusel", false);
-            Add<Carrusel>("Canvas/Carrusel", c => c.precioOferta = Add<Text>("Canvas/Carrusel/Offer/Price", null, false));
-            Obj("Canvas/Carrusel/Video", false);
-            Btn("Canvas/Carrusel/Video/Watch", () => Object.FindObjectOfType<Carrusel>().RewardedVideo());
-            Btn("Canvas/Carrusel/Close", () => Object.FindObjectOfType<Carrusel>().Hide());
+            Carrusel();
             var ads = Add<AdsShower>("Canvas/RewardedVideoButton");
             Btn("Canvas/RewardedVideoButton", () => ads.ShowVideo());
             Add<PlayerPanel>("Canvas/StatisticsWindow", p => { p.topPanelPic = top.PlayerPic; p.topPanelFlag = top.PlayerFlag; });
@@ -228,6 +224,20 @@ namespace Example
             Btn("Canvas/CrossPromo/Popup/Quit", () => promo.OnClickQuit());
             Add<AccountConflictComparer>("AccountConflictComparer");
             Add<PlayfabTestingUIHandler>("Canvas/PlayFabTesting");
+        }
+
+        /// <summary>The offer pop-up shown when lives run out: its first page is the offer, with the rewarded video beside it.</summary>
+        static void Carrusel()
+        {
+            string p = "Canvas/Carrusel";
+            Obj(p, false);
+            var c = Add<Carrusel>(p, x =>
+            {
+                x.precioOferta = Add<Text>(p + "/Offer/Price");
+                x._adFeedback = Obj(p + "/Offer/AdFeedback", false);
+            });
+            Btn(p + "/Offer/Watch", () => c.RewardedVideo());
+            Btn(p + "/Offer/Close", () => c.Hide());
         }
 
         static void LevelButton(string p, int k, GameObject window)

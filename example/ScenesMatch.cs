@@ -42,9 +42,7 @@ namespace Example
             Add<InGameUpgradeManager>("UpgradeManager", u => { u.Reciver = Obj("Ball"); u.Upgrades = new[] { 1f, 1.1f, 1.2f, 1.3f, 1.4f, 1.5f }; });
             Add<LevelLoader>("LoadingScreen", l => l.LoadingScreen = Obj("LoadingScreen/Screen", false));
             var top = Add<TopPannelInfo>("Canvas/TopPannel");
-            Obj("Canvas/Carrusel", false);
-            Add<Carrusel>("Canvas/Carrusel", c => c.precioOferta = Add<Text>("Canvas/Carrusel/Offer/Price", null, false));
-            Obj("Canvas/Carrusel/Video", false);
+            Carrusel();
 
             string end = "Canvas/AfterGame";
             Obj(end, false);
@@ -87,8 +85,6 @@ namespace Example
             Btn("Canvas/PauseButton", () => lm.PauseScreen.SetActive(true));
             Btn("Canvas/PauseScreen/Resume", () => lm.PauseScreen.SetActive(false));
             Btn("Canvas/PauseScreen/Home", () => lm.LoadHome());
-            Btn("Canvas/Carrusel/Video/Watch", () => Object.FindObjectOfType<Carrusel>().RewardedVideo());
-            Btn("Canvas/Carrusel/Close", () => Object.FindObjectOfType<Carrusel>().Hide());
         }
 
         static void BuildMatch()

@@ -123,10 +123,12 @@ public class GameInitializer : MonoBehaviour
         if (_loadingHome)
             yield break;
         _loadingHome = true;
+        if (FacebookManager.Instance.IsUserLogged() && FacebookManager.Instance.GetFBName() != string.Empty)
+            MultiplayerParams.Instance.SetName(FacebookManager.Instance.GetFBName());
         DataSaveManager.SaveData();
         UpdateLogging("Loading...");
         float start = Time.time;
-        while (!PlayFabHandler.Instance.IsUserLogged() && Time.time - start < 5f)
+        while (PlayFabHandler.Instance.IsBusy() && Time.time - start < 5f)
             yield return null;
         if (PlayFabHandler.Instance.IsUserLogged())
             MultiplayerParams.Instance._internetAvailable = true;

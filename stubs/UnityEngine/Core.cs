@@ -73,6 +73,7 @@ namespace UnityEngine
         public static int loadedLevel => SceneManager.GetActiveScene().buildIndex;
         internal static void Raise(string condition, string trace, LogType type)
         {
+            if (Loop.mainThread != 0 && Loop.mainThread != Environment.CurrentManagedThreadId) { StandIn.MainThread.Post(() => Raise(condition, trace, type)); return; }
             if (inLog) return;
             inLog = true;
             try
@@ -211,7 +212,6 @@ namespace UnityEngine
 
     public static class Resources
     {
-        public static Object Load(string path) => Load(path, typeof(GameObject));
         public static T Load<T>(string path) where T : Object => (T)Load(path, typeof(T));
         public static Object Load(string path, Type type) => Blank(type, path.Substring(path.LastIndexOf('/') + 1));
         public static T[] LoadAll<T>(string path) where T : Object => Enumerable.Range(0, 3).Select(i => (T)Blank(typeof(T), path.Trim('/').Replace('/', '_') + "_" + i)).ToArray();

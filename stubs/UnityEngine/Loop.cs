@@ -66,7 +66,7 @@ namespace UnityEngine
         internal static List<(string name, Action build)> scenes = new List<(string, Action)>();
         internal static List<(int index, AsyncOperation op)> pendingLoads = new List<(int, AsyncOperation)>();
         internal static Scene active;
-        internal static int lastHandle, defer;
+        internal static int lastHandle, defer, mainThread;
         internal static bool makingAsset;
         static List<MonoBehaviour> deferred = new List<MonoBehaviour>();
         static Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
@@ -417,6 +417,7 @@ namespace UnityEngine
 
         internal static void Frame(float dt)
         {
+            mainThread = Environment.CurrentManagedThreadId;
             try { StandIn.MainThread.RunPending(); }
             catch (Exception e) { Debug.LogException(e); }
             Time.Advance(dt);
