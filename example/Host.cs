@@ -65,7 +65,16 @@ namespace Example
                         }
                     case "call": return Call(t);
                     case "get": return Get(t);
+                    case "type":
+                        {
+                            var input = Find(Rest(t, 1, t.Length - 1)).GetComponent<InputField>();
+                            if (input == null) return "no InputField on " + Rest(t, 1, t.Length - 1);
+                            input.text = t[t.Length - 1];
+                            input.onEndEdit.Invoke(input.text);
+                            return "ok";
+                        }
                     case "key": StandIn.Engine.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), t[1], true)); return "ok";
+                    case "pause": case "resume": StandIn.Engine.Pause(t[0] == "pause"); return "ok";
                     case "shoot":
                         StandIn.Engine.Swipe(Vector2.zero, new Vector2(float.Parse(t[1], CultureInfo.InvariantCulture), float.Parse(t[2], CultureInfo.InvariantCulture)));
                         return "ok";
@@ -74,7 +83,7 @@ namespace Example
                         return File.Exists(file) ? File.ReadAllText(file) : "{}";
                     case "wait": wait = float.Parse(t[1], CultureInfo.InvariantCulture); return "";
                     case "quit": Stopped = true; return "bye";
-                    default: return "unknown command " + t[0] + " (scene, tree, click, call, get, key, shoot, prefs, wait, quit)";
+                    default: return "unknown command " + t[0] + " (scene, tree, click, call, get, type, key, pause, resume, shoot, prefs, wait, quit)";
                 }
             }
             catch (Exception e)
@@ -108,7 +117,7 @@ namespace Example
         static int MemberToken(string[] t)
         {
             for (int i = 2; i < t.Length; i++)
-                if (System.Text.RegularExpressions.Regex.IsMatch(t[i], @"^[A-Za-z_]\w*\.[A-Za-z_]\w*$")) return i;
+                if (System.Text.RegularExpressions.Regex.IsMatch(t[i], @"^[A-Za-z_]\w*(\.[A-Za-z_]\w*)+$")) return i;
             throw new ArgumentException("expected <path> <Component>.<member>");
         }
 
@@ -127,10 +136,12 @@ namespace Example
             string[] cm = t[i].Split('.');
             var c = ComponentOf(Find(Rest(t, 1, i)), cm[0]);
             string[] args = t.Skip(i + 1).ToArray();
-            var m = c.GetType().GetMethods(All).FirstOrDefault(x => x.Name == cm[1] && x.GetParameters().Length == args.Length);
+            // a pointer event handler gets the event from the host, as the event system hands it on
+            var m = c.GetType().GetMethods(All).FirstOrDefault(x => x.Name == cm[1] && x.GetParameters().Count(q => q.ParameterType != typeof(UnityEngine.EventSystems.PointerEventData)) == args.Length);
             if (m == null) throw new ArgumentException("no method " + cm[1] + " with " + args.Length + " arguments on " + cm[0]);
-            var p = m.GetParameters();
-            object r = m.Invoke(c, args.Select((a, k) => Convert.ChangeType(a, p[k].ParameterType, CultureInfo.InvariantCulture)).ToArray());
+            var given = args.AsEnumerable().GetEnumerator();
+            object r = m.Invoke(c, m.GetParameters().Select(q => q.ParameterType == typeof(UnityEngine.EventSystems.PointerEventData)
+                ? new UnityEngine.EventSystems.PointerEventData(null) : given.MoveNext() ? Convert.ChangeType(given.Current, q.ParameterType, CultureInfo.InvariantCulture) : null).ToArray());
             if (r is IEnumerator) ((MonoBehaviour)c).StartCoroutine((IEnumerator)r);
             return r == null || r is IEnumerator ? "ok" : Show(r);
         }
@@ -139,12 +150,16 @@ namespace Example
         {
             int i = MemberToken(t);
             string[] cm = t[i].Split('.');
-            var c = ComponentOf(Find(Rest(t, 1, i)), cm[0]);
-            var f = c.GetType().GetField(cm[1], All);
-            if (f != null) return Show(f.GetValue(c));
-            var p = c.GetType().GetProperty(cm[1], All);
-            if (p != null) return Show(p.GetValue(c));
-            throw new ArgumentException("no member " + cm[1] + " on " + cm[0]);
+            object c = ComponentOf(Find(Rest(t, 1, i)), cm[0]);
+            // a dotted path reads on through the members' members
+            foreach (string name in cm.Skip(1))
+            {
+                var f = c.GetType().GetField(name, All);
+                var p = f == null ? c.GetType().GetProperty(name, All) : null;
+                if (f == null && p == null) throw new ArgumentException("no member " + name + " on " + c.GetType().Name);
+                c = f != null ? f.GetValue(c) : p.GetValue(c);
+            }
+            return Show(c);
         }
 
         static string Show(object v)

@@ -7,7 +7,9 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
 using UnityEngine;
+using ExitGames.UtilityScripts;
 using UnityEngine.Events;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
 using UnityEngine.UI;
 using Object = UnityEngine.Object;
@@ -63,14 +65,69 @@ namespace Example
 
         static void BuildMainMenu()
         {
+            string mp = "MultiplayerPanel";
+            Add<EventSystem>("EventSystem");
             Add<Canvas>("Canvas");
-            Add<FriendUI>("UIScripts");
-            Add<PhotonView>("MultiplayerPanel", v => v.viewID = 3);
-            var mm = Add<MultiplayerManager>("MultiplayerPanel");
-            Add<ProfilePicMatchAnimator>("MultiplayerPanel/matchingPanel", p => p.oppPic = mm.oppPic);
-            Add<PlayerPanel>("MultiplayerPanel/profilePanel");
+            Add<TopPannelInfo>("Canvas/TopPannel");
             Add<SFX>("SFX");
-            Add<Notification>("Notification");
+            Add<Notification>("Notification", n => { n.notification = Obj("Notification/Popup", false); n.notificationText = Add<Text>("Notification/Popup/Message"); });
+            Add<PhotonView>(mp, v => v.viewID = 3);
+            foreach (var n in new[] { "loginScreen", "modesScreen", "playerPanel", "matchingPanel", "profilePanel", "friendListPanel", "errorPanel" }) Obj(mp + "/" + n, false);
+            var fr = Friends(mp + "/friendListPanel");
+            MultiplayerManager m = null;
+            m = Add<MultiplayerManager>(mp, x =>
+            {
+                Btn(mp + "/mainScreen/Online", () => m.MultiplayerButton());
+                Btn(mp + "/loginScreen/Guest", () => m.GuestButton());
+                Btn(mp + "/loginScreen/Facebook", () => m.FacebookButton());
+                for (int i = 0; i < 3; i++)
+                {
+                    int mode = i;
+                    Btn(mp + "/modesScreen/Mode (" + i + ")", () => m.ModeSelected(mode));
+                }
+                x.backButton = Btn(mp + "/Back", () => m.BackButton(), false).gameObject;
+                x.logOutButton = Btn(mp + "/LogOut", () => m.LogOutButton(), false).gameObject;
+                x.cancelMatchingButton = Btn(mp + "/matchingPanel/Cancel", () => m.CancelButton()).gameObject;
+                Btn(mp + "/errorPanel/Ok", () => m.OkButton());
+                x.friendViewButton = Btn(mp + "/playerPanel/Friends", () => m.ShowFriends()).gameObject;
+                Btn(mp + "/playerPanel/Profile", () => m.ProfileViewButton());
+                Btn(mp + "/playerPanel/Store", () => m.StoreViewButton());
+                x.appInvite = Btn(mp + "/friendListPanel/Invite", () => m.AppInvite()).gameObject;
+                x.nameInput = Add<InputField>(mp + "/profilePanel/NameInput");
+                x.nameInput.onEndEdit.AddListener(_ => m.CheckInputText());
+                Btn(mp + "/profilePanel/EditName", () => m.EditNameButton());
+                x.frUI = fr;
+            });
+            Add<ProfilePicMatchAnimator>(mp + "/matchingPanel", p => p.oppPic = m.oppPic);
+            Add<PlayerPanel>(mp + "/profilePanel");
+        }
+
+        /// <summary>FriendUI on "UIScripts" with the friend list in the given window, its panel prefabs and the challenge notification.</summary>
+        static FriendUI Friends(string list, Action<FriendUI> set = null)
+        {
+            Obj("Prefabs", false);
+            var panel = Add<FriendPanel>("Prefabs/FriendPanel", p => p.buttonImage = Add<Image>("Prefabs/FriendPanel/Button"));
+            Add<Button>("Prefabs/FriendPanel/Button");
+            Add<ButtonInsideScrollList>("Prefabs/FriendPanel/Button");
+            Add<Button>("Prefabs/FriendPanel").onClick.AddListener(panel.ShowFriend);
+            Btn("Prefabs/ViewMore");
+            Add<ScrollRect>(list + "/Scroll");
+            Add<Reordenator>(list + "/Scroll/Content");
+            Obj(list + "/Loading", false);
+            Add<Image>(list + "/Loading/Spinner");
+            Obj("Canvas/FriendNotification", false);
+            Add<Text>("Canvas/FriendNotification/Message");
+            Btn("Canvas/FriendNotification/Open");
+            return Add<FriendUI>("UIScripts", f =>
+            {
+                f.scrollParent = Add<RectTransform>(list + "/Scroll/Content");
+                f.friendPanelPrefab = Obj("Prefabs/FriendPanel");
+                f.viewMorePrefab = Obj("Prefabs/ViewMore");
+                f.loading = Obj(list + "/Loading");
+                f.friendNotif = Obj("Canvas/FriendNotification");
+                f.friendListWindow = Obj(list);
+                set?.Invoke(f);
+            });
         }
 
         // ---- helpers ----
@@ -195,6 +252,9 @@ namespace Example
                 Wire(part, owner);
                 return part;
             }
+            var old = owner.transform.Find(name);
+            if (t.IsAbstract) t = typeof(Image);
+            if (old != null) return t == typeof(GameObject) ? old.gameObject : t == typeof(Transform) ? old : old.gameObject.GetComponent(t) ?? old.gameObject.AddComponent(t);
             var g = new GameObject(name);
             g.transform.SetParent(owner.transform, false);
             if (t == typeof(GameObject))
@@ -203,7 +263,6 @@ namespace Example
                 return g;
             }
             if (t == typeof(Transform)) return g.transform;
-            if (t.IsAbstract) t = typeof(Image);
             if (typeof(Selectable).IsAssignableFrom(t)) g.AddComponent<Image>();
             if (t == typeof(Button))
             {

@@ -19,13 +19,14 @@ namespace Example
             var music = Add<AudioSource>("Music");
             Add<SFX>("SFX");
             Add<ShopScript>("Store");
-            Add<DebugConsole>("DebugConsole");
+            Add<DebugConsole>("DebugConsole", d => { d.Show = true; d.ButtonRect = new Rect(10, 10, 120, 40); d.PosRect = new Rect(10, 60, 1060, 900); d.ViewRect = new Rect(0, 0, 1040, 4000); });
             Add<LevelLoader>("SceneLoader", l => l.LoadingScreen = Obj("SceneLoader/LoadingScreen", false));
             Add<Image>("SceneLoader/LoadingScreen/Spinner");
-            Add<ImageAnimator>("SceneLoader/LoadingScreen/Spinner");
+            Add<ImageAnimator>("SceneLoader/LoadingScreen/Spinner", a => a.AnimSpeed = 0.1f);
             Add<Canvas>("Canvas");
+            Add<RectTransform>("Canvas").sizeDelta = new Vector2(Screen.width, Screen.height);
             Add<Animator>("Canvas");
-            Add<ButtonScaler>("Canvas");
+            Add<ButtonScaler>("Canvas", b => b.DesiredScale = new Vector3(1.2f, 1.2f, 1));
 
             var windows = windowNames.Select((n, i) =>
             {
@@ -37,7 +38,7 @@ namespace Example
             }).ToArray();
 
             var top = Add<TopPannelInfo>("Canvas/TopPannel");
-            Add<AudioSource>("Canvas/TopPannel/CoinsText");
+            Add<AudioSource>("Canvas/TopPannel/CoinsText").clip = Asset<AudioClip>("GainCoin");
             Add<GainCoinSound>("Canvas/TopPannel/CoinsText");
             var settings = Obj("Canvas/SettingsWindow", false);
 
@@ -45,6 +46,7 @@ namespace Example
             string bar = "Canvas/BottomBar";
             var icons = new[] { "ShopButton", "RouletteButton", "GameModeButton", "HomeButton" }.Select(n =>
             {
+                Obj(bar + "/" + n).tag = "UIZoomable";
                 Add<Image>(bar + "/" + n + "/Highlight").enabled = false;
                 return Add<Image>(bar + "/" + n + "/Icon").rectTransform;
             }).ToArray();
@@ -76,11 +78,16 @@ namespace Example
             Btn("Canvas/RateWindow/Rate", () => ac.RateWindow());
             Btn("Canvas/NoAdsWindow/Buy", () => Object.FindObjectOfType<ShopScript>().BuyNoAds());
             var sound = Add<Toggle>("Canvas/SettingsWindow/Sound", t => t.isOn = true);
-            Add<TextToggleIsOnTransition>("Canvas/SettingsWindow/Sound/Label", t => t.toggle = sound);
+            Add<TextToggleIsOnTransition>("Canvas/SettingsWindow/Sound/Label", t =>
+            {
+                t.toggle = sound;
+                t.NormalOnColor = Color.white; t.NormalOffColor = Color.gray; t.HoverOnColor = Color.yellow; t.HoverOffColor = Color.red;
+            });
             Add<Text>("Canvas/SettingsWindow/Sound/Label").text = "Sound";
-            Add<MainButtonScript>("Canvas/SettingsWindow/More", m => m.Items = new[] { Obj("Canvas/SettingsWindow/More/Credits", false), Obj("Canvas/SettingsWindow/More/Privacy", false) });
+            var more = Add<MainButtonScript>("Canvas/SettingsWindow/More", m => m.Items = new[] { Obj("Canvas/SettingsWindow/More/Credits", false), Obj("Canvas/SettingsWindow/More/Privacy", false) });
+            Btn("Canvas/SettingsWindow/More", () => more.Click());
             Btn("Canvas/SettingsWindow/Close", () => settings.SetActive(false));
-            Add<TextButtonTransition>("Canvas/SettingsWindow/Close/Text");
+            Add<TextButtonTransition>("Canvas/SettingsWindow/Close/Text", t => { t.NormalColor = Color.white; t.HoverColor = Color.yellow; });
 
             // the level map
             var details = Add<LevelDetails>("Canvas/DetailsWindow", d =>
@@ -97,7 +104,7 @@ namespace Example
                 Add<Image>(p + "/UpPart");
                 Add<FlagAnim>(p + "/UpPart", f => f.speed = 0.2f).enabled = false;
                 int number = c + 1;
-                Add<CheckPointScript>(p, s =>
+                var cp = Add<CheckPointScript>(p, s =>
                 {
                     s.FollowingLevels = LevelsPerCheckPoint;
                     s.LevelsParent = unlocker.transform;
@@ -105,9 +112,11 @@ namespace Example
                     s.UpPart = Obj(p + "/UpPart");
                     s.DownPart = Add<Image>(p + "/DownPart");
                 });
+                Btn(p + "/Reset", () => { windows[7].SetActive(true); ac.OpenCheckPoint(); cp.SendReseetData(); });
             }
             var reset = Add<LivesReset>("Canvas/CheckpointWindow");
             Btn("Canvas/CheckpointWindow/Confirm", () => reset.Confirmed());
+            Btn("Canvas/CheckpointWindow/Close", () => ac.CloseWindow(windows[7]));
 
             // online: modes, the VS window, friends
             var mp = Add<MultiplayerManagerV2>("Canvas");
@@ -131,37 +140,27 @@ namespace Example
             mp.oppPic = Add<Image>(vs + "/P2Picture");
             Add<ProfilePicMatchAnimator>(vs + "/P2Picture", p => p.oppPic = mp.oppPic);
 
-            Obj("Prefabs", false);
-            Add<FriendPanel>("Prefabs/FriendPanel", p => p.buttonImage = Add<Image>("Prefabs/FriendPanel/Button"));
-            Add<Button>("Prefabs/FriendPanel/Button");
-            Add<ButtonInsideScrollList>("Prefabs/FriendPanel/Button");
-            Add<Button>("Prefabs/FriendPanel").onClick.AddListener(() => { });
-            Btn("Prefabs/ViewMore");
-            Add<ScrollRect>("Canvas/FriendsWindow/Scroll");
-            Add<Reordenator>("Canvas/FriendsWindow/Scroll/Content");
-            var loading = Obj("Canvas/FriendsWindow/Loading", false);
-            Add<Image>("Canvas/FriendsWindow/Loading/Spinner");
-            var notif = Obj("Canvas/FriendNotification", false);
-            Add<Text>("Canvas/FriendNotification/Message");
-            Btn("Canvas/FriendNotification/Open");
-            Obj("Custom3DObjects", false);
-            var customBack = Btn("Canvas/CustomizationWindow/Back", () => ac.ChangeState("Campaign"));
-            Add<FriendUI>("UIScripts", f =>
+            var custom3D = Obj("Custom3DObjects", false);
+            // the Canvas animator's window states raise ChangeStateEvent; the back button also hides the 3D preview
+            Btn("Canvas/MainWindow/Customize", () => { ac.ChangeState("Customization"); ac.ChangeStateEvent(2); });
+            var customBack = Btn("Canvas/CustomizationWindow/Back", () => { ac.ChangeState("Campaign"); ac.ChangeStateEvent(0); custom3D.SetActive(false); });
+            Friends("Canvas/FriendsWindow", f =>
             {
-                f.scrollParent = Add<RectTransform>("Canvas/FriendsWindow/Scroll/Content");
-                f.friendPanelPrefab = Obj("Prefabs/FriendPanel");
-                f.viewMorePrefab = Obj("Prefabs/ViewMore");
-                f.loading = loading;
-                f.friendNotif = notif;
-                f.friendListWindow = windows[8];
                 f.friendProfile = windows[9];
                 f.statsObject = Obj("Canvas/FriendProfileWindow/Stats", false);
                 f.botBar = Obj(bar);
                 f.rewardAdd = Obj("Canvas/RewardedVideoButton");
                 f.settingsButton = Obj("Canvas/TopPannel/SettingsButton");
-                f.backButton = Btn("Canvas/BackButton", () => f.ReturnFromOnline(), false).gameObject;
+                f.backButton = Btn("Canvas/BackButton", () => mp.CancelChallenge(), false).gameObject;
                 f._3DCamera = Obj("Custom3DObjects");
-                f.friendsButton = Btn("Canvas/TopPannel/FriendsButton", () => f.ShowFriendList());
+                f.friendsButton = Btn("Canvas/TopPannel/FriendsButton", () => { windows[8].SetActive(true); f.ShowFriendList(); });
+                f.challengePanel = Obj("Canvas/ChallengePanel", false);
+                f.friendNameText = Add<Text>("Canvas/ChallengePanel/FriendName");
+                f.mode1 = Obj("Canvas/ChallengePanel/Mode1", false);
+                f.mode2 = Obj("Canvas/ChallengePanel/Mode2", false);
+                f.mode3 = Obj("Canvas/ChallengePanel/Mode3", false);
+                Btn("Canvas/ChallengePanel/Accept", f.AcceptFriendGame);
+                Btn("Canvas/ChallengePanel/Decline", f.CancelFriendChallenge);
                 f.backCustomButton = customBack;
             });
 
@@ -181,11 +180,12 @@ namespace Example
                 c.ballViewPosition = new Vector3(0.5f, 0.3f, -1); c.bootViewPosition = new Vector3(0, 0.3f, -1.2f);
                 c.backViewPosition = new Vector3(0, 1.2f, 3); c.backViewRotation = new Vector3(0, 180, 0);
             });
-            PlayerModel("Custom3DObjects/Player");
+            var model = PlayerModel("Custom3DObjects/Player").materials;
             PlayerCustomization pc = null;
+            string[] tabNames = { "Skin", "Uniform", "Boots", "Ball", "Name" };
             var tabs = Enumerable.Range(0, 5).Select(i =>
             {
-                string p = "Canvas/CustomizationWindow/Tabs/Tab (" + i + ")";
+                string p = "Canvas/CustomizationWindow/Tabs/" + tabNames[i];
                 Add<Image>(p + "/Icon");
                 return Btn(p, () => pc.ClickedButton(i));
             }).ToArray();
@@ -194,12 +194,22 @@ namespace Example
                 p.Buttonez = tabs;
                 p.Custom3DObjects = Obj("Custom3DObjects");
                 p.customAnimator = Obj("Custom3DObjects/Player").GetComponent<Animator>();
+                p.piel = model[0];
+                p.camiseta = model[1];
             });
             Btn("Canvas/CustomizationWindow/Buy", () => pc.BuySelected());
+            Btn("Canvas/CustomizationWindow/Previous", () => pc.ChangeElementTexture(false));
+            Btn("Canvas/CustomizationWindow/Next", () => pc.ChangeElementTexture(true));
+            Btn("Canvas/CustomizationWindow/ClearUniform", () => pc.ClearEquip());
+            Btn("Canvas/CustomizationWindow/ClearBoots", () => pc.ClearBoots());
+            Btn("Canvas/CustomizationWindow/ClearBall", () => pc.ClearBall());
+            Btn("Canvas/CustomizationWindow/NoCoinsPopUp/Close", () => pc.NoCoinsPopUp.SetActive(false));
 
             // roulette, shop, offers, ads, statistics, promo
+            windows[3].GetComponent<Animation>().clip = windows[3].GetComponent<Animation>().GetClip("RuletaSwitch");
             RouletteWheel("Canvas/RouletteWindow/Roulette", false, top);
             RouletteWheel("Canvas/RouletteWindow/PremiumRoulette", true, top);
+            Add<RectTransform>("Canvas/ShopWindow", r => { r.anchorMin = Vector2.zero; r.anchorMax = Vector2.one; r.sizeDelta = Vector2.zero; });
             Add<AutoScaler>("Canvas/ShopWindow/Pages", a => a.ParentCanvas = Obj("Canvas"));
             Add<HorizontalLayoutGroup>("Canvas/ShopWindow/Pages");
             Btn("Canvas/ShopWindow/Pages/NoAds", () => Object.FindObjectOfType<ShopScript>().BuyNoAds());
@@ -210,7 +220,7 @@ namespace Example
             var ads = Add<AdsShower>("Canvas/RewardedVideoButton");
             Btn("Canvas/RewardedVideoButton", () => ads.ShowVideo());
             Add<PlayerPanel>("Canvas/StatisticsWindow", p => { p.topPanelPic = top.PlayerPic; p.topPanelFlag = top.PlayerFlag; });
-            Add<Notification>("Canvas/Notification");
+            Add<Notification>("Canvas/Notification", n => { n.notification = Obj("Canvas/Notification/Popup", false); n.notificationText = Add<Text>("Canvas/Notification/Popup/Message"); });
             Obj("Canvas/CrossPromo/Popup", false);
             Add<CrossPromoScript>("Canvas/CrossPromo", c =>
             {
@@ -222,8 +232,25 @@ namespace Example
             var promo = Obj("Canvas/CrossPromo").GetComponent<CrossPromoScript>();
             Btn("Canvas/CrossPromo/Popup/Play", () => promo.OnClickPlay());
             Btn("Canvas/CrossPromo/Popup/Quit", () => promo.OnClickQuit());
-            Add<AccountConflictComparer>("AccountConflictComparer");
-            Add<PlayfabTestingUIHandler>("Canvas/PlayFabTesting");
+            // the account conflict popups (the loading text inside its loading panel) and the PlayFab test panel
+            string acc = "AccountConflictComparer";
+            var conflict = Add<AccountConflictComparer>(acc, a =>
+            {
+                a.loadingCompareAccounts = Obj(acc + "/loadingCompareAccounts", false);
+                a.loadingCompareText = Add<TMPro.TextMeshProUGUI>(acc + "/loadingCompareAccounts/Text");
+            });
+            Btn(acc + "/warningPopUp/Continue", conflict.ContinueCompare);
+            Btn(acc + "/comparePopUp/Local", conflict.SelectLocal);
+            Btn(acc + "/comparePopUp/Cloud", conflict.SelectCloud);
+            Btn(acc + "/warningErasePopUp/Yes", () => conflict.ApplyChanges());
+            Btn(acc + "/warningErasePopUp/No", conflict.CancelSelection);
+            var pf = Add<PlayfabTestingUIHandler>("Canvas/PlayFabTesting");
+            Btn("Canvas/PlayFabTesting/Login", pf.ButtonLogin);
+            Btn("Canvas/PlayFabTesting/GetVersion", pf.GetVersionButton);
+            Btn("Canvas/PlayFabTesting/GetValue", pf.GetValueButton);
+            Btn("Canvas/PlayFabTesting/UpdateStatistic", pf.UpdatePlayerStatistic);
+            Btn("Canvas/PlayFabTesting/Leaderboard", pf.GetLeaderboardButton);
+            Btn("Canvas/PlayFabTesting/UpdateName", pf.UpdateName);
         }
 
         /// <summary>The offer pop-up shown when lives run out: its first page is the offer, with the rewarded video beside it.</summary>
@@ -251,10 +278,10 @@ namespace Example
                 Stars = Many<Image>(p + "/StarsParent/Star", 3),
                 CurrentLevel = Obj(p + "/CurrentLevel", false),
             };
-            items.Lock.AddComponent<Animation>();
-            items.CurrentLevel.AddComponent<Animation>();
-            Add<Animation>(p + "/CurrentLevel/Marker");
-            Obj(p).AddComponent<Animation>();
+            items.Lock.AddComponent<Animation>().clip = new AnimationClip { name = "Unlock" };
+            items.CurrentLevel.AddComponent<Animation>().clip = new AnimationClip { name = "CurrentLevel" };
+            Add<Animation>(p + "/CurrentLevel/Marker").clip = new AnimationClip { name = "Marker" };
+            Obj(p).AddComponent<Animation>().clip = new AnimationClip { name = "LevelStars" };
             Obj(p).transform.localPosition = new Vector3(0, 200 * k, 0);
             var s = Add<LevelScriptMenu>(p, l =>
             {
@@ -281,7 +308,7 @@ namespace Example
         {
             return Enumerable.Range(0, 6).Select(i =>
             {
-                var g = new Gear(40 + 10 * i, 30 + 12 * i - (int)type * 3, 35 + 11 * i);
+                var g = new Gear(10 + 4 * i, 8 + 4 * i + (int)type, 12 + 3 * i);
                 typeof(Gear).GetField("price", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(g, i == 0 ? 0 : 250 * i * i);
                 typeof(Gear).GetField("gearType", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).SetValue(g, type);
                 return g;
@@ -289,11 +316,13 @@ namespace Example
         }
 
         /// <summary>A player model: the body whose "futbolista" renderer carries the skin and the shirt (with its number) materials.</summary>
-        static void PlayerModel(string p)
+        static Renderer PlayerModel(string p)
         {
             Add<Animator>(p);
-            Add<Renderer>(p + "/Body/futbolista").materials = new[] { new Material { name = "Skin" }, new Material { name = "Shirt" } };
+            var r = Add<Renderer>(p + "/Body/futbolista");
+            r.materials = new[] { new Material { name = "Skin" }, new Material { name = "Shirt" } };
             Add<ScriptDorsalElmero>(p, s => s.cuerpo = Obj(p + "/Body"));
+            return r;
         }
 
         static CoinMovingScript[] CoinPool(string p, int n, Transform target)
@@ -316,7 +345,7 @@ namespace Example
             for (int i = 0; i < 10; i++)
             {
                 Add<Image>(w + "/SmallDiamond/Coin (" + i + ")", null, false);
-                Add<CoinRewIngame>(w + "/SmallDiamond/Coin (" + i + ")", c => { c.ExplosionDistance = 80; c.TimeAfterExplosion = 0.5f; c.ExplosionSpeed = 6; c.FinalPosSpeed = 10; });
+                Add<CoinRewIngame>(w + "/SmallDiamond/Coin (" + i + ")", c => { c.FinalPos = top.CoinsText.transform; c.ExplosionDistance = 80; c.TimeAfterExplosion = 0.5f; c.ExplosionSpeed = 6; c.FinalPosSpeed = 10; });
             }
             Obj(w + "/RewardPanel").AddComponent<Animation>();
             Add<RectTransform>(w + "/RewardPanel/Box");

@@ -72,6 +72,7 @@ namespace Example
                 m.AfterUI = Many<Text>(end + "/Text", 12);
                 m.Stars = stars;
                 m.StarsAnim = Obj(end + "/Stars").AddComponent<Animation>();
+                m.StarsAnim.clip = new AnimationClip { name = "StarsAppear" };
                 m.Rewards = rewards;
                 m.AnalyticsObj = top;
                 m.PauseScreen = Obj("Canvas/PauseScreen", false);
@@ -81,6 +82,7 @@ namespace Example
                 Btn("Canvas/TutorialMessage/Close", () => { m.TutorialMessage.SetActive(false); lm.EnableTouch(); });
             });
             Btn(end + "/Retry", () => lm.ReloadLevel(true));
+            Btn(end + "/RetryVideo", () => lm.ReloadLevel(false));
             Btn(end + "/Home", () => lm.LoadHome());
             Btn("Canvas/PauseButton", () => lm.PauseScreen.SetActive(true));
             Btn("Canvas/PauseScreen/Resume", () => lm.PauseScreen.SetActive(false));
@@ -121,9 +123,9 @@ namespace Example
                 s.maxDepth = 4;
             });
             Add<TextureHolder>("TextureHolder", t => t.maxSize = 6);
-            PlayerModel("LocalPlayer");
-            PlayerModel("Opponent/Body");
-            Add<CharactersLoader>("Characters");
+            var local = PlayerModel("LocalPlayer").materials;
+            var opp = PlayerModel("Opponent/Body").materials;
+            Add<CharactersLoader>("Characters", c => { c.localSkinMat = local[0]; c.localUniformMat = local[1]; c.oppSkinMat = opp[0]; c.oppUniformMat = opp[1]; });
 
             string gm = "GameManagerCanvas";
             Add<Image>(gm + "/Notifications/OutOfTime");
@@ -140,11 +142,12 @@ namespace Example
                 g.waitPlayerPanel.AddComponent<Animation>();
                 g.waitPlayerPanel.AddComponent<CanvasGroup>();
                 g.status = Add<Text>(gm + "/WaitPlayerPanel/Status");
+                g.notificationText = Add<Text>(gm + "/NotificationPanel/Text");
                 g.yourTurn = Obj(gm + "/YourTurn", false);
                 g.yourTurn.AddComponent<Animation>();
                 g.oppTurn = Obj(gm + "/OppTurn", false);
-                g.retryButton = Btn(gm + "/AfterGame/Retry", () => mlm.RetryButtonClick());
                 g.afterGamePanel = Obj(gm + "/AfterGame", false);
+                g.retryButton = Btn(gm + "/AfterGame/Retry", () => mlm.RetryButtonClick());
                 g.leavePanel = Obj(gm + "/LeavePanel", false);
                 g.chatP1Animator = Add<Animator>(tr + "/P1");
                 g.chatP2Animator = Add<Animator>(tr + "/P2");
@@ -157,7 +160,9 @@ namespace Example
                 c.P2Pool = CoinPool(gm + "/Coins/P2Pool", 3, Obj(gm + "/Coins/Pot").transform);
             });
             Add<RetryPanel>(gm + "/AfterGame/RetryPanel");
-            Add<OpponentProfileManager>(gm + "/OpponentProfile");
+            var profile = Add<OpponentProfileManager>(gm + "/OpponentProfile", o => o.opponentProfile = Obj(gm + "/OpponentProfile/Panel"));
+            Btn(gm + "/OpponentProfile/Open", () => { profile.LoadProfile(); profile.ShowPanel(); });
+            Btn(gm + "/OpponentProfile/Panel/Close", () => profile.HidePanel());
             mlm = Add<MultiplayerLevelManager>(gm, m => m.PauseScreen = Obj(gm + "/PauseScreen", false));
             Btn(gm + "/AfterGame/Home", () => mlm.LoadHome());
             Btn(gm + "/LeaveButton", () => mlm.LeaveByButton());

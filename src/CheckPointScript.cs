@@ -72,6 +72,7 @@ public partial class CheckPointScript : MonoBehaviour
 	
 	public void SendReseetData()
 	{
+		FindObjectOfType<LivesReset> ().ResetLives (new System.Collections.Generic.List<LevelScriptMenu> (NextObjects), CheckPointInt);
 	}
 
 }

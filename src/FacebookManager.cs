@@ -347,6 +347,7 @@ public partial class FacebookManager : MonoBehaviour
     }
     _hasUserLogged = false;
     DataSaveManager.LoggedType = 1;
+    DataSaveManager.SaveData();
     if (onFacebookLogin != null)
       onFacebookLogin(false);
   }

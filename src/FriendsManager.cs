@@ -185,7 +185,7 @@ public class FriendsManager
 	}
 
 	/// <summary>
-	/// Looks up the entry's playfab_id among Photon's UserIds; returns false when Photon has no
+	/// Looks up the entry's facebook_id among Photon's UserIds; returns false when Photon has no
 	/// list or no id matches.
 	/// </summary>
 	internal bool IsFriendOnline (int friendIndex)
@@ -197,7 +197,7 @@ public class FriendsManager
 
 		List<FriendInfo> onlineFriends = PhotonNetwork.Friends;
 		for(int i = 0; i < onlineFriends.Count; i++){
-			if(fbFriends[friendIndex].playfab_id == onlineFriends[i].UserId)
+			if(fbFriends[friendIndex].facebook_id == onlineFriends[i].UserId)
 			{
 				return onlineFriends[i].IsOnline;
 			}
@@ -305,7 +305,7 @@ public class FriendsManager
 
 	/// <summary>
 	/// Walks the PlayFab list until the first friend without a picture, leaving totalFriendsLoaded
-	/// at the last index that has one. For example, pictures for 0 and 1 but not 2 leave it at 1,
+	/// at the count of those before it. For example, pictures for 0 and 1 but not 2 leave it at 2,
 	/// and an empty list returns true.
 	/// </summary>
 	internal bool AreFriendsLoaded ()
@@ -322,7 +322,7 @@ public class FriendsManager
 			}
 			else
 			{
-				totalFriendsLoaded = i;
+				totalFriendsLoaded = i + 1;
 			}
 		}
 		return loaded;

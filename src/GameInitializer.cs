@@ -132,6 +132,7 @@ public class GameInitializer : MonoBehaviour
             yield return null;
         if (PlayFabHandler.Instance.IsUserLogged())
             MultiplayerParams.Instance._internetAvailable = true;
+        MacroAdsManager.Instance.ShowInterstitialOnStart();
         SceneManager.LoadScene("Home");
     }
 }

@@ -28,6 +28,8 @@ public partial class LevelsUnlocker : MonoBehaviour
 	{
 		bool justGot3Stars = false;
 		DataSaveManager.totalStars = 0;
+		DataSaveManager.completedlevels = 0;
+		DataSaveManager.activecheckpoints = 0;
 		for (int i = 0; i < base.transform.childCount; i++)
 		{
 			LevelScriptMenu component = base.transform.GetChild(base.transform.childCount - 1 - i).GetComponent<LevelScriptMenu>();

@@ -33,6 +33,7 @@ public partial class LivesReset : MonoBehaviour
         for (int i = 0; i < LevelsToReset.Count; i++)
 		{
             DataSaveManager.completedlevels = checkPointint-1;
+            if (LevelsToReset[i].LevelInt < DataSaveManager.BestPerLevel.Count)
             DataSaveManager.BestPerLevel[LevelsToReset[i].LevelInt] = 0;
             if (DataSaveManager.lives < DataSaveManager.maxLives)
             {

@@ -137,7 +137,7 @@ public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 
 
 	Vector3[] shootPositions;
-	ShootPositionGenerator _spg;
+	[SerializeField] ShootPositionGenerator _spg;
 	void GenerateShootPositions()
 	{
 		_spg.GenerateRandomPositions (out shootPositions);

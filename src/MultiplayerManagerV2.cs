@@ -21,6 +21,11 @@ public class MultiplayerManagerV2 : MonoBehaviour
     {
         animCon = GetComponent<AnimatorControler>();
         PhotonConnection.Instance.SetOnConnectAction((int)PhotonConnection.ON_CONNECT_ACTION.FIND_FRIENDS);
+        if (FacebookManager.Instance.IsUserLogged())
+        {
+            PhotonConnection.Instance.SetAuthId(FacebookManager.Instance.GetFBId());
+            PhotonConnection.Instance.Connect();
+        }
     }
 
     void Update()
@@ -181,6 +186,7 @@ public class MultiplayerManagerV2 : MonoBehaviour
     {
         _lastFriendUpdateTime = Time.time;
         frUI.RefreshFriendStatus();
+        PlayFabHandler.Instance.PhotonFriendsUpdated();
     }
 
     internal void ShowFullFriendProfile(int index)
@@ -216,6 +222,7 @@ public class MultiplayerManagerV2 : MonoBehaviour
     internal void FacebokNameLoaded(string name)
     {
         MultiplayerParams.Instance.SetName(name);
+        PlayFabHandler.Instance.UpdatePlayerName(name);
         TopPannelInfo.UpdateBar();
     }
 

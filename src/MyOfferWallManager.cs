@@ -72,6 +72,7 @@ public partial class MyOfferWallManager : MonoBehaviour {
     }
 
     public void OnOfferWallButton() {
+        StartCoroutine(ShowOfferWall());
     }
 
     bool loadingOfferWall;

@@ -1193,8 +1193,6 @@ public partial class PlayFabHandler : MonoBehaviour
                 friends.ClearFriends();
             }
         }
-
-        CurrentRequest = PLAYFABREQUEST.NONE;
     }
 
     IEnumerator LinkDeviceUnlinkFacebookProcess()

@@ -53,7 +53,15 @@ public partial class PlayfabTestingUIHandler : MonoBehaviour
 
     public void UpdatePlayerStatistic()
     {
-        PlayFabHandler.Instance.UpdatePlayerStatistic("Ganancias semanales", int.Parse(valueInput.text));
+        int value;
+        if (int.TryParse(valueInput.text, out value))
+        {
+            PlayFabHandler.Instance.UpdatePlayerStatistic("Ganancias semanales", value);
+        }
+        else
+        {
+            OnUpdatedStatistic(false);
+        }
     }
 
     public void GetLeaderboardButton()

@@ -57,7 +57,13 @@ public class ShopScript : MonoBehaviour, IStoreListener
 
     public PurchaseProcessingResult ProcessPurchase(PurchaseEventArgs e)
     {
-        string id = e.purchasedProduct.definition.id;
+        Deliver(e.purchasedProduct.definition.id);
+        return PurchaseProcessingResult.Complete;
+    }
+
+    // What a paid purchase of the product gives.
+    public void Deliver(string id)
+    {
         if (id == NoAds)
         {
             DataSaveManager.AdsOff = true;
@@ -67,7 +73,6 @@ public class ShopScript : MonoBehaviour, IStoreListener
         }
         else if (id == Roulette)
             RouletteScript.Instance.PremiumPurchaseDone();
-        return PurchaseProcessingResult.Complete;
     }
 
     public void OnPurchaseFailed(Product product, PurchaseFailureReason reason)

@@ -1,5 +1,6 @@
 // Stand-in for the Facebook SDK for Unity (Facebook.Unity): login as the user the settings name, registered at the stand-in server,
-// whose Graph answers come from that server; app events and dialogs are logged. Callbacks run on the main thread in a later frame.
+// whose Graph answers come from that server; app events and dialogs are logged. Callbacks run on the main thread in a later frame;
+// a dialog (login, share, request) takes the app to the background until it answers.
 using System;
 using System.Collections.Generic;
 using System.Net.Http;
@@ -86,8 +87,10 @@ namespace Facebook.Unity
                 return;
             }
             var form = new FormUrlEncodedContent(new Dictionary<string, string> { { "id", id }, { "first_name", name } });
+            Engine.Pause(true);
             Send(http.PostAsync(Settings.ServerUrl + "facebook/register", form), (raw, error) =>
             {
+                Engine.Pause(false);
                 if (error == null)
                 {
                     AccessToken.CurrentAccessToken = new AccessToken(id);
@@ -134,7 +137,12 @@ namespace Facebook.Unity
 
         static void Answer<T>(FacebookDelegate<T> callback, T result) where T : IResult
         {
-            if (callback != null) MainThread.Post(() => callback(result));
+            Engine.Pause(true);
+            MainThread.Post(() =>
+            {
+                Engine.Pause(false);
+                if (callback != null) callback(result);
+            });
         }
 
         static void Send(Task<HttpResponseMessage> request, Action<string, string> done)

@@ -178,6 +178,7 @@ namespace UnityEngine
             Step(n, () => { mousePosition = from; mDown[0] = mHeld[0] = true; touchList.Add(new Touch { position = from, phase = TouchPhase.Began }); });
             Step(n + 1, () => { mousePosition = to; mHeld[0] = false; mUp[0] = true; touchList.Add(new Touch { position = to, deltaPosition = to - from, phase = TouchPhase.Ended }); });
         }
+        internal static void Press(bool on) { mHeld[0] = on; if (on) mDown[0] = true; else mUp[0] = true; }
         internal static void BeginFrame() { if (steps.Count > 0) { steps[0]?.Invoke(); steps.RemoveAt(0); } }
         internal static void EndFrame() { down.Clear(); up.Clear(); mDown = new bool[3]; mUp = new bool[3]; touchList.Clear(); }
         internal static void Reset() { EndFrame(); held.Clear(); mHeld = new bool[3]; steps.Clear(); mousePosition = Vector3.zero; }
@@ -202,7 +203,7 @@ namespace UnityEngine
                 return p;
             }
         }
-        static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new Fields(), DateParseHandling = DateParseHandling.None, ReferenceLoopHandling = ReferenceLoopHandling.Ignore };
+        static readonly JsonSerializerSettings settings = new JsonSerializerSettings { ContractResolver = new Fields(), DateParseHandling = DateParseHandling.None, ReferenceLoopHandling = ReferenceLoopHandling.Ignore, ObjectCreationHandling = ObjectCreationHandling.Replace };
         public static string ToJson(object obj) => ToJson(obj, false);
         public static string ToJson(object obj, bool prettyPrint) => obj == null ? "" : JsonConvert.SerializeObject(obj, prettyPrint ? Formatting.Indented : Formatting.None, settings);
         public static T FromJson<T>(string json) => JsonConvert.DeserializeObject<T>(json, settings);
@@ -246,7 +247,8 @@ namespace UnityEngine
 
     public static class GUI
     {
-        public static bool Button(Rect position, string text) => false;
+        public static bool Button(Rect position, string text) => Input.GetMouseButtonUp(0) && Input.mousePosition.x >= position.x && Input.mousePosition.x < position.x + position.width
+            && Screen.height - Input.mousePosition.y >= position.y && Screen.height - Input.mousePosition.y < position.y + position.height;
         public static Vector2 BeginScrollView(Rect position, Vector2 scrollPosition, Rect viewRect) => scrollPosition;
         public static void EndScrollView() { }
         public static string TextArea(Rect position, string text) => text;

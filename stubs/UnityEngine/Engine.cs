@@ -3,7 +3,9 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using UnityEngine;
+using UnityEngine.EventSystems;
 using UnityEngine.SceneManagement;
+using UnityEngine.UI;
 
 namespace StandIn
 {
@@ -18,6 +20,18 @@ namespace StandIn
         {
             Loop.Broadcast("OnApplicationPause", paused);
             Loop.Broadcast("OnApplicationFocus", !paused);
+        }
+        /// <summary>A pointer event ("enter", "exit", "down", "up") sent to an object's handlers; down presses mouse button 0 and selects the object, up releases it.</summary>
+        public static void Pointer(string kind, GameObject target)
+        {
+            var e = new PointerEventData(EventSystem.current);
+            if (kind == "down") { Input.Press(true); EventSystem.current?.SetSelectedGameObject(target.GetComponent<Selectable>() ? target : null); }
+            if (kind == "up") Input.Press(false);
+            foreach (var h in target.GetComponents<IEventSystemHandler>().Where(h => ((Behaviour)h).isActiveAndEnabled).ToArray())
+                if (kind == "enter" && h is IPointerEnterHandler en) en.OnPointerEnter(e);
+                else if (kind == "exit" && h is IPointerExitHandler ex) ex.OnPointerExit(e);
+                else if (kind == "down" && h is IPointerDownHandler d) d.OnPointerDown(e);
+                else if (kind == "up" && h is IPointerUpHandler u) u.OnPointerUp(e);
         }
         public static bool QuitRequested => Application.quitRequested;
         public static GameObject Find(string path) => Loop.Find(path, true);

@@ -1,4 +1,4 @@
-// Stands in for Unity IAP (UnityEngine.Purchasing): the store initializes with the defined products; every purchase answers unpaid.
+// Stands in for Unity IAP (UnityEngine.Purchasing): the store initializes with the defined products, each listed at 0.99 USD; every purchase answers unpaid.
 using System.Collections.Generic;
 using System.Linq;
 
@@ -10,7 +10,7 @@ namespace UnityEngine.Purchasing
     public enum PurchaseProcessingResult { Complete, Pending }
 
     public class ProductDefinition { public string id { get; internal set; } public ProductType type { get; internal set; } }
-    public class ProductMetadata { public string localizedPriceString { get; internal set; } = ""; }
+    public class ProductMetadata { public string localizedPriceString { get; internal set; } = "0.99 USD"; }
     public class Product
     {
         public ProductDefinition definition { get; internal set; }

@@ -37,7 +37,7 @@ namespace ExitGames.UtilityScripts
             // isHover, set by the pointer handlers, chooses between hover and normal colours, and
             // isOn chooses between on and off. For example, a toggle that is off while hovered
             // gets HoverOffColor.
-            _text.color = isOn ? isHover ? HoverOnColor : HoverOffColor : isHover ? NormalOnColor : NormalOffColor;
+            _text.color = isHover ? isOn ? HoverOnColor : HoverOffColor : isOn ? NormalOnColor : NormalOffColor;
         }
 
         public void OnPointerEnter(PointerEventData eventData)
