@@ -89,7 +89,7 @@ namespace Example
                 x.logOutButton = Btn(mp + "/LogOut", () => m.LogOutButton(), false).gameObject;
                 x.cancelMatchingButton = Btn(mp + "/matchingPanel/Cancel", () => m.CancelButton()).gameObject;
                 Btn(mp + "/errorPanel/Ok", () => m.OkButton());
-                x.friendViewButton = Btn(mp + "/playerPanel/Friends", () => m.ShowFriends()).gameObject;
+                x.friendViewButton = Btn(mp + "/Friends", () => m.ShowFriends()).gameObject;
                 Btn(mp + "/playerPanel/Profile", () => m.ProfileViewButton());
                 Btn(mp + "/playerPanel/Store", () => m.StoreViewButton());
                 x.appInvite = Btn(mp + "/friendListPanel/Invite", () => m.AppInvite()).gameObject;

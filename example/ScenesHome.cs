@@ -72,6 +72,7 @@ namespace Example
             Btn(bar + "/ShopButton", () => ac.ChangeIconSize(0));
             Btn(bar + "/RouletteButton", () => ac.ChangeIconSize(1));
             Btn(bar + "/HomeButton", () => ac.ChangeIconSize(3));
+            foreach (Transform b in Obj(bar).transform) b.gameObject.tag = "UIZoomable";
             Btn("Canvas/TopPannel/SettingsButton", () => { settings.SetActive(true); ac.OpenSettings(); });
             Btn("Canvas/ExitWindow/Yes", () => ac.ExitAnswer(true));
             Btn("Canvas/ExitWindow/No", () => ac.ExitAnswer(false));
@@ -328,6 +329,7 @@ namespace Example
         static CoinMovingScript[] CoinPool(string p, int n, Transform target)
         {
             var start = Obj(p + "/Start").transform;
+            start.localPosition = new Vector3(0, -400, 0);
             return Many<CoinMovingScript>(p + "/Coin", n, (c, i) =>
             {
                 Add<Image>(p + "/Coin (" + i + ")");

@@ -29,6 +29,7 @@ public partial class DataBaseManager : MonoBehaviour
     public string getLevelGamesPHP = "getLevelGames.php";
     public string insertFBUserPHP = "insertFBUser.php";
     public string checkUserPHP = "checkUser.php";
+    public string insertUserPHP = "insertUser.php";
 
     TypeOfRequest currentRequest;
     float _lastQueryTime;
@@ -38,6 +39,21 @@ public partial class DataBaseManager : MonoBehaviour
     MultiplayerManager _mpManager;
     GameInitializer _init;
     MultiplayerManagerV2 _mp;
+
+    //creates a new user id for the device id; answers the id or EXIST
+    void InsertUser(string device_id)
+    {
+        WWWForm form = new WWWForm();
+        form.AddField("db_host", db_host);
+        form.AddField("db_username", db_user);
+        form.AddField("db_password", db_password);
+        form.AddField("db_name", db_name);
+        form.AddField("device_id", device_id);
+
+        WWW www = new WWW(server_url + folder + insertUserPHP, form);
+        currentRequest = TypeOfRequest.SET_LOGIN;
+        StartCoroutine(WaitForDBAnswer(www));
+    }
 
     static DataBaseManager instance = null;
     public static DataBaseManager Instance { get { return instance; } }
@@ -782,6 +798,7 @@ public partial class DataBaseManager : MonoBehaviour
                     if (_mpManager)
                     {
                         _mpManager.UpdateLogingMessage("Welcome new user! We're creating your profile, just wait a moment...");                        
+                        InsertUser(SystemInfo.deviceUniqueIdentifier);
                     }
                     else if(_init)
                     {

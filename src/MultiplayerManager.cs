@@ -247,7 +247,7 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
 
         UserData u = new UserData(JsonUtility.FromJson<UserData>(usertext));
 
-        if (currentExpectedResponse == DB_RESPONSE.USERDATA || currentExpectedResponse == DB_RESPONSE.FB_USERID)
+        if (currentExpectedResponse == DB_RESPONSE.USERDATA || currentExpectedResponse == DB_RESPONSE.FB_USERID || currentExpectedResponse == DB_RESPONSE.USERID)
         {
             u.CompareProgress();
             MultiplayerParams.Instance.SetUser(u);
@@ -605,6 +605,7 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
         else
         {    
             currentExpectedResponse = DB_RESPONSE.FB_USERID;
+            DataBaseManager.Instance.GetUserData(MultiplayerParams.Instance.GetUserIndex().ToString());
         }
     }
 
@@ -693,6 +694,7 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
 
                 PhotonConnection.Instance.SetUsername(MultiplayerParams.Instance.GetUserIndex().ToString());
                 nameInput.text = MultiplayerParams.Instance.GetName();
+                PlayerPrefs.SetInt("IsUserLogged", 1);
             }
             else
             {
@@ -809,6 +811,7 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
                     if (nameInput.text != MultiplayerParams.Instance.GetName())
                     {
                         MultiplayerParams.Instance.SetName(nameInput.text);
+                        DataBaseManager.Instance.UpdateName(MultiplayerParams.Instance.GetUserIndex(), nameInput.text);
                     }
                 }
             }

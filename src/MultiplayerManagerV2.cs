@@ -32,7 +32,7 @@ public class MultiplayerManagerV2 : MonoBehaviour
     {
         if (!PhotonConnection.Instance.IsConnected())
             return;
-        if (!_connected)
+        if (!_connected && modeManager.gameObject.activeInHierarchy)
         {
             _connected = true;
             MultiplayerParams.Instance._internetAvailable = true;

@@ -156,6 +156,10 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		this._canJoinRoom = true;
 		UnityEngine.Debug.Log("Connected to master");
 		UnityEngine.Debug.Log("Action: " + this.action.ToString());
+		if (this._mpManager)
+		{
+			this._mpManager.PhotonConnectionResponse(true);
+		}
 		if (this._mp != null)
 		{
 			if (this.action == PhotonConnection.ON_CONNECT_ACTION.CREATE_FRIEND_ROOM)
@@ -591,6 +595,10 @@ public partial class PhotonConnection : Photon.PunBehaviour
 			});
 		}
 		this.foundOpp = true;
+		if (this._mpManager)
+		{
+			this._mpManager.JoinedBy(int.Parse(PhotonNetwork.otherPlayers[0].NickName));
+		}
 		if (this._mp)
 		{
 			this._mp.JoinedBy(playFabId, playerName);

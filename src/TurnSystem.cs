@@ -64,7 +64,7 @@ public class TurnSystem
     public void OpponentTurnHasEnded(int score)
     {
         if (round < ROUNDS)
-            oppScores[round] = score;
+            oppScores[round] = System.Math.Max(score, currentRoundOppScore);
         NextTurn();
     }
 

@@ -2,6 +2,7 @@ using System;
 using System.Linq;
 using System.Text.Json;
 using System.Text.RegularExpressions;
+using System.Threading.Tasks;
 using Xunit;
 
 namespace Tests
@@ -13,8 +14,9 @@ namespace Tests
         static readonly Random random = new Random();
 
         static string[] Script(params object[] parts) => parts.SelectMany(p => p as string[] ?? new[] { (string)p }).ToArray();
-        static string Run(string data, string facebookId, params object[] commands) =>
-            Play.RunAsync(data, Script(commands), facebookId == null ? new string[0] : new[] { "--fb-id", facebookId, "--fb-name", "Ana" }).Result;
+        static Task<string> RunAsync(string data, string facebookId, params object[] commands) =>
+            Play.RunAsync(data, Script(commands), "--fb-id", facebookId, "--fb-name", "Ana");
+        static string Run(string data, string facebookId, params object[] commands) => RunAsync(data, facebookId, commands).Result;
 
         /// <summary>The PlayFab ids the output shows (answers of "get ... currentUserId" and the panel).</summary>
         static string[] Ids(string output) => Regex.Matches(output, @"\b[0-9A-F]{16}\b").Select(m => m.Value).ToArray();
@@ -104,13 +106,13 @@ namespace Tests
             string[] signIn = { "call FacebookManager FacebookManager.FacebookLogin", "wait 3" };
             string[] compare = { "tree " + Acc + "/warningPopUp", "click " + Acc + "/warningPopUp/Continue", Text("localCoins"), Text("cloudCoins"), Text("cloudProgress") };
 
-            // A links the Facebook account to its new, empty PlayFab account
-            string a1 = Run(a, fb, Home, "get PlayFabHandler PlayFabHandler.currentUserId", signIn);
-            Assert.Contains("Facebook account successfully linked", a1);
-
-            // B plays and saves, then signs in with the same Facebook account: A's account is empty, so B's save goes up and takes the link
+            // A links the Facebook account to its new, empty PlayFab account while B plays and saves; then B signs in with the same
+            // Facebook account: A's account is empty, so B's save goes up and takes the link
+            var first = RunAsync(a, fb, Home, "get PlayFabHandler PlayFabHandler.currentUserId", signIn);
             string b = Run(Play.NewPlayer(), fb, Home, "click Canvas/DetailsWindow/Play", "wait 3", "click Canvas/TutorialMessage/Close",
                 "shoot 3 2", "wait 2.5", "shoot 0 1", "wait 2.5", "shoot -3 2", "wait 6", "click Canvas/AfterGame/Home", "wait 6", signIn, "wait 1", "tree " + Acc, "prefs");
+            string a1 = first.Result;
+            Assert.Contains("Facebook account successfully linked", a1);
             Assert.Contains("LinkedAccountAlreadyClaimed", b);
             Assert.Contains("Updating player name to Ana", b);
             Assert.Contains("- warningPopUp", b);

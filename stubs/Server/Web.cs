@@ -27,7 +27,7 @@ namespace StandInServer
             string host = p[0], path = p.Length > 1 ? p[1] : "", ext = Path.GetExtension(path).ToLowerInvariant();
             if (host == "icanhazip.com")
                 Server.Reply(ctx, 200, ctx.Request.RemoteEndPoint.Address.ToString() + "\n");
-            else if (host == "freegeoip.net" && path.StartsWith("json/"))
+            else if (host == "freegeoip.net" && path.StartsWith("json/") && Environment.GetEnvironmentVariable("GAME_COUNTRY") != "none")
             {
                 string country = Environment.GetEnvironmentVariable("GAME_COUNTRY");
                 Server.Reply(ctx, 200, JsonConvert.SerializeObject(new { ip = path.Substring(5), country_code = string.IsNullOrEmpty(country) ? "US" : country }), "application/json");
