@@ -73,6 +73,7 @@ namespace Example
                             input.onEndEdit.Invoke(input.text);
                             return "ok";
                         }
+                    case "pointer": StandIn.Engine.Pointer(t[1], Find(Rest(t, 2))); return "ok";
                     case "key": StandIn.Engine.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), t[1], true)); return "ok";
                     case "pause": case "resume": StandIn.Engine.Pause(t[0] == "pause"); return "ok";
                     case "shoot":
@@ -83,7 +84,7 @@ namespace Example
                         return File.Exists(file) ? File.ReadAllText(file) : "{}";
                     case "wait": wait = float.Parse(t[1], CultureInfo.InvariantCulture); return "";
                     case "quit": Stopped = true; return "bye";
-                    default: return "unknown command " + t[0] + " (scene, tree, click, call, get, type, key, pause, resume, shoot, prefs, wait, quit)";
+                    default: return "unknown command " + t[0] + " (scene, tree, click, call, get, pointer, type, key, pause, resume, shoot, prefs, wait, quit)";
                 }
             }
             catch (Exception e)

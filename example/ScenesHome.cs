@@ -46,7 +46,6 @@ namespace Example
             string bar = "Canvas/BottomBar";
             var icons = new[] { "ShopButton", "RouletteButton", "GameModeButton", "HomeButton" }.Select(n =>
             {
-                Obj(bar + "/" + n).tag = "UIZoomable";
                 Add<Image>(bar + "/" + n + "/Highlight").enabled = false;
                 return Add<Image>(bar + "/" + n + "/Icon").rectTransform;
             }).ToArray();

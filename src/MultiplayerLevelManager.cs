@@ -192,6 +192,13 @@ public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 		ui.SetPlayerNames (MultiplayerParams.Instance.GetName (), MultiplayerParams.Instance.GetOpponentUsername ());
 		charLoader.LoadOppCharacterData ();
 		charLoader.LoadOppTextures ();
+		_spg = FindObjectOfType<ShootPositionGenerator> ();
+		Shoot.EventShoot += BallShoot;
+	}
+
+	void OnDestroy()
+	{
+		Shoot.EventShoot -= BallShoot;
 	}
 
 	void Start()
@@ -585,6 +592,7 @@ public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 	public void RetryCancelled()
 	{
 		photonView.RPC ("CancelRetryRequest", PhotonTargets.Others);
+		PlayerPrefs.SetInt ("JustLeftGame", 1);
 		LoadHome ();
 	}
 	#endregion
@@ -610,6 +618,7 @@ public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 		PauseScreen.SetActive(false);
 		shoot.BlockInput ();
 		PhotonNetwork.LeaveRoom (true);
+		PlayerPrefs.SetInt ("JustLeftGame", 1);
 		LoadHome ();
 	}
 
@@ -725,6 +734,7 @@ public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 			gameActive = false;
 			shoot.BlockInput ();
 			MultiplayerParams.Instance.SaveUserDataAfterGame (totalGoals, result, expEarned);
+			PlayFabHandler.Instance.matchmaker.MatchEnded (result);
 			mpCoins.Play (result, localAcum, oppAcum, 0);
 		}
 	}

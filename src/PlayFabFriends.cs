@@ -26,6 +26,10 @@ public class PlayFabFriends
         {
             PlayFabHandler.Instance.GetFriends();
         }
+        else if (valid)
+        {
+            SetFriendList(friendList); /*a guest has no friends who play: the friends screen gets the empty list*/
+        }
     }
 
     internal void SetFriendList(List<PlayFabFacebookFriend> list)

@@ -68,6 +68,11 @@ namespace StandInServer
             else Server.Reply(ctx, 200, reply.ToString(Formatting.None), "application/json");
         }
 
+        public bool HasRoom(string name)
+        {
+            lock (gate) return rooms.ContainsKey(name);
+        }
+
         JObject Poll(Peer me)
         {
             me.Seen = DateTime.UtcNow;

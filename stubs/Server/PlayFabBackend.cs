@@ -271,11 +271,11 @@ namespace StandInServer
             };
         }
 
-        /// <summary>The registered games; a game whose heartbeat stopped five minutes ago is dropped.</summary>
+        /// <summary>The registered games whose Photon room (named after the lobby) is alive; a game whose heartbeat stopped five minutes ago is dropped.</summary>
         IEnumerable<Game> Games()
         {
             foreach (var g in games.Values.Where(g => DateTime.UtcNow - g.Heartbeat > TimeSpan.FromMinutes(5)).ToList()) games.Remove(g.LobbyID);
-            return games.Values;
+            return games.Values.Where(g => server.Photon.HasRoom(g.LobbyID));
         }
 
         Game GameOf(JObject p)

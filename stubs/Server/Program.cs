@@ -16,13 +16,14 @@ namespace StandInServer
         readonly List<KeyValuePair<string, Action<HttpListenerContext>>> routes = new List<KeyValuePair<string, Action<HttpListenerContext>>>();
         public readonly string Url;
         public readonly FacebookUsers Facebook = new FacebookUsers();
+        public readonly PhotonRelay Photon;
 
         public Server(string url)
         {
             Url = url.EndsWith("/") ? url : url + "/";
             listener.Prefixes.Add(Url);
             Route("/facebook/", Facebook.Handle);
-            new PhotonRelay(this);
+            Photon = new PhotonRelay(this);
             new PlayFabBackend(this);
             new Database(this);
             new Web(this);

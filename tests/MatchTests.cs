@@ -1,0 +1,90 @@
+using System.Linq;
+using Xunit;
+
+namespace Tests
+{
+    public class MatchTests
+    {
+        const string G = "GameManagerCanvas", Message = "get Canvas MultiplayerManagerV2.messageText.text";
+        const string Elo = "get PlayFabHandler PlayFabHandler.matchmaker.elo";
+
+        // the second player starts looking two seconds after the first, who makes the room
+        static string[] Find(bool first, params string[] then)
+        {
+            return new[] { first ? "wait 2" : "wait 4", "click Canvas/Accept", "wait 6", "click Canvas/BottomBar/GameModeButton", "wait 1",
+                "click Canvas/OnlineWindow/Modes/Mode (0)" }.Concat(then).ToArray();
+        }
+
+        // three shots of the first player (the master shoots first) or the second, one a turn
+        static string[] Shots(bool first, string[] aims)
+        {
+            return new[] { first ? "wait 10" : "wait 15.5" }.Concat(aims.SelectMany(a => new[] { "shoot " + a, "wait 12" })).ToArray();
+        }
+
+        static string User(string output)
+        {
+            return Play.Lines(output).Last(l => l.StartsWith("\"LocalUser\"")).Replace("\\\"", "'");
+        }
+
+        [Fact]
+        public void TwoPlayersMeetInARoomAndLoadTheMatchAndTooFewCoinsDoNotSearch()
+        {
+            var a = Play.RunAsync(Play.NewPlayer(), Find(true, "wait 1.5", "tree Canvas/VSWindow", "wait 6", "tree Canvas/VSWindow", "wait 3", "scene", "prefs"));
+            var b = Play.RunAsync(Play.NewPlayer(), Find(false, "wait 6", "scene", "prefs"));
+            var one = Play.Lines(a.Result);
+            Assert.Contains("+ StatusText [Text] \"Waiting for opponent...\"", one);
+            Assert.Contains("+ Cancel [Image, Button]", one);
+            Assert.Contains("MultiPlayerScene", one);
+            Assert.Contains("MultiPlayerScene", Play.Lines(b.Result));
+            Assert.Contains("'coin':400", User(a.Result));
+            Assert.Contains("'coin':400", User(b.Result));
+
+            var c = Play.Lines(Play.Run(Play.NewPlayer(), "wait 2", "click Canvas/Accept", "wait 6", "click Canvas/BottomBar/GameModeButton", "wait 1",
+                "click Canvas/OnlineWindow/Modes/Mode (2)", Message, "get Canvas/VSWindow VSWindow.gameObject.activeSelf"));
+            Assert.Contains("YOU DON'T HAVE ENOUGH COINS (1000 needed)", c);
+            Assert.Contains("False", c);
+        }
+
+        [Fact]
+        public void ARankedMatchIsScoredShotByShotAndTheWinnerTakesThePotAndElo()
+        {
+            string end = "tree " + G;
+            var a = Play.RunAsync(Play.NewPlayer(), Find(true, Shots(true, new[] { "3.3 2.2", "3 1", "6 1" }).Concat(new[] { "wait 4", end, Elo, "prefs" }).ToArray()));
+            var b = Play.RunAsync(Play.NewPlayer(), Find(false, Shots(false, new[] { "3 1", "6 1", "6 1" }).Concat(new[] { end, Elo, "prefs" }).ToArray()));
+            var one = Play.Lines(a.Result);
+            var two = Play.Lines(b.Result);
+            Assert.Contains("Goal! CornerRight", one);
+            Assert.Contains("+ winnerText [Text] \"VICTORY\"", one);
+            Assert.Contains("+ winnerText [Text] \"DEFEAT\"", two);
+            Assert.Contains("1016", one);
+            Assert.Contains("984", two);
+            Assert.Contains("'coin':600", User(a.Result));
+            Assert.Contains("'totalgames':1,'wongames':1,'losegames':0", User(a.Result));
+            Assert.Contains("'coin':400", User(b.Result));
+            Assert.Contains("'totalgames':1,'wongames':0,'losegames':1", User(b.Result));
+            Assert.Contains("'totalshots':3,'goals':2,'sidegoals':1,'cornergoals':1", User(a.Result));
+        }
+
+        [Fact]
+        public void ATieRefundsTheFeeARematchIsAcceptedAndTheLeaverLoses()
+        {
+            var misses = new[] { "6 1", "6 1", "6 1" };
+            var a = Play.RunAsync(Play.NewPlayer(), Find(true, Shots(true, misses).Concat(new[] { "get " + G + "/winnerText Text.text", "wait 2",
+                "click " + G + "/AfterGame/Retry", "wait 15", "click " + G + "/LeaveButton", "click " + G + "/LeavePanel/Yes", "wait 4", "scene", "prefs" }).ToArray()));
+            var b = Play.RunAsync(Play.NewPlayer(), Find(false, Shots(false, misses).Concat(new[] { "get " + G + "/winnerText Text.text", "wait 2",
+                "get " + G + "/NotificationPanel/Text Text.text", "click " + G + "/AfterGame/Retry", "wait 14",
+                "get " + G + "/winnerText Text.text", "prefs" }).ToArray()));
+            var one = Play.Lines(a.Result);
+            var two = Play.Lines(b.Result);
+            Assert.Contains("TIE", one);
+            Assert.Contains("TIE", two);
+            Assert.Contains("Opponent wants to play again!", two);
+            Assert.Contains("OPPONENT LEFT", two);
+            Assert.Contains("Home", one);
+            Assert.Contains("\"JustLeftGame\": 0,", one);
+            Assert.Contains("'coin':400", User(a.Result));
+            Assert.Contains("'totalgames':2,'wongames':0,'losegames':1", User(a.Result));
+            Assert.Contains("'coin':600", User(b.Result));
+        }
+    }
+}
