@@ -9,10 +9,12 @@ namespace Tests
         const string Elo = "get PlayFabHandler PlayFabHandler.matchmaker.elo";
 
         // the second player starts looking two seconds after the first, who makes the room
-        static string[] Find(bool first, params string[] then)
+        static string[] Find(bool first, params string[] then) { return Find(first, 0, then); }
+
+        static string[] Find(bool first, int mode, params string[] then)
         {
             return new[] { first ? "wait 2" : "wait 4", "click Canvas/Accept", "wait 6", "click Canvas/BottomBar/GameModeButton", "wait 1",
-                "click Canvas/OnlineWindow/Modes/Mode (0)" }.Concat(then).ToArray();
+                "click Canvas/OnlineWindow/Modes/Mode (" + mode + ")" }.Concat(then).ToArray();
         }
 
         // three shots of the first player (the master shoots first) or the second, one a turn
@@ -46,11 +48,12 @@ namespace Tests
         }
 
         [Fact]
-        public void ARankedMatchIsScoredShotByShotAndTheWinnerTakesThePotAndElo()
+        public void ARankedMatchIsScoredShotByShotAndTheWinnerTakesThePotAndEloAndTheLoserCannotPayARematch()
         {
             string end = "tree " + G;
-            var a = Play.RunAsync(Play.NewPlayer(), Find(true, Shots(true, new[] { "3.3 2.2", "3 1", "6 1" }).Concat(new[] { "wait 4", end, Elo, "prefs" }).ToArray()));
-            var b = Play.RunAsync(Play.NewPlayer(), Find(false, Shots(false, new[] { "3 1", "6 1", "6 1" }).Concat(new[] { end, Elo, "prefs" }).ToArray()));
+            var a = Play.RunAsync(Play.NewPlayer(), Find(true, 1, Shots(true, new[] { "3.3 2.2", "3 1", "6 1" }).Concat(new[] { "wait 4", end, Elo, "prefs" }).ToArray()));
+            var b = Play.RunAsync(Play.NewPlayer(), Find(false, 1, Shots(false, new[] { "3 1", "6 1", "6 1" }).Concat(new[] { end, Elo, "wait 3",
+                "click " + G + "/AfterGame/Retry", "get " + G + "/NotificationPanel/Text Text.text", "prefs" }).ToArray()));
             var one = Play.Lines(a.Result);
             var two = Play.Lines(b.Result);
             Assert.Contains("Goal! CornerRight", one);
@@ -58,30 +61,34 @@ namespace Tests
             Assert.Contains("+ winnerText [Text] \"DEFEAT\"", two);
             Assert.Contains("1016", one);
             Assert.Contains("984", two);
-            Assert.Contains("'coin':600", User(a.Result));
+            Assert.Contains("Sorry! Not enough gold to play!", two);
+            Assert.Contains("'coin':1000", User(a.Result));
             Assert.Contains("'totalgames':1,'wongames':1,'losegames':0", User(a.Result));
-            Assert.Contains("'coin':400", User(b.Result));
+            Assert.Contains("'coin':0", User(b.Result));
             Assert.Contains("'totalgames':1,'wongames':0,'losegames':1", User(b.Result));
             Assert.Contains("'totalshots':3,'goals':2,'sidegoals':1,'cornergoals':1", User(a.Result));
         }
 
         [Fact]
-        public void ATieRefundsTheFeeARematchIsAcceptedAndTheLeaverLoses()
+        public void ATurnRunOutAndMissesTieARematchIsAcceptedAndTheLeaverLoses()
         {
             var misses = new[] { "6 1", "6 1", "6 1" };
-            var a = Play.RunAsync(Play.NewPlayer(), Find(true, Shots(true, misses).Concat(new[] { "get " + G + "/winnerText Text.text", "wait 2",
-                "click " + G + "/AfterGame/Retry", "wait 15", "click " + G + "/LeaveButton", "click " + G + "/LeavePanel/Yes", "wait 4", "scene", "prefs" }).ToArray()));
-            var b = Play.RunAsync(Play.NewPlayer(), Find(false, Shots(false, misses).Concat(new[] { "get " + G + "/winnerText Text.text", "wait 2",
+            var a = Play.RunAsync(Play.NewPlayer(), Find(true, Shots(true, misses).Concat(new[] { "wait 11", "get " + G + "/winnerText Text.text", "wait 2",
+                "click " + G + "/AfterGame/Retry", "wait 13", "click " + G + "/LeaveButton", "click " + G + "/LeavePanel/Yes", "wait 4", "scene",
+                "get Canvas AnimatorControler.previousWindow", "prefs" }).ToArray()));
+            // the second player's last turn runs out
+            var b = Play.RunAsync(Play.NewPlayer(), Find(false, Shots(false, misses.Take(2).ToArray()).Concat(new[] { "wait 18", "get " + G + "/winnerText Text.text", "wait 2",
                 "get " + G + "/NotificationPanel/Text Text.text", "click " + G + "/AfterGame/Retry", "wait 14",
                 "get " + G + "/winnerText Text.text", "prefs" }).ToArray()));
             var one = Play.Lines(a.Result);
             var two = Play.Lines(b.Result);
             Assert.Contains("TIE", one);
             Assert.Contains("TIE", two);
+            Assert.Contains("Turn time out", two);
             Assert.Contains("Opponent wants to play again!", two);
             Assert.Contains("OPPONENT LEFT", two);
             Assert.Contains("Home", one);
-            Assert.Contains("\"JustLeftGame\": 0,", one);
+            Assert.Contains("Online", one);
             Assert.Contains("'coin':400", User(a.Result));
             Assert.Contains("'totalgames':2,'wongames':0,'losegames':1", User(a.Result));
             Assert.Contains("'coin':600", User(b.Result));
