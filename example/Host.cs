@@ -83,7 +83,7 @@ namespace Example
                         string file = Path.Combine(StandIn.Settings.DataFolder, "PlayerPrefs.json");
                         return File.Exists(file) ? File.ReadAllText(file) : "{}";
                     case "wait": wait = float.Parse(t[1], CultureInfo.InvariantCulture); return "";
-                    case "quit": Stopped = true; return "bye";
+                    case "quit": Application.Quit(); Stopped = true; return "bye";
                     default: return "unknown command " + t[0] + " (scene, tree, click, call, get, pointer, type, key, pause, resume, shoot, prefs, wait, quit)";
                 }
             }

@@ -23,16 +23,18 @@ namespace Tests
             return new[] { first ? "wait 10" : "wait 15.5" }.Concat(aims.SelectMany(a => new[] { "shoot " + a, "wait 12" })).ToArray();
         }
 
-        static string User(string output)
+        static string User(string output, bool first = false)
         {
-            return Play.Lines(output).Last(l => l.StartsWith("\"LocalUser\"")).Replace("\\\"", "'");
+            var saved = Play.Lines(output).Where(l => l.StartsWith("\"LocalUser\""));
+            return (first ? saved.First() : saved.Last()).Replace("\\\"", "'");
         }
 
         [Fact]
         public void TwoPlayersMeetInARoomAndLoadTheMatchAndTooFewCoinsDoNotSearch()
         {
             var a = Play.RunAsync(Play.NewPlayer(), Find(true, "wait 1.5", "tree Canvas/VSWindow", "wait 6", "tree Canvas/VSWindow", "wait 3", "scene", "prefs"));
-            var b = Play.RunAsync(Play.NewPlayer(), Find(false, "wait 6", "scene", "prefs"));
+            // the second player stays until the first has saved: a player who closes the game loses the match
+            var b = Play.RunAsync(Play.NewPlayer(), Find(false, "wait 6", "scene", "prefs", "wait 5"));
             var one = Play.Lines(a.Result);
             Assert.Contains("+ StatusText [Text] \"Waiting for opponent...\"", one);
             Assert.Contains("+ Cancel [Image, Button]", one);
@@ -48,12 +50,31 @@ namespace Tests
         }
 
         [Fact]
+        public void AnOpponentWhoNeverArrivesSendsThePlayerBackToTheOnlineTabWithTheFeeAndASearchCanBeCancelled()
+        {
+            var a = Play.RunAsync(Play.NewPlayer(), Find(true, "wait 10", "scene", "prefs", "wait 30", "scene", "call Canvas AnimatorControler.ChangeStateEvent 0",
+                "get Canvas/OnlineWindow Animation.gameObject.activeSelf", "prefs", "click Canvas/OnlineWindow/Modes/Mode (0)", "wait 4",
+                "click Canvas/VSWindow/Cancel", "wait 1", "get Canvas/VSWindow VSWindow.gameObject.activeSelf"));
+            // the second player joins and closes the game before the match scene
+            Play.Run(Play.NewPlayer(), Find(false, "wait 2"));
+            var one = Play.Lines(a.Result);
+            int home = System.Array.LastIndexOf(one, "Home");
+            Assert.True(System.Array.IndexOf(one, "MultiPlayerScene") is int match && match >= 0 && match < home);
+            Assert.Contains("'coin':400", User(a.Result, true));
+            Assert.Contains("'coin':500", User(a.Result));
+            Assert.Equal(new[] { "True", "False" }, one.Skip(home).Where(l => l == "True" || l == "False"));
+            Assert.Equal(2, one.Count(l => l == "User left room"));
+        }
+
+        [Fact]
         public void ARankedMatchIsScoredShotByShotAndTheWinnerTakesThePotAndEloAndTheLoserCannotPayARematch()
         {
-            string end = "tree " + G;
-            var a = Play.RunAsync(Play.NewPlayer(), Find(true, 1, Shots(true, new[] { "3.3 2.2", "3 1", "6 1" }).Concat(new[] { "wait 4", end, Elo, "prefs" }).ToArray()));
+            string end = "tree " + G, winner = Play.NewPlayer();
+            var a = Play.RunAsync(winner, Find(true, 1, Shots(true, new[] { "3.3 2.2", "3 1", "6 1" }).Concat(new[] { "wait 4", end, Elo,
+                "call " + G + " MultiplayerGUI.SendEmoticonToOpponent 2", "click " + G + "/AfterGame/Retry", "wait 10", "get " + G + "/NotificationPanel/Text Text.text", "prefs" }).ToArray()));
+            // the loser asks for a rematch it can't pay, then closes the game while the winner's request waits
             var b = Play.RunAsync(Play.NewPlayer(), Find(false, 1, Shots(false, new[] { "3 1", "6 1", "6 1" }).Concat(new[] { end, Elo, "wait 3",
-                "click " + G + "/AfterGame/Retry", "get " + G + "/NotificationPanel/Text Text.text", "prefs" }).ToArray()));
+                "click " + G + "/AfterGame/Retry", "get " + G + "/NotificationPanel/Text Text.text", "get " + G + "/Emoticons/P2/Emoticon Image.sprite.name", "prefs" }).ToArray()));
             var one = Play.Lines(a.Result);
             var two = Play.Lines(b.Result);
             Assert.Contains("Goal! CornerRight", one);
@@ -67,6 +88,11 @@ namespace Tests
             Assert.Contains("'coin':0", User(b.Result));
             Assert.Contains("'totalgames':1,'wongames':0,'losegames':1", User(b.Result));
             Assert.Contains("'totalshots':3,'goals':2,'sidegoals':1,'cornergoals':1", User(a.Result));
+            Assert.Contains("emoticons (2)", two);
+            Assert.Contains("Sorry! Opponent left the game", one);
+            var again = User(Play.Run(winner, "wait 8", "prefs"));
+            Assert.Contains("'coin':1000", again);
+            Assert.Contains("'totalgames':1,'wongames':1,'losegames':0", again);
         }
 
         [Fact]
