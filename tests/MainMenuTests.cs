@@ -72,8 +72,9 @@ namespace Tests
         public void TwoPlayersPickAModeMatchPayTheFeeAndLoadTheMatchWithEachOthersNames()
         {
             string matching = "get " + P + "/matchingPanel ProfilePicMatchAnimator._animating", names = "get GameManagerCanvas MultiplayerGUI.name_opponent.text";
-            var a = Play.RunAsync(Play.NewPlayer(), Script(First, Menu, Guest, Name("Alba"), new[] { "click " + P + "/modesScreen/Mode (0)", "wait 1", "get " + M + "currentState", matching, "wait 12", "scene", names, "prefs" }));
-            var b = Play.RunAsync(Play.NewPlayer(), Script(First, Menu, Guest, Name("Beto"), new[] { "wait 4", "click " + P + "/modesScreen/Mode (0)", "wait 9", "scene", names, "prefs" }));
+            // each stays until the other has saved: a player who closes the game loses the match
+            var a = Play.RunAsync(Play.NewPlayer(), Script(First, Menu, Guest, Name("Alba"), new[] { "click " + P + "/modesScreen/Mode (0)", "wait 1", "get " + M + "currentState", matching, "wait 12", "scene", names, "prefs", "wait 5" }));
+            var b = Play.RunAsync(Play.NewPlayer(), Script(First, Menu, Guest, Name("Beto"), new[] { "wait 4", "click " + P + "/modesScreen/Mode (0)", "wait 9", "scene", names, "prefs", "wait 5" }));
             InOrder(a.Result, "MATCHING", "True", "MultiPlayerScene", "Beto", "*\\\"coin\\\":400,");
             InOrder(b.Result, "MultiPlayerScene", "Alba", "*\\\"coin\\\":400,");
         }

@@ -32,8 +32,8 @@ namespace Tests
         [Fact]
         public void TwoPlayersMeetInARoomAndLoadTheMatchAndTooFewCoinsDoNotSearch()
         {
-            var a = Play.RunAsync(Play.NewPlayer(), Find(true, "wait 1.5", "tree Canvas/VSWindow", "wait 6", "tree Canvas/VSWindow", "wait 3", "scene", "prefs"));
-            // the second player stays until the first has saved: a player who closes the game loses the match
+            // each stays until the other has saved: a player who closes the game loses the match
+            var a = Play.RunAsync(Play.NewPlayer(), Find(true, "wait 1.5", "tree Canvas/VSWindow", "wait 6", "tree Canvas/VSWindow", "wait 3", "scene", "prefs", "wait 5"));
             var b = Play.RunAsync(Play.NewPlayer(), Find(false, "wait 6", "scene", "prefs", "wait 5"));
             var one = Play.Lines(a.Result);
             Assert.Contains("+ StatusText [Text] \"Waiting for opponent...\"", one);
