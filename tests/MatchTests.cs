@@ -1,3 +1,4 @@
+using System;
 using System.Linq;
 using Xunit;
 
@@ -58,8 +59,8 @@ namespace Tests
             // the second player joins and closes the game before the match scene
             Play.Run(Play.NewPlayer(), Find(false, "wait 2"));
             var one = Play.Lines(a.Result);
-            int home = System.Array.LastIndexOf(one, "Home");
-            Assert.True(System.Array.IndexOf(one, "MultiPlayerScene") is int match && match >= 0 && match < home);
+            int home = Array.LastIndexOf(one, "Home");
+            Assert.InRange(Array.IndexOf(one, "MultiPlayerScene"), 0, home - 1);
             Assert.Contains("'coin':400", User(a.Result, true));
             Assert.Contains("'coin':500", User(a.Result));
             Assert.Equal(new[] { "True", "False" }, one.Skip(home).Where(l => l == "True" || l == "False"));
