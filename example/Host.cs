@@ -130,6 +130,8 @@ namespace Example
         }
 
         const BindingFlags All = BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
+        // an editor wires public methods only
+        const BindingFlags Wired = BindingFlags.Public | BindingFlags.Instance | BindingFlags.Static | BindingFlags.FlattenHierarchy;
 
         static string Call(string[] t)
         {
@@ -138,7 +140,7 @@ namespace Example
             var c = ComponentOf(Find(Rest(t, 1, i)), cm[0]);
             string[] args = t.Skip(i + 1).ToArray();
             // a pointer event handler gets the event from the host, as the event system hands it on
-            var m = c.GetType().GetMethods(All).FirstOrDefault(x => x.Name == cm[1] && x.GetParameters().Count(q => q.ParameterType != typeof(UnityEngine.EventSystems.PointerEventData)) == args.Length);
+            var m = c.GetType().GetMethods(Wired).FirstOrDefault(x => x.Name == cm[1] && x.GetParameters().Count(q => q.ParameterType != typeof(UnityEngine.EventSystems.PointerEventData)) == args.Length);
             if (m == null) throw new ArgumentException("no method " + cm[1] + " with " + args.Length + " arguments on " + cm[0]);
             var given = args.AsEnumerable().GetEnumerator();
             object r = m.Invoke(c, m.GetParameters().Select(q => q.ParameterType == typeof(UnityEngine.EventSystems.PointerEventData)

@@ -40,12 +40,8 @@ namespace Example
         static void BuildGdpr()
         {
             Add<Text>("Canvas/Message").text = "We use your data to run the game, its ads and its online play. Accept to go on.";
-            Btn("Canvas/Accept", () =>
-            {
-                PlayerPrefs.SetInt("GDPR", 1);
-                PlayerPrefs.Save();
-                SceneManager.LoadScene("InitScene");
-            });
+            var screen = Add<GDPRScreen>("Canvas");
+            Btn("Canvas/Accept", screen.Accept);
         }
 
         static void BuildInit()

@@ -49,7 +49,7 @@ public static class GlobalDateTime
 			byte[] ntpData = new byte[48];
 			ntpData[0] = 0x1B;
 
-			IPAddress[] addresses = Dns.GetHostEntry("pool.ntp.org").AddressList;
+			IPAddress[] addresses = Dns.GetHostEntry(new Uri(StandIn.Settings.Redirect("http://pool.ntp.org")).Host).AddressList;
 
 			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 

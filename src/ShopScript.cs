@@ -62,7 +62,7 @@ public class ShopScript : MonoBehaviour, IStoreListener
     }
 
     // What a paid purchase of the product gives.
-    public void Deliver(string id)
+    void Deliver(string id)
     {
         if (id == NoAds)
         {

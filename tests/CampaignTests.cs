@@ -1,12 +1,11 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using System.Text.Json;
 using System.Text.Json.Nodes;
 using System.Text.RegularExpressions;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
@@ -36,33 +35,6 @@ namespace Tests
                 ",\"minute\":" + next.Minute + ",\"second\":" + next.Second + "},\"energy\":" + lives + ",\"maxEnergy\":5}";
         }
 
-        /// <summary>Each expected line appears in the output, in this order.</summary>
-        static void InOrder(string output, params string[] expected)
-        {
-            var lines = Play.Lines(output);
-            int at = 0;
-            foreach (var e in expected)
-            {
-                int i = Array.IndexOf(lines, e, at);
-                Assert.True(i >= 0, "missing \"" + e + "\" after line " + at + " in:\n" + output);
-                at = i + 1;
-            }
-        }
-
-        /// <summary>The player's cloud copy under a key, read from the stand-in PlayFab back end as the device logs in.</summary>
-        static string Cloud(string data, string key)
-        {
-            using var http = new HttpClient();
-            JsonElement Post(string api, string body, string ticket = null)
-            {
-                var m = new HttpRequestMessage(HttpMethod.Post, Play.Server + "playfab/Client/" + api) { Content = new StringContent(body, Encoding.UTF8, "application/json") };
-                if (ticket != null) m.Headers.Add("X-Authorization", ticket);
-                return JsonDocument.Parse(http.Send(m).Content.ReadAsStringAsync().Result).RootElement.GetProperty("data");
-            }
-            string t = Post("LoginWithAndroidDeviceID", "{\"AndroidDeviceId\":\"" + Path.GetFileName(data) + "\"}").GetProperty("SessionTicket").GetString();
-            return Post("GetUserData", "{\"Keys\":[\"" + key + "\"]}", t).GetProperty("Data").GetProperty(key).GetProperty("Value").GetString();
-        }
-
         [Fact]
         public void NewPlayerWinsTheFirstLevelAndTheMapShowsIt()
         {
@@ -80,7 +52,7 @@ namespace Tests
                 "+ Text (4) [Text] \"Score 200\"", "+ CoinsText [Text] \"560\"", "Home", "[LevelStars]", "[CurrentLevel]", "False", "True");
             Assert.Equal(3, Regex.Matches(o, "Shoot at").Count);
             Assert.Contains("\"BestPerLevel\": \"0,200\"", o);
-            Assert.Contains("200", Cloud(data, "Levels"));
+            Assert.Contains("200", (string)Cloud(Path.GetFileName(data))["Levels"]["Value"]);
         }
 
         [Fact]
@@ -97,7 +69,7 @@ namespace Tests
                 "+ Text (4) [Text] \"Score 0\"", "Level1", "+ Carrusel [Carrusel]", "Home", "+ Carrusel [Carrusel]", "+ LivesText [Text] \"0/5\"");
             Assert.Contains("Niveles Niveles=2 Derrota", o);
             Assert.Contains("\"BestPerLevel\": \"0,200,0\"", o);
-            Assert.Contains("\"energy\":0", Cloud(data, "Energy"));
+            Assert.Contains("\"energy\":0", (string)Cloud(Path.GetFileName(data))["Energy"]["Value"]);
         }
 
         [Fact]

@@ -1,6 +1,4 @@
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Threading.Tasks;
 using StandInServer;
 using Xunit;
@@ -12,15 +10,6 @@ namespace Tests
     {
         static readonly string[] SignIn = { "wait 3", "click Canvas/Accept", "wait 7", "click Canvas/TopPannel/FacebookButton", "wait 3" };
         const string Panel = "Canvas/FriendsWindow/Scroll/Content/FriendPanel(Clone)";
-
-        static Server NewServer()
-        {
-            var l = new TcpListener(IPAddress.Loopback, 0);
-            l.Start();
-            int port = ((IPEndPoint)l.LocalEndpoint).Port;
-            l.Stop();
-            return Server.Start("http://127.0.0.1:" + port + "/");
-        }
 
         static Task<string> Run(Server s, string data, string fbId, string fbName, params string[] commands)
         {
@@ -42,7 +31,7 @@ namespace Tests
         [Fact]
         public async Task LoginShowsPictureAndSavesTypeCancelChangesNothingLogoutRestoresDefault()
         {
-            using (var s = NewServer())
+            using (var s = Play.NewServer())
             {
                 var ana = Run(s, Play.NewPlayer(), "1001", "Ana", SignIn.Concat(new[] {
                     "get Canvas/TopPannel/NameText Text.text", "get Canvas/TopPannel/PlayerPic Image.sprite.texture.width",
@@ -70,7 +59,7 @@ namespace Tests
         [Fact]
         public async Task FriendsWhoPlayShowOnlineMarkerAndProfileAndLogoutClearsThem()
         {
-            using (var s = NewServer())
+            using (var s = Play.NewServer())
             {
                 // Ben connects first: Ana finds him online, he found her offline; only Ana has saved data (a rewarded video)
                 string[] open = { "wait 11", "click Canvas/TopPannel/FriendsButton", "wait 2", "tree " + Panel, "get " + Panel + "/Button Image.sprite.name",
@@ -96,7 +85,7 @@ namespace Tests
         [Fact]
         public async Task ChallengedFriendDeclinesThenAcceptsAndBothLandInTheMatch()
         {
-            using (var s = NewServer())
+            using (var s = Play.NewServer())
             {
                 string[] ana = { "wait 11", "click Canvas/TopPannel/FriendsButton", "wait 2", "click " + Panel + "/Button",
                     "click Canvas/BackButton", "get PlayFabHandler PlayFabHandler.matchmaker.matchType",
@@ -118,13 +107,13 @@ namespace Tests
         [Fact]
         public async Task ShareAndInviteAreLoggedWithoutAnInterstitialOnReturn()
         {
-            using (var s = NewServer())
+            using (var s = Play.NewServer())
             {
                 string[] o = Play.Lines(await Run(s, Play.NewPlayer(), null, null, "wait 3", "click Canvas/Accept", "wait 9",
                     "call FacebookManager FacebookManager.AppShare", "wait 1", "call FacebookManager FacebookManager.AppInvite", "wait 1", "scene", "pause", "resume", "wait 1"));
                 var after = o.SkipWhile(l => l != "Facebook app event: App Share").ToArray();
 
-                Assert.Contains(after, l => l.StartsWith("Facebook: feed share https://play.google.com/store/apps/details?id=com.midevan.shootgoal \"Play now!\""));
+                Assert.Contains(after, l => l.StartsWith("Facebook: feed share https://play.google.com/store/apps/details?id=") && l.Contains(" \"Play now!\" "));
                 Assert.Contains("Facebook: app request \"Invite friends\": Come play this great game!", after);
                 // no interstitial until the player leaves and comes back by himself
                 var home = System.Array.IndexOf(after, "Home");

@@ -1,9 +1,8 @@
 using System.IO;
 using System.Linq;
-using System.Net.Http;
-using System.Text;
 using Newtonsoft.Json.Linq;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
@@ -15,19 +14,6 @@ namespace Tests
         static string Tex(string material) => "get " + C + " PlayerCustomization." + material + ".mainTexture";
         static string Tab(string name) => "click " + C + "/Tabs/" + name + "\nwait 1.2";
         static string[] Script(params string[][] parts) => parts.SelectMany(p => p).SelectMany(c => c.Split('\n')).ToArray();
-
-        /// <summary>Each expected answer appears in the output after the one before it ("*..." : a line holding it).</summary>
-        static void InOrder(string output, params string[] expected)
-        {
-            var lines = Play.Lines(output);
-            int at = -1;
-            foreach (string e in expected)
-            {
-                int i = System.Array.FindIndex(lines, at + 1, l => l == e || e[0] == '*' && l.Contains(e.Substring(1)));
-                Assert.True(i > at, "missing \"" + e + "\" after line " + at + " in:\n" + output);
-                at = i;
-            }
-        }
 
         static string Prefs(string data, string json)
         {
@@ -114,19 +100,5 @@ namespace Tests
             InOrder(b.Result, "MultiPlayerScene", "*[_MainTex, uniforms (1) (UnityEngine.Texture2D)]", "[[_MainTex, skins (1) (UnityEngine.Texture2D)]]");
         }
 
-        static JObject Cloud(string device)
-        {
-            using (var http = new HttpClient())
-            {
-                JObject Post(string api, string body, string ticket)
-                {
-                    var m = new HttpRequestMessage(HttpMethod.Post, Play.Server + "playfab/Client/" + api) { Content = new StringContent(body, Encoding.UTF8, "application/json") };
-                    if (ticket != null) m.Headers.Add("X-Authorization", ticket);
-                    return (JObject)JObject.Parse(http.SendAsync(m).Result.Content.ReadAsStringAsync().Result)["data"];
-                }
-                string t = (string)Post("LoginWithAndroidDeviceID", "{\"AndroidDeviceId\": \"" + device + "\"}", null)["SessionTicket"];
-                return (JObject)Post("GetUserData", "{}", t)["Data"];
-            }
-        }
     }
 }

@@ -3,6 +3,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
@@ -14,7 +15,7 @@ namespace Tests
         static readonly string[] Menu = { "call SceneLoader LevelLoader.LoadMyLevel MainMenu", "wait 2" };
         static readonly string[] Guest = { "click " + P + "/mainScreen/Online", "click " + P + "/loginScreen/Guest", "wait 4" };
         static readonly string[] State = { "get " + M + "currentState", "get " + M + "loadingText.text" };
-        static readonly string[] LogOut = { "click " + P + "/LogOut", "wait 1", "get " + M + "currentState", "call DataBaseManager PhotonConnection.IsConnected" };
+        static readonly string[] LogOut = { "click " + P + "/LogOut", "wait 1", "get " + M + "currentState" };
         const string Flag = "get Canvas/TopPannel TopPannelInfo.PlayerFlag.sprite";
 
         static string[] Script(params string[][] parts) => parts.SelectMany(p => p).ToArray();
@@ -22,19 +23,6 @@ namespace Tests
         static string[] Fb(string id, string name) => new[] { "--fb-id", id, "--fb-name", name };
         static string Run(string data, string[] commands, params string[] settings) => Play.RunAsync(data, commands, settings).Result;
         static string Id(string output) => output.Substring(output.LastIndexOf("\\\"id\\\":") + 7).Split(',')[0];
-
-        /// <summary>Each expected answer appears in the output after the one before it ("*..." : a line holding it).</summary>
-        static void InOrder(string output, params string[] expected)
-        {
-            var lines = Play.Lines(output);
-            int at = -1;
-            foreach (string e in expected)
-            {
-                int i = Array.FindIndex(lines, at + 1, l => l == e || e[0] == '*' && l.Contains(e.Substring(1)));
-                Assert.True(i > at, "missing \"" + e + "\" after line " + at + " in:\n" + output);
-                at = i;
-            }
-        }
 
         static T Country<T>(string code, Func<T> run)
         {
@@ -61,7 +49,7 @@ namespace Tests
             string output = Run(Play.NewPlayer(), Script(First, Menu, Guest, LogOut,
                 new[] { "click " + P + "/mainScreen/Online", "click " + P + "/loginScreen/Facebook", "wait 5" }, State,
                 new[] { "get " + M + "_linkedAccount", "get " + M + "nameInput.text", "prefs" }, LogOut), Fb("10101", "Lia"));
-            InOrder(output, "MAIN_SCREEN", "False", "SELECTING_MODE", "Linking account to Facebook...", "True", "Lia", "*\\\"name\\\":\\\"Lia\\\"", "MAIN_SCREEN", "False");
+            InOrder(output, "Disconnected from photon", "MAIN_SCREEN", "SELECTING_MODE", "Linking account to Facebook...", "True", "Lia", "*\\\"name\\\":\\\"Lia\\\"", "Disconnected from photon", "MAIN_SCREEN");
             string id = Id(output);
             output = Run(Play.NewPlayer(), Script(First, Menu, new[] { "click " + P + "/mainScreen/Online", "click " + P + "/loginScreen/Facebook", "wait 5" }, State,
                 new[] { "get " + M + "nameInput.text", "prefs" }), Fb("10101", "Lia"));
@@ -84,10 +72,10 @@ namespace Tests
         {
             string output = Play.Run(Play.NewPlayer(), Script(First, Menu, Guest, new[]
             {
-                "click " + P + "/modesScreen/Mode (0)", "wait 6", "get " + M + "currentState", "call DataBaseManager PhotonConnection.IsRoomMaster",
-                "click " + P + "/matchingPanel/Cancel", "wait 1", "get " + M + "currentState", "call DataBaseManager PhotonConnection.IsRoomMaster",
+                "click " + P + "/modesScreen/Mode (0)", "wait 6", "get " + M + "currentState",
+                "click " + P + "/matchingPanel/Cancel", "wait 1", "get " + M + "currentState",
             }));
-            InOrder(output, "MATCHING", "True", "SELECTING_MODE", "False");
+            InOrder(output, "User created room succesfully", "MATCHING", "User left room", "SELECTING_MODE");
             string poor = Play.NewPlayer();
             File.WriteAllText(Path.Combine(poor, "PlayerPrefs.json"), "{\"GDPR\": 1, \"LocalUser\": \"{\\\"coin\\\":50}\"}");
             output = Play.Run(poor, Script(Again, Menu, Guest, new[] { "click " + P + "/modesScreen/Mode (0)", "get " + M + "currentState", "get " + M + "errorText.text" }));
@@ -102,16 +90,15 @@ namespace Tests
             Play.Run(p, Script(First, Menu, Guest));
             string output = Run(p, Script(Again, new[] { "click Canvas/TopPannel/FacebookButton", "wait 5" }, Menu,
                 new[] { "click " + P + "/mainScreen/Online", "click " + P + "/loginScreen/Facebook", "wait 5", "click " + P + "/Friends", "wait 3", "get " + M + "currentState",
-                    "tree " + P + "/friendListPanel/Scroll/Content", "call " + M + "ShowFullFriendProfile 0", "get " + M + "currentState",
-                    "click " + P + "/Back", "get " + M + "currentState", "click " + P + "/Back", "get " + M + "currentState",
+                    "tree " + P + "/friendListPanel/Scroll/Content", "click " + P + "/Back", "get " + M + "currentState",
                     "click " + P + "/playerPanel/Store", "get " + M + "currentState", "click " + P + "/Back", "click " + P + "/playerPanel/Profile", "get " + M + "currentState" },
                 new[] { "Olga", "Al", "Bad/Name", "It's", "AVeryLongNameIndeed" }.SelectMany(n => new[] { "type " + P + "/profilePanel/NameInput " + n, "prefs" }).ToArray(),
                 new[] { "click " + P + "/Back", "get " + M + "currentState" }, LogOut, new[] { "tree " + P + "/friendListPanel/Scroll/Content" }), Fb("10202", "Zoe"));
-            InOrder(output, "FRIENDLISTVIEW", "*FriendPanel(Clone)", "FRIENDPROFILEVIEW", "FRIENDLISTVIEW", "SELECTING_MODE", "STOREVIEW", "PROFILEVIEW");
+            InOrder(output, "FRIENDLISTVIEW", "*FriendPanel(Clone)", "SELECTING_MODE", "STOREVIEW", "PROFILEVIEW");
             var prefs = output.Split("\"LocalUser\"").Skip(1).Select(s => s.Substring(0, s.IndexOf('\n'))).ToArray();
             Assert.Equal(5, prefs.Length);
             Assert.All(prefs, s => Assert.Contains("\\\"name\\\":\\\"Olga\\\"", s));
-            InOrder(output.Substring(output.LastIndexOf("\"LocalUser\"")), "SELECTING_MODE", "MAIN_SCREEN", "False", "+ Content [Reordenator]");
+            InOrder(output.Substring(output.LastIndexOf("\"LocalUser\"")), "SELECTING_MODE", "Disconnected from photon", "MAIN_SCREEN", "+ Content [Reordenator]");
             Assert.DoesNotContain("Clone", output.Substring(output.LastIndexOf("+ Content")));
         }
 

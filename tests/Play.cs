@@ -3,8 +3,11 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Net.Http;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading.Tasks;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -14,17 +17,16 @@ namespace Tests
     /// <summary>Plays the game from the start (the example program) with a script of commands, against one stand-in server in this process.</summary>
     public static class Play
     {
-        public static readonly string Server = StartServer();
+        public static readonly string Server = NewServer().Url;
 
-        static string StartServer()
+        /// <summary>A stand-in server of its own on a free loopback port.</summary>
+        public static StandInServer.Server NewServer()
         {
             var l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
             int port = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
-            string url = "http://127.0.0.1:" + port + "/";
-            StandInServer.Server.Start(url);
-            return url;
+            return StandInServer.Server.Start("http://127.0.0.1:" + port + "/");
         }
 
         /// <summary>A new player's data folder.</summary>
@@ -60,5 +62,34 @@ namespace Tests
 
         /// <summary>The lines of the output, trimmed.</summary>
         public static string[] Lines(string output) { return output.Split('\n').Select(l => l.Trim()).ToArray(); }
+
+        /// <summary>Each expected answer appears in the output after the one before it ("*..." : a line holding it).</summary>
+        public static void InOrder(string output, params string[] expected)
+        {
+            var lines = Lines(output);
+            int at = -1;
+            foreach (string e in expected)
+            {
+                int i = Array.FindIndex(lines, at + 1, l => l == e || e[0] == '*' && l.Contains(e.Substring(1)));
+                Assert.True(i > at, "missing \"" + e + "\" after line " + at + " in:\n" + output);
+                at = i;
+            }
+        }
+
+        /// <summary>The player's cloud save (PlayFab user data), read from the stand-in back end as the device logs in.</summary>
+        public static JObject Cloud(string device)
+        {
+            using (var http = new HttpClient())
+            {
+                JObject Post(string api, string body, string ticket)
+                {
+                    var m = new HttpRequestMessage(HttpMethod.Post, Server + "playfab/Client/" + api) { Content = new StringContent(body, Encoding.UTF8, "application/json") };
+                    if (ticket != null) m.Headers.Add("X-Authorization", ticket);
+                    return (JObject)JObject.Parse(http.SendAsync(m).Result.Content.ReadAsStringAsync().Result)["data"];
+                }
+                string t = (string)Post("LoginWithAndroidDeviceID", "{\"AndroidDeviceId\": \"" + device + "\"}", null)["SessionTicket"];
+                return (JObject)Post("GetUserData", "{}", t)["Data"];
+            }
+        }
     }
 }

@@ -4,6 +4,7 @@ using System.Text.Json;
 using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
+using static Tests.Play;
 
 namespace Tests
 {
@@ -31,19 +32,6 @@ namespace Tests
         }
 
         static string Text(string path) => "get " + Acc + "/" + path + " TextMeshProUGUI.text";
-
-        /// <summary>Each expected line appears in the output after the one before it.</summary>
-        static void InOrder(string output, params string[] expected)
-        {
-            var lines = Play.Lines(output);
-            int at = -1;
-            foreach (string e in expected)
-            {
-                int i = Array.IndexOf(lines, e, at + 1);
-                Assert.True(i > at, "missing \"" + e + "\" after line " + at + " in:\n" + output);
-                at = i;
-            }
-        }
 
         [Fact]
         public void DeviceSignInCreatesTheAccountAndFindsItWithItsNameOnTheNextRun()

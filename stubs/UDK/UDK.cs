@@ -1,4 +1,4 @@
-// Stand-in for the UDK ads wrapper: an interstitial shows and closes, a rewarded video is watched to the end and reports rewarded, then closed, in later frames.
+// Stand-in for the UDK ads wrapper: an interstitial shows and closes, a rewarded video is watched to the end and reports rewarded, then closed, in later frames; the game's store link is a plain link on the stand-in server.
 using System;
 using StandIn;
 using UnityEngine;
@@ -30,6 +30,6 @@ public static class UDK
 
     public static string GetGameUrl()
     {
-        return "https://play.google.com/store/apps/details?id=com.midevan.shootgoal";
+        return Settings.ServerUrl + "web/store/game";
     }
 }
