@@ -92,7 +92,7 @@ namespace Example
         static void BuildMatch()
         {
             Pitch("Ball_AI");
-            Add<ShootAI>("Ball_AI");
+            Add<ShootAI>("Ball_AI", s => s._ball = Obj("Ball_AI"));
             Add<GoalKeeperFlyFaker>("GoalKeeper");
             Add<GoalKeeperClone>("GoalKeeperClone");
             Add<Collider>("Goal/GoalLine", b => b.isTrigger = true);
@@ -110,7 +110,7 @@ namespace Example
             Add<Rigidbody>("OpponentBall");
             Add<FollowPath>("OpponentBall", f =>
             {
-                f.ball = Obj("OpponentBall");
+                f.ball = Obj("Ball_AI");
                 f.trueBallMesh = Add<Renderer>("Ball_AI/Mesh");
                 f.handBone = Obj("GoalKeeper/Hand").transform;
             });

@@ -194,11 +194,15 @@ public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 		charLoader.LoadOppTextures ();
 		_spg = FindObjectOfType<ShootPositionGenerator> ();
 		Shoot.EventShoot += BallShoot;
+		GoalKeeper.EventJump += SendGKParams;
+		GoalKeeper.EventJumpDistance += JumpDistance;
 	}
 
 	void OnDestroy()
 	{
 		Shoot.EventShoot -= BallShoot;
+		GoalKeeper.EventJump -= SendGKParams;
+		GoalKeeper.EventJumpDistance -= JumpDistance;
 	}
 
 	void Start()

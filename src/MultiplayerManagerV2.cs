@@ -20,6 +20,8 @@ public class MultiplayerManagerV2 : MonoBehaviour
     void Start()
     {
         animCon = GetComponent<AnimatorControler>();
+        if (PhotonNetwork.inRoom)
+            PhotonNetwork.LeaveRoom();
         PhotonConnection.Instance.SetOnConnectAction((int)PhotonConnection.ON_CONNECT_ACTION.FIND_FRIENDS);
         if (FacebookManager.Instance.IsUserLogged())
         {
@@ -113,6 +115,7 @@ public class MultiplayerManagerV2 : MonoBehaviour
     {
         PhotonNetwork.automaticallySyncScene = true;
         vsWindow.UpdateWindow(playerName);
+        vsWindow.UpdateOpponentData();
         MultiplayerParams.Instance.RemoveCoins();
         TopPannelInfo.UpdateCoins();
         PlayFabHandler.onPlayerDataReceived += OpponentDataReceived;

@@ -34,11 +34,12 @@ namespace Tests
         public void TwoPlayersMeetInARoomAndLoadTheMatchAndTooFewCoinsDoNotSearch()
         {
             // each stays until the other has saved: a player who closes the game loses the match
-            var a = Play.RunAsync(Play.NewPlayer(), Find(true, "wait 1.5", "tree Canvas/VSWindow", "wait 6", "tree Canvas/VSWindow", "wait 3", "scene", "prefs", "wait 5"));
+            var a = Play.RunAsync(Play.NewPlayer(), Find(true, "wait 1.5", "tree Canvas/VSWindow", "wait 2", "tree Canvas/VSWindow", "wait 7", "scene", "prefs", "wait 5"));
             var b = Play.RunAsync(Play.NewPlayer(), Find(false, "wait 6", "scene", "prefs", "wait 5"));
             var one = Play.Lines(a.Result);
             Assert.Contains("+ StatusText [Text] \"Waiting for opponent...\"", one);
             Assert.Contains("+ Cancel [Image, Button]", one);
+            Assert.Contains("+ P2Level [Text] \"1\"", one);
             Assert.Contains("MultiPlayerScene", one);
             Assert.Contains("MultiPlayerScene", Play.Lines(b.Result));
             Assert.Contains("'coin':400", User(a.Result));
@@ -71,11 +72,11 @@ namespace Tests
         public void ARankedMatchIsScoredShotByShotAndTheWinnerTakesThePotAndEloAndTheLoserCannotPayARematch()
         {
             string end = "tree " + G, winner = Play.NewPlayer();
-            var a = Play.RunAsync(winner, Find(true, 1, Shots(true, new[] { "3.3 2.2", "3 1", "6 1" }).Concat(new[] { "wait 4", end, Elo,
+            var a = Play.RunAsync(winner, Find(true, 1, Shots(true, new[] { "3.3 2.2", "3 1", "6 1" }).Concat(new[] { "wait 4", end, Elo, "get OpponentBall FollowPath.positions", "get GoalKeeper GoalKeeperFlyFaker._ballTarget",
                 "call " + G + " MultiplayerGUI.SendEmoticonToOpponent 2", "click " + G + "/AfterGame/Retry", "wait 10", "get " + G + "/NotificationPanel/Text Text.text", "prefs" }).ToArray()));
-            // the loser asks for a rematch it can't pay, then closes the game while the winner's request waits
+            // the loser asks for a rematch it can't pay, then goes Home while the winner's request waits
             var b = Play.RunAsync(Play.NewPlayer(), Find(false, 1, Shots(false, new[] { "3 1", "6 1", "6 1" }).Concat(new[] { end, Elo, "wait 3",
-                "click " + G + "/AfterGame/Retry", "get " + G + "/NotificationPanel/Text Text.text", "get " + G + "/Emoticons/P2/Emoticon Image.sprite.name", "prefs" }).ToArray()));
+                "click " + G + "/AfterGame/Retry", "get " + G + "/NotificationPanel/Text Text.text", "get " + G + "/Emoticons/P2/Emoticon Image.sprite.name", "prefs", "click " + G + "/AfterGame/Home", "wait 10" }).ToArray()));
             var one = Play.Lines(a.Result);
             var two = Play.Lines(b.Result);
             Assert.Contains("Goal! CornerRight", one);
@@ -91,6 +92,9 @@ namespace Tests
             Assert.Contains("'totalshots':3,'goals':2,'sidegoals':1,'cornergoals':1", User(a.Result));
             Assert.Contains("emoticons (2)", two);
             Assert.Contains("Sorry! Opponent left the game", one);
+            // the winner watched the loser's shots: the ball followed the last one, the keeper dived to the last it reached
+            Assert.Contains(one, l => l.EndsWith("(6.0, 1.0, 0.0)]"));
+            Assert.Contains("(3.0, 1.0, 0.0)", one);
             var again = User(Play.Run(winner, "wait 8", "prefs"));
             Assert.Contains("'coin':1000", again);
             Assert.Contains("'totalgames':1,'wongames':1,'losegames':0", again);
@@ -106,7 +110,10 @@ namespace Tests
             // the second player's last turn runs out
             var b = Play.RunAsync(Play.NewPlayer(), Find(false, Shots(false, misses.Take(2).ToArray()).Concat(new[] { "wait 18", "get " + G + "/winnerText Text.text", "wait 2",
                 "get " + G + "/NotificationPanel/Text Text.text", "click " + G + "/AfterGame/Retry", "wait 14",
-                "get " + G + "/winnerText Text.text", "prefs" }).ToArray()));
+                "get " + G + "/winnerText Text.text", "prefs", "click " + G + "/AfterGame/Home", "wait 8", "click Canvas/BottomBar/GameModeButton", "wait 1",
+                "click Canvas/OnlineWindow/Modes/Mode (0)", "wait 10" }).ToArray()));
+            // after Home the second player's new search meets a third
+            var c = Play.RunAsync(Play.NewPlayer(), new[] { "wait 80" }.Concat(Find(true, "wait 16", "scene")).ToArray());
             var one = Play.Lines(a.Result);
             var two = Play.Lines(b.Result);
             Assert.Contains("TIE", one);
@@ -119,6 +126,7 @@ namespace Tests
             Assert.Contains("'coin':400", User(a.Result));
             Assert.Contains("'totalgames':2,'wongames':0,'losegames':1", User(a.Result));
             Assert.Contains("'coin':600", User(b.Result));
+            Assert.Contains("MultiPlayerScene", Play.Lines(c.Result));
         }
     }
 }

@@ -7,6 +7,10 @@ public class GoalKeeper : MonoBehaviour
 {
     public static GoalKeeper share;
     public static Action EventBallHitGK;
+    /// <summary>The keeper's jump: the height, distance and direction (0 right, 1 left) of its dive and the ball's target.</summary>
+    public static Action<float, float, float, Vector3> EventJump;
+    /// <summary>The seconds from the shot to the keeper's jump (it jumps as the ball is kicked).</summary>
+    public static Action<float> EventJumpDistance;
 
     /// <summary>0 when the keeper dives to the right (x &gt;= 0), 1 to the left.</summary>
     public int _direction;
@@ -30,6 +34,8 @@ public class GoalKeeper : MonoBehaviour
         float reach = GoalKeeperLevel.share != null ? GoalKeeperLevel.share.Reach : 1.4f;
         _direction = aim.x >= 0 ? 0 : 1;
         transform.position = _start + new Vector3(Mathf.Clamp(aim.x, -reach, reach), 0, 0);
+        if (EventJump != null) EventJump(aim.y, Mathf.Abs(aim.x), _direction, GoalDetermine.Centre + aim);
+        if (EventJumpDistance != null) EventJumpDistance(0);
         return aim.x * aim.x + (aim.y - 1f) * (aim.y - 1f) <= reach * reach;
     }
 }
