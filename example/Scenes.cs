@@ -98,7 +98,7 @@ namespace Example
                 Btn(mp + "/profilePanel/EditName", () => m.EditNameButton());
                 x.frUI = fr;
             });
-            Add<ProfilePicMatchAnimator>(mp + "/matchingPanel", p => p.oppPic = m.oppPic);
+            Add<ProfilePicMatchAnimator>(mp, p => p.oppPic = m.oppPic);
             Add<PlayerPanel>(mp + "/profilePanel");
         }
 

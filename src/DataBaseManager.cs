@@ -584,13 +584,13 @@ public partial class DataBaseManager : MonoBehaviour
                         //if the creation on DB fails with id already in use, ask for a new id
                         GetUserID(FacebookManager.Instance.GetFBId());
                     }
-                    temp_id = text;
                 }
                 else if (_mp)
                 {
                     _mp.UpdateLogingMessage("Creating new Facebook account...");
                     _mp.CreateUserID(text);
                 }
+                temp_id = text;
                 break;
 
             //user data created on DB
@@ -803,6 +803,7 @@ public partial class DataBaseManager : MonoBehaviour
                     else if(_init)
                     {
                         _init.UpdateLogging("New user detected. Creating new user profile...");
+                        InsertUser(SystemInfo.deviceUniqueIdentifier);
                     }
                     else if(_mp)
                     {
@@ -811,11 +812,6 @@ public partial class DataBaseManager : MonoBehaviour
 
                     PlayerPrefs.SetInt("IsUserLogged", 0);
                     Debug.Log("New user!");
-
-                    if(_init)
-                    {
-                        _init.ErrorReadingDB();
-                    }
                 }
                 break;
 

@@ -100,7 +100,7 @@ public class GameInitializer : MonoBehaviour
         StartCoroutine(LoadHome());
     }
 
-    // Also a new device the database doesn't know: the game goes on with the profile saved here.
+    // The database failed: the game goes on with the profile saved here.
     public void ErrorReadingDB()
     {
         StartCoroutine(LoadHome());

@@ -57,6 +57,7 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
             UpdateScreen();
 
             LoadPlayerPanel();
+            PhotonConnection.Instance.SetUsername(MultiplayerParams.Instance.GetUserIndex().ToString());
         }
 
 	}
@@ -586,6 +587,11 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
 
             CreateUserID(SystemInfo.deviceUniqueIdentifier);
            
+        }
+        else if (currentExpectedResponse == DB_RESPONSE.FB_USERID)
+        {
+            DataBaseManager.Instance.GetUserID(SystemInfo.deviceUniqueIdentifier);
+            currentExpectedResponse = DB_RESPONSE.USERID;
         }
         else if (currentExpectedResponse == DB_RESPONSE.OPPDATA)
         {

@@ -79,6 +79,7 @@ public class MultiplayerParams
     {
         localUser.coin = Mathf.Max(0, localUser.coin + delta);
         localUser.SaveDataToLocal();
+        GPGSManager.Instance.UnlockProfileAchievements(localUser);
     }
 
     // Takes the entry fee of the chosen cup.
@@ -137,6 +138,7 @@ public class MultiplayerParams
         }
         localUser.AddExp(expEarned);
         localUser.SaveDataToLocal();
+        GPGSManager.Instance.UnlockProfileAchievements(localUser);
         PlayerDataUpdater.UpdateUserData();
     }
 }

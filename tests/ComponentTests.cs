@@ -62,8 +62,10 @@ namespace Tests
             StandIn.Engine.Frame(0.1f);
             Assert.True(copy == null);
             Assert.Same(gpgs, GPGSManager.Instance);
-            gpgs.UnlockProfileAchievements(new UserData { coin = 5000, winstreak = 4, goals = 30, level = 6 });
-            Assert.Equal(new[] { "ACHIEVEMENT_ID_GOLD_1", "ACHIEVEMENT_ID_GOLD_2", "ACHIEVEMENT_ID_WINSTREAK_1" }, Social.reported.Select(r => r.id));
+            // three rewarded videos bring the coins from 500 to 2000: the third reports the first gold achievement
+            var lines = Home(Enumerable.Repeat(new[] { "click Canvas/RewardedVideoButton", "wait 1" }, 3).SelectMany(x => x).ToArray());
+            Assert.Equal(Array.FindLastIndex(lines, l => l == "Give moneys") + 1, Array.FindIndex(lines, l => l.StartsWith("Social:")));
+            Assert.Equal(new[] { "Social: progress 100 on ACHIEVEMENT_ID_GOLD_1" }, lines.Where(l => l.StartsWith("Social:")).Distinct());
         }
 
         [Fact]

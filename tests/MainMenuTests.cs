@@ -71,12 +71,16 @@ namespace Tests
         [Fact]
         public void TwoPlayersPickAModeMatchPayTheFeeAndLoadTheMatchWithEachOthersNames()
         {
-            string matching = "get " + P + "/matchingPanel ProfilePicMatchAnimator._animating", names = "get GameManagerCanvas MultiplayerGUI.name_opponent.text";
+            string matching = "get " + P + " ProfilePicMatchAnimator._animating", names = "get GameManagerCanvas MultiplayerGUI.name_opponent.text", p = Play.NewPlayer();
+            // a new device's first login, Facebook in the panel, gets a user; on the next start Home connects it, and it comes to the panel connected
+            string first = Run(p, Script(First, Menu, new[] { "click " + P + "/mainScreen/Online", "click " + P + "/loginScreen/Facebook", "wait 5" }, State), Fb("10301", "Alba"));
+            InOrder(first, "SELECTING_MODE", "Linking account to Facebook...");
             // each stays until the other has saved: a player who closes the game loses the match
-            var a = Play.RunAsync(Play.NewPlayer(), Script(First, Menu, Guest, Name("Alba"), new[] { "click " + P + "/modesScreen/Mode (0)", "wait 1", "get " + M + "currentState", matching, "wait 12", "scene", names, "prefs", "wait 5" }));
+            var a = Play.RunAsync(p, Script(Again, Menu, new[] { "get " + M + "currentState" }, Name("Alma"), new[] { "wait 3", "click " + P + "/modesScreen/Mode (0)", "wait 1", "get " + M + "currentState", matching, "wait 12", "scene", names, "prefs", "wait 5" }), Fb("10301", "Alba"));
             var b = Play.RunAsync(Play.NewPlayer(), Script(First, Menu, Guest, Name("Beto"), new[] { "wait 4", "click " + P + "/modesScreen/Mode (0)", "wait 9", "scene", names, "prefs", "wait 5" }));
-            InOrder(a.Result, "MATCHING", "True", "MultiPlayerScene", "Beto", "*\\\"coin\\\":400,");
-            InOrder(b.Result, "MultiPlayerScene", "Alba", "*\\\"coin\\\":400,");
+            InOrder(a.Result, "SELECTING_MODE", "MATCHING", "True", "MultiPlayerScene", "Beto", "*\\\"coin\\\":400,");
+            Assert.Contains("MATCHING\nTrue", string.Join("\n", Play.Lines(a.Result)));
+            InOrder(b.Result, "MultiPlayerScene", "Alma", "*\\\"coin\\\":400,");
         }
 
         [Fact]
@@ -118,22 +122,23 @@ namespace Tests
         [Fact]
         public void AFirstTimeUsersFlagComesFromTheCountryAndStays()
         {
-            string us = Play.NewPlayer(), ar = Play.NewPlayer();
-            Task.WaitAll(Play.RunAsync(us, Script(First, Menu, Guest)), Play.RunAsync(ar, Script(First, Menu, Guest)));
-            InOrder(Country("US", () => Play.Run(us, Again.Append(Flag).ToArray())), "flagSprites (25) (UnityEngine.Sprite)");
-            var again = Country("AR", () => new[] { Play.RunAsync(ar, Again.Append(Flag).ToArray()), Play.RunAsync(us, Again.Append(Flag).ToArray()) }.Select(t => t.Result).ToArray());
+            // the first start gives the flag, also to a player who never opens the panel
+            string home = Play.NewPlayer(), menu = Play.NewPlayer();
+            var first = Country("AR", () => new[] { Play.RunAsync(home, First.Append(Flag).ToArray()), Play.RunAsync(menu, Script(First, Menu, Guest)) }.Select(t => t.Result).ToArray());
+            InOrder(first[0], "flagSprites (10) (UnityEngine.Sprite)");
+            var again = Country("US", () => new[] { Play.RunAsync(home, Again.Append(Flag).ToArray()), Play.RunAsync(menu, Again.Append(Flag).ToArray()) }.Select(t => t.Result).ToArray());
             InOrder(again[0], "flagSprites (10) (UnityEngine.Sprite)");
-            InOrder(again[1], "flagSprites (25) (UnityEngine.Sprite)");
+            InOrder(again[1], "flagSprites (10) (UnityEngine.Sprite)");
         }
 
         [Fact]
         public void NoGeolocationTimesTheLoginOutAndGivesTheFixedFlagAnUnknownCountryLeavesTheDefault()
         {
-            string p = Play.NewPlayer();
-            string output = Country("none", () => Play.Run(p, Script(First, Menu, Guest, LogOut, Guest, new[] { "get " + M + "currentState", "wait 58" }, State, new[] { "get " + M + "errorText.text" })));
-            InOrder(output, "LOGGING", "NOT_LOGGED", "*", "COULDN'T REACH SERVERS");
-            InOrder(Country("ZZ", () => Play.Run(p, Again.Append(Flag).ToArray())), "flagSprites (0) (UnityEngine.Sprite)");
-            InOrder(Country("none", () => Play.Run(p, Again.Append(Flag).ToArray())), "flagSprites (55) (UnityEngine.Sprite)");
+            // an unknown country leaves the default flag, which the account's Facebook login on another device asks again, and with no answer times out
+            string[] fb = { "click " + P + "/mainScreen/Online", "click " + P + "/loginScreen/Facebook", "wait 5" };
+            InOrder(Country("ZZ", () => Run(Play.NewPlayer(), Script(First, new[] { Flag }, Menu, fb, State), Fb("10401", "Noa"))), "flagSprites (0) (UnityEngine.Sprite)", "SELECTING_MODE");
+            string output = Country("none", () => Run(Play.NewPlayer(), Script(First, new[] { Flag }, Menu, fb, new[] { "get " + M + "currentState", "wait 58" }, State, new[] { "get " + M + "errorText.text" }), Fb("10401", "Noa")));
+            InOrder(output, "flagSprites (55) (UnityEngine.Sprite)", "LOGGING", "NOT_LOGGED", "*", "COULDN'T REACH SERVERS");
         }
     }
 }

@@ -241,6 +241,7 @@ namespace UnityEngine
         public static void ReportProgress(string achievementID, double progress, Action<bool> callback)
         {
             reported.Add((achievementID, progress));
+            Debug.Log("Social: progress " + progress + " on " + achievementID);
             callback?.Invoke(true);
         }
     }
