@@ -49,8 +49,9 @@ namespace Tests
             string p = Play.NewPlayer();
             string output = Play.Run(p, Script(First, Menu, new[] { "click " + P + "/mainScreen/Online", "get " + M + "currentState" }, Guest.Skip(1).ToArray(), State,
                 new[] { "get " + M + "countText.text", "click " + P + "/Back", "click " + P + "/mainScreen/Online", "get " + M + "currentState", "prefs" }));
-            InOrder(output, "NOT_LOGGED", "SELECTING_MODE", "Welcome! We're creating a new profile just for you...", "SELECTING_MODE", "*\"IsUserLogged\": 1");
-            Assert.Matches("just for you...\\s*\\n[1-9]", output);
+            // the first start made the user, the panel's guest login finds it
+            InOrder(output, "Welcome! We're creating a new profile just for you...", "NOT_LOGGED", "SELECTING_MODE", "Data successfully loaded, connecting to game servers...", "SELECTING_MODE", "*\"IsUserLogged\": 1");
+            Assert.Matches("game servers...\\s*\\n[1-9]", output);
             output = Play.Run(p, Script(Again, Menu, Guest, State));
             InOrder(output, "SELECTING_MODE", "Data successfully loaded, connecting to game servers...");
         }
@@ -71,15 +72,17 @@ namespace Tests
         [Fact]
         public void TwoPlayersPickAModeMatchPayTheFeeAndLoadTheMatchWithEachOthersNames()
         {
-            string matching = "get " + P + " ProfilePicMatchAnimator._animating", names = "get GameManagerCanvas MultiplayerGUI.name_opponent.text", p = Play.NewPlayer();
+            string pic = "get " + M + "oppPic.sprite", names = "get GameManagerCanvas MultiplayerGUI.name_opponent.text", p = Play.NewPlayer();
             // a new device's first login, Facebook in the panel, gets a user; on the next start Home connects it, and it comes to the panel connected
             string first = Run(p, Script(First, Menu, new[] { "click " + P + "/mainScreen/Online", "click " + P + "/loginScreen/Facebook", "wait 5" }, State), Fb("10301", "Alba"));
             InOrder(first, "SELECTING_MODE", "Linking account to Facebook...");
             // each stays until the other has saved: a player who closes the game loses the match
-            var a = Play.RunAsync(p, Script(Again, Menu, new[] { "get " + M + "currentState" }, Name("Alma"), new[] { "wait 3", "click " + P + "/modesScreen/Mode (0)", "wait 1", "get " + M + "currentState", matching, "wait 12", "scene", names, "prefs", "wait 5" }), Fb("10301", "Alba"));
+            var a = Play.RunAsync(p, Script(Again, Menu, new[] { "get " + M + "currentState" }, Name("Alma"), new[] { "wait 3", "click " + P + "/modesScreen/Mode (0)", "wait 1", "get " + M + "currentState", pic, "wait 0.2", pic, "wait 12", "scene", names, "prefs", "wait 5" }), Fb("10301", "Alba"));
             var b = Play.RunAsync(Play.NewPlayer(), Script(First, Menu, Guest, Name("Beto"), new[] { "wait 4", "click " + P + "/modesScreen/Mode (0)", "wait 9", "scene", names, "prefs", "wait 5" }));
-            InOrder(a.Result, "SELECTING_MODE", "MATCHING", "True", "MultiPlayerScene", "Beto", "*\\\"coin\\\":400,");
-            Assert.Contains("MATCHING\nTrue", string.Join("\n", Play.Lines(a.Result)));
+            InOrder(a.Result, "SELECTING_MODE", "MATCHING", "MultiPlayerScene", "Beto", "*\\\"coin\\\":400,");
+            // the opponent's picture cycles from the first search on
+            var lines = Play.Lines(a.Result);
+            Assert.Equal(2, lines.Skip(Array.IndexOf(lines, "MATCHING")).Where(l => l.StartsWith("ProfilePics_")).Take(2).Distinct().Count());
             InOrder(b.Result, "MultiPlayerScene", "Alma", "*\\\"coin\\\":400,");
         }
 
