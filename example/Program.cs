@@ -23,6 +23,7 @@ namespace Example
                     case "--fb-id": StandIn.Settings.FacebookUserId = v; break;
                     case "--fb-name": StandIn.Settings.FacebookFirstName = v; break;
                     case "--server": StandIn.Settings.ServerUrl = v.EndsWith("/") ? v : v + "/"; break;
+                    case "--offer-wall": StandIn.Settings.OfferWallEarns = int.Parse(v); break;
                     default: Console.Error.WriteLine("unknown setting " + args[i]); return 2;
                 }
             }

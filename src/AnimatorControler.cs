@@ -529,6 +529,7 @@ public partial class AnimatorControler : MonoBehaviour
     {
         DataSaveManager.lives += 1;
         DataSaveManager.energy.UpdateEnergyFromManager();
+        DataSaveManager.SaveData();
         TopPannelInfo.UpdateLife();
         PlayerDataUpdater.UpdateUserEnergy();
         _adShowing = false;

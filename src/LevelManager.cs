@@ -241,6 +241,7 @@ public partial class LevelManager : MonoBehaviour {
 		yield return new WaitForSeconds (0.1f);
 
 		GoalKeeperLevel.share.setLevel (GKLevel);
+		GameReset ();
 
 		if (LevelInt == 1 || LevelInt == 3) {
 

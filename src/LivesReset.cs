@@ -38,6 +38,7 @@ public partial class LivesReset : MonoBehaviour
             if (DataSaveManager.lives < DataSaveManager.maxLives)
             {
                 DataSaveManager.lives = DataSaveManager.maxLives;
+                DataSaveManager.energy.UpdateEnergyFromManager();
             }
             DataSaveManager.SaveData();
 		}

@@ -1,4 +1,5 @@
-//Sends the local save to the player's PlayFab data when signed in
+//Sends the local save to the player's PlayFab data when signed in; the profile ("Data") goes up with
+//the gear, energy and levels, which are read back with it (AccountConflictComparer)
 public static class PlayerDataUpdater
 {
     static bool IsLogged()
@@ -6,10 +7,17 @@ public static class PlayerDataUpdater
         return PlayFabHandler.Instance != null && PlayFabHandler.Instance.IsUserLogged();
     }
 
+    static void UpdateWholeSave()
+    {
+        PlayFabHandler.Instance.UpdatePlayerGearCurrency();
+        PlayFabHandler.Instance.UpdatePlayerEnergy();
+        PlayFabHandler.Instance.UpdatePlayerLevels();
+    }
+
     public static void UpdateUserData()
     {
         if (IsLogged())
-            PlayFabHandler.Instance.UpdatePlayerData();
+            UpdateWholeSave();
     }
 
     public static void UpdateUserEnergy()
@@ -27,6 +35,6 @@ public static class PlayerDataUpdater
     public static void UpdateUserGearAndCurrency()
     {
         if (IsLogged())
-            PlayFabHandler.Instance.UpdatePlayerGearCurrency();
+            UpdateWholeSave();
     }
 }

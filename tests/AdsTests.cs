@@ -21,7 +21,7 @@ namespace Tests
             string o = Run(data,
                 "click " + Video, "click " + Video, "tree " + Video, "wait 0.5",
                 "tree " + Video, "tree Canvas/TopPannel/CoinsText",
-                "click Canvas/TopPannel/LivesButton", "click Canvas/TopPannel/LivesButton", "wait 0.5", "tree Canvas/TopPannel/LivesText",
+                "click Canvas/TopPannel/LivesButton", "click Canvas/TopPannel/LivesButton", "wait 0.5", "tree Canvas/TopPannel/LivesText", "prefs",
                 "call Canvas/Carrusel Carrusel.Show", "tree Canvas/Carrusel/Offer/Price",
                 "click Canvas/Carrusel/Offer/Watch", "click Canvas/Carrusel/Offer/Watch", "wait 0.5",
                 "tree Canvas/TopPannel/LivesText", "tree Canvas/Carrusel", "prefs");
@@ -31,6 +31,7 @@ namespace Tests
             Assert.Contains("+ CoinsText [Text, AudioSource, GainCoinSound] \"1,000\"", o);
             Assert.Contains("\\\"coin\\\":1000", o);
             Assert.Contains("+ LivesText [Text] \"6/5\"", o);
+            Assert.Contains("\"Lives\": 6", o);
             Assert.Contains("+ LivesText [Text] \"7/5\"", o);
             Assert.Contains("+ Price [Text] \"0.99 USD\"", o);
             Assert.Contains("- Carrusel [Carrusel]", o);
@@ -104,9 +105,10 @@ namespace Tests
         [Fact]
         public void OfferWallOpensBehindItsCoverAndCreditsEarnedCoins()
         {
-            string o = Run(Play.NewPlayer(), "wait 1", "pause", "resume",
+            // each wall shown earns 125 coins, reported by the balance check as the game resumes
+            string o = Play.RunAsync(Play.NewPlayer(), ToHome.Concat(new[] { "wait 1", "click Canvas/BottomBar/ShopButton",
                 "click Canvas/ShopWindow/Pages/OfferWall", "click Canvas/ShopWindow/Pages/OfferWall", "tree Canvas/OfferWallCover", "wait 0.5", "tree Canvas/OfferWallCover",
-                "call /OfferWall MyOfferWallManager.HandleEarnedCurrency Coins 250", "tree Canvas/TopPannel/CoinsText", "prefs");
+                "pause", "resume", "wait 0.5", "tree Canvas/TopPannel/CoinsText", "prefs" }).ToArray(), "--offer-wall", "125").Result;
             Assert.Equal(1, Count(o, "Tapjoy: API binding installed"));
             Assert.Equal(1, Count(o, "Tapjoy: scene loaded Home"));
             Assert.Equal(1, Count(o, "Tapjoy: active scene InitScene -> Home"));

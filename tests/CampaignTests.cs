@@ -87,13 +87,13 @@ namespace Tests
         public void LostLevelRetryAndStartWithoutLivesOpenTheOffer()
         {
             string data = Saved(Today + ", \"BestPerLevel\": \"0,200\", " + Energy(1, DateTime.Now.AddMinutes(10)));
-            var shots = Enumerable.Range(0, 5).SelectMany(i => new[] { "shoot 5 1", "wait 2.2" });
+            var shots = Enumerable.Range(0, 5).SelectMany(i => new[] { i == 0 ? "shoot 1.4 0.3" : "shoot 5 1", "wait 2.2" });
             string o = Play.Run(data, new[] { "wait 6", "click " + Lv(2), "wait 0.5", "tree Canvas/DetailsWindow/CostRewText",
                 "click Canvas/DetailsWindow/Play", "wait 0.3", "tree Canvas/TopPannel/LivesText", "wait 3", "scene" }
                 .Concat(shots).Concat(new[] { "wait 2", "tree Canvas/AfterGame/Text (4)", "click Canvas/AfterGame/Retry", "wait 1", "scene", "tree Canvas/Carrusel",
                 "click Canvas/AfterGame/Home", "wait 6", "click " + Lv(2), "wait 0.5", "click Canvas/DetailsWindow/Play", "wait 1.5", "scene",
                 "tree Canvas/Carrusel", "tree Canvas/TopPannel/LivesText", "prefs" }).ToArray());
-            InOrder(o, "+ CostRewText [Text] \"1\"", "+ LivesText [Text] \"0/5\"", "Level1", "Missed", "Missed", "Missed", "Missed", "Missed",
+            InOrder(o, "+ CostRewText [Text] \"1\"", "+ LivesText [Text] \"0/5\"", "Level1", "Blocked by the wall", "Missed", "Missed", "Missed", "Missed",
                 "+ Text (4) [Text] \"Score 0\"", "Level1", "+ Carrusel [Carrusel]", "Home", "+ Carrusel [Carrusel]", "+ LivesText [Text] \"0/5\"");
             Assert.Contains("Niveles Niveles=2 Derrota", o);
             Assert.Contains("\"BestPerLevel\": \"0,200,0\"", o);
@@ -132,6 +132,7 @@ namespace Tests
             Assert.Contains("\"BestPerLevel\": \"" + bests.Substring(0, bests.Length - 2) + "0\"", o);
             Assert.Contains("\"CompletedLevels\": 10", o);
             Assert.Contains("\"Lives\": 5", o);
+            Assert.Contains("\\\"energy\\\":5", o);
         }
 
         [Fact]

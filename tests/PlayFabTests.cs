@@ -139,6 +139,14 @@ namespace Tests
             string a2 = Run(a, fb, "wait 8", "get PlayFabHandler PlayFabHandler.current_state", "click " + Panel + "/Login", "wait 1", Message);
             Assert.Contains("LOGGED_OUT", Play.Lines(a2));
             Assert.Contains("+ playFabMessage [Text] \"" + Ids(a1).Single() + "\"", a2);
+
+            // E never bought gear nor played a level: a video's coins go up with the whole save, so F's conflict screen shows it and F takes it
+            string fb2 = "78" + random.Next(1000000, 9999999);
+            Run(Play.NewPlayer(), fb2, Home, "click Canvas/RewardedVideoButton", "wait 1", signIn);
+            string f = Run(Play.NewPlayer(), fb2, Home, signIn, compare, Text("cloudGear"),
+                "click " + Acc + "/comparePopUp/Cloud", "click " + Acc + "/warningErasePopUp/Yes", "wait 3", "tree " + Acc, "prefs");
+            InOrder(f, "+ warningPopUp", "500", "1000", "0", "3", "- comparePopUp");
+            Assert.Equal((1000, "5"), (Prefs(f).user.GetProperty("coin").GetInt32(), Prefs(f).prefs.GetProperty("Lives").ToString()));
         }
     }
 }

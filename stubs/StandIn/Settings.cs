@@ -1,5 +1,5 @@
 // Stand-in plumbing shared by the stand-ins: the settings the start passes on (data folder,
-// device id, Facebook user, stand-in server address) and the queue that hands callbacks of
+// device id, Facebook user, stand-in server address, offer wall earnings) and the queue that hands callbacks of
 // network stand-ins back to the main thread, run by the engine stand-in at the start of a frame.
 using System;
 using System.Collections.Concurrent;
@@ -23,6 +23,8 @@ namespace StandIn
         public static string FacebookFirstName = Env("GAME_FB_NAME", "");
         /// <summary>Address of the stand-in server, ending in '/'. GAME_SERVER.</summary>
         public static string ServerUrl = Env("GAME_SERVER", "http://127.0.0.1:5080/");
+        /// <summary>The currency the player earns by completing an offer on each offer wall shown. GAME_OFFER_WALL.</summary>
+        public static int OfferWallEarns = int.Parse(Env("GAME_OFFER_WALL", "100"));
 
         /// <summary>A request to a host the code names goes to the stand-in server instead: http://host/path becomes {ServerUrl}web/host/path.</summary>
         public static string Redirect(string url)

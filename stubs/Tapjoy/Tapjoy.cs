@@ -1,4 +1,5 @@
-// Stand-in for the Tapjoy SDK for Unity (TapjoyUnity): connects by itself at start-up, placements whose content loads in a later frame, the earned-currency event; the stand-in never credits anything.
+// Stand-in for the Tapjoy SDK for Unity (TapjoyUnity): connects by itself at start-up, placements whose content loads in a later frame, the earned-currency event.
+// The player completes an offer on each wall shown, earning the currency the start's setting says (kept for this run only); the next balance check reports it through OnEarnedCurrency.
 using System;
 using StandIn;
 using UnityEngine;
@@ -7,10 +8,12 @@ namespace TapjoyUnity
 {
     public static class Tapjoy
     {
-        /// <summary>Raised with the currency name and amount earned from offers; the stand-in earns nothing, so only a test raises it.</summary>
+        /// <summary>Raised with the currency name and amount earned from offers since the last balance check.</summary>
         public static Action<string, int> OnEarnedCurrency;
 
         public static bool IsConnected { get; private set; }
+
+        static int balance, reported;
 
         static Tapjoy()
         {
@@ -19,7 +22,18 @@ namespace TapjoyUnity
 
         public static void GetCurrencyBalance()
         {
-            Debug.Log("Tapjoy: currency balance 0, nothing earned");
+            int earned = balance - reported;
+            reported = balance;
+            Debug.Log("Tapjoy: currency balance " + balance + (earned > 0 ? ", earned " + earned : ", nothing earned"));
+            if (earned > 0)
+                MainThread.Post(() => { if (OnEarnedCurrency != null) OnEarnedCurrency("Coins", earned); });
+        }
+
+        /// <summary>The player completes an offer on the shown wall.</summary>
+        internal static void CompleteOffer()
+        {
+            balance += Settings.OfferWallEarns;
+            Debug.Log("Tapjoy: offer completed, " + Settings.OfferWallEarns + " earned");
         }
     }
 
@@ -44,6 +58,7 @@ namespace TapjoyUnity
         {
             Debug.Log("Tapjoy: showing " + name);
             ready = false;
+            Tapjoy.CompleteOffer();
         }
     }
 }
