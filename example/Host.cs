@@ -57,7 +57,7 @@ namespace Example
                     case "tree": return Tree(t.Length > 1 ? Find(Rest(t, 1)) : null);
                     case "click":
                         {
-                            var button = Find(Rest(t, 1)).GetComponent<Button>();
+                            var button = Shown(Rest(t, 1)).GetComponent<Button>();
                             if (button == null) return "no Button on " + Rest(t, 1);
                             if (!button.interactable) return "the button is not interactable";
                             button.onClick.Invoke();
@@ -67,13 +67,13 @@ namespace Example
                     case "get": return Get(t);
                     case "type":
                         {
-                            var input = Find(Rest(t, 1, t.Length - 1)).GetComponent<InputField>();
+                            var input = Shown(Rest(t, 1, t.Length - 1)).GetComponent<InputField>();
                             if (input == null) return "no InputField on " + Rest(t, 1, t.Length - 1);
                             input.text = t[t.Length - 1];
                             input.onEndEdit.Invoke(input.text);
                             return "ok";
                         }
-                    case "pointer": StandIn.Engine.Pointer(t[1], Find(Rest(t, 2))); return "ok";
+                    case "pointer": StandIn.Engine.Pointer(t[1], Shown(Rest(t, 2))); return "ok";
                     case "key": StandIn.Engine.KeyDown((KeyCode)Enum.Parse(typeof(KeyCode), t[1], true)); return "ok";
                     case "pause": case "resume": StandIn.Engine.Pause(t[0] == "pause"); return "ok";
                     case "shoot":
@@ -111,6 +111,14 @@ namespace Example
         {
             var go = StandIn.Engine.Find(path);
             if (go == null) throw new ArgumentException("no object " + path);
+            return go;
+        }
+
+        /// <summary>An object a player can press: one shown (active in the hierarchy).</summary>
+        static GameObject Shown(string path)
+        {
+            var go = Find(path);
+            if (!go.activeInHierarchy) throw new ArgumentException(path + " is not active");
             return go;
         }
 

@@ -190,6 +190,15 @@ namespace Example
             return b;
         }
 
+        /// <summary>A clip as the editor makes one: children shown or hidden for its length (m_IsActive) and events (function, int parameter, time).</summary>
+        static AnimationClip Clip(string name, float length, (string path, bool on)[] shows, params (string function, int arg, float time)[] events)
+        {
+            var c = new AnimationClip { name = name, length = length };
+            foreach (var (path, on) in shows ?? new (string, bool)[0]) c.SetCurve(path, typeof(GameObject), "m_IsActive", AnimationCurve.Constant(0, length, on ? 1 : 0));
+            foreach (var (function, arg, time) in events) c.AddEvent(new AnimationEvent { functionName = function, intParameter = arg, time = time });
+            return c;
+        }
+
         static T Asset<T>(string name) where T : Object => Resources.Load<T>(name);
 
         static bool IsEngine(Type t) => typeof(Component).IsAssignableFrom(t) && ((t.Namespace ?? "").StartsWith("UnityEngine") || t.Namespace == "TMPro");

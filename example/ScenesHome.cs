@@ -2,6 +2,7 @@
 using System.Linq;
 using Assets.Scripts.Common;
 using ExitGames.UtilityScripts;
+using UnityEditor.Animations;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -25,14 +26,22 @@ namespace Example
             Add<ImageAnimator>("SceneLoader/LoadingScreen/Spinner", a => a.AnimSpeed = 0.1f);
             Add<Canvas>("Canvas");
             Add<RectTransform>("Canvas").sizeDelta = new Vector2(Screen.width, Screen.height);
-            Add<Animator>("Canvas");
+            // the Canvas animator's window states: each raises ChangeStateEvent with its window's index, the campaign and online ones then ChangeOnlineButton
+            var menu = new AnimatorController();
+            foreach (var (state, on, index) in new[] { ("CampaingWindow", "Campaign", 0), ("OnlineWindow", "Online", 1), ("CustomizationWindow", "Customization", 2) })
+            {
+                var clip = Clip(state, 0.5f, null, ("ChangeStateEvent", index, 0f));
+                if (index < 2) clip.AddEvent(new AnimationEvent { functionName = "ChangeOnlineButton", time = 0.4f });
+                menu.layers[0].stateMachine.AddAnyStateTransition(menu.AddMotion(clip)).AddCondition(AnimatorConditionMode.If, 0, on);
+            }
+            Add<Animator>("Canvas").runtimeAnimatorController = menu;
             Add<ButtonScaler>("Canvas", b => b.DesiredScale = new Vector3(1.2f, 1.2f, 1));
 
             var windows = windowNames.Select((n, i) =>
             {
                 var g = Obj("Canvas/" + n, i == 0);
                 g.AddComponent<RectTransform>();
-                g.AddComponent<Animation>();
+                g.AddComponent<Animation>().AddClip(Clip("LevelWindowClose", 0.4f, null), "LevelWindowClose");
                 g.AddComponent<CanvasGroup>();
                 return g;
             }).ToArray();
@@ -141,9 +150,9 @@ namespace Example
             Add<ProfilePicMatchAnimator>(vs + "/P2Picture", p => p.oppPic = mp.oppPic);
 
             var custom3D = Obj("Custom3DObjects", false);
-            // the Canvas animator's window states raise ChangeStateEvent; the back button also hides the 3D preview
-            Btn("Canvas/MainWindow/Customize", () => { ac.ChangeState("Customization"); ac.ChangeStateEvent(2); });
-            var customBack = Btn("Canvas/CustomizationWindow/Back", () => { ac.ChangeState("Campaign"); ac.ChangeStateEvent(0); custom3D.SetActive(false); });
+            // icon 4 is no bottom-bar icon: it marks the customization open for the back key; the back button also hides the 3D preview
+            Btn("Canvas/MainWindow/Customize", () => { ac.ChangeState("Customization"); ac.ChangeIconSize(4); });
+            var customBack = Btn("Canvas/CustomizationWindow/Back", () => { ac.ChangeState("Campaign"); ac.ChangeIconSize(3); custom3D.SetActive(false); });
             Friends("Canvas/FriendsWindow", f =>
             {
                 f.friendProfile = windows[9];
@@ -206,7 +215,11 @@ namespace Example
             Btn("Canvas/CustomizationWindow/NoCoinsPopUp/Close", () => pc.NoCoinsPopUp.SetActive(false));
 
             // roulette, shop, offers, ads, statistics, promo
-            windows[3].GetComponent<Animation>().clip = windows[3].GetComponent<Animation>().GetClip("RuletaSwitch");
+            // the level window's heart sound; the roulette window's RuletaSwitch swaps the free wheel (child 0) for the premium one (child 1)
+            windows[6].GetComponent<Animation>().AddClip(Clip("LevelWindowAnim", 0.5f, null, ("PlayHeartSound", 0, 0.3f)), "LevelWindowAnim");
+            var ruleta = windows[3].GetComponent<Animation>();
+            ruleta.AddClip(Clip("RuletaSwitch", 1, new[] { ("Roulette", false), ("PremiumRoulette", true) }), "RuletaSwitch");
+            ruleta.clip = ruleta.GetClip("RuletaSwitch");
             RouletteWheel("Canvas/RouletteWindow/Roulette", false, top);
             RouletteWheel("Canvas/RouletteWindow/PremiumRoulette", true, top);
             Add<RectTransform>("Canvas/ShopWindow", r => { r.anchorMin = Vector2.zero; r.anchorMax = Vector2.one; r.sizeDelta = Vector2.zero; });
@@ -341,28 +354,30 @@ namespace Example
 
         static void RouletteWheel(string root, bool premium, TopPannelInfo top)
         {
-            string w = root + "/Panel/Wheel";
-            Obj(root, !premium);
+            // the scene shows the premium wheel; AnimatorControler.Start shows the free one on a new day
+            string w = root + "/Panel/Wheel", p = w + "/RewardPanel";
+            Obj(root, premium);
             for (int i = 0; i < 10; i++)
             {
                 Add<Image>(w + "/SmallDiamond/Coin (" + i + ")", null, false);
                 Add<CoinRewIngame>(w + "/SmallDiamond/Coin (" + i + ")", c => { c.FinalPos = top.CoinsText.transform; c.ExplosionDistance = 80; c.TimeAfterExplosion = 0.5f; c.ExplosionSpeed = 6; c.FinalPosSpeed = 10; });
             }
-            Obj(w + "/RewardPanel").AddComponent<Animation>();
-            Add<RectTransform>(w + "/RewardPanel/Box");
+            // the reward panel's clip, played when the wheel stops, shows the reward box and Collect and hides Spin
+            Obj(p).AddComponent<Animation>().clip = Clip("RewardPanel", 0.5f, new[] { ("Box", true), ("Collect", true), ("Spin", false) });
+            Obj(p + "/Box", false).AddComponent<RectTransform>();
             RouletteScript r = null;
             r = Add<RouletteScript>(w, x =>
             {
                 x.premium = premium;
                 x.Rewards = premium ? new[] { 500, 2, 1000, 3, 1500, 5, 2500 } : new[] { 50, 1, 100, 2, 150, 1, 250 };
                 x.RewardsTypes = new[] { 0, 1, 0, 1, 0, 1, 0 };
-                x.RewardText = Add<Text>(w + "/RewardPanel/Box/RewardText");
+                x.RewardText = Add<Text>(p + "/Box/RewardText");
                 x.Girador = Obj(w + "/Girador").transform;
                 x.SmallDiamond = Obj(w + "/SmallDiamond").transform;
                 x.CoinTrans = top.CoinsText.transform;
                 x.HeartTrans = top.heartImage.transform;
-                x.SpinButton = Btn(w + "/Spin", () => { if (premium) r.ScriptShop.BuyRoulette(); else r.StartGirar(); }).gameObject;
-                x.CollectButton = Btn(w + "/Collect", () => r.GiveReward(premium), false).gameObject;
+                x.SpinButton = Btn(p + "/Spin", () => r.StartGirar()).gameObject;
+                x.CollectButton = Btn(p + "/Collect", () => r.GiveReward(premium), false).gameObject;
             });
         }
     }

@@ -58,7 +58,7 @@ namespace Tests
             string[] shots = Enumerable.Repeat(new[] { "shoot 0 1", "wait 2" }, 5).SelectMany(s => s).ToArray();
             string o = Run(Play.NewPlayer(), level.Concat(shots).Concat(new[] {
                 "wait 2", "tree Canvas/AfterGame/Text (4)", "click Canvas/AfterGame/RetryVideo", "click Canvas/AfterGame/RetryVideo", "wait 1",
-                "scene", "tree Canvas/AfterGame/Text (4)", "click Canvas/PauseScreen/Home", "wait 4", "scene" }).ToArray());
+                "scene", "tree Canvas/AfterGame/Text (4)", "click Canvas/PauseButton", "click Canvas/PauseScreen/Home", "wait 4", "scene" }).ToArray());
             Assert.Equal(1, Count(o, "UDK: rewarded video shown"));
             Assert.Equal(2, Count(o, "Tapjoy: scene loaded Level1"));
             Assert.Contains("+ Text (4) [Text] \"Score 0\"", o);
@@ -105,7 +105,7 @@ namespace Tests
         public void OfferWallOpensBehindItsCoverAndCreditsEarnedCoins()
         {
             string o = Run(Play.NewPlayer(), "wait 1", "pause", "resume",
-                "click Canvas/ShopWindow/Pages/OfferWall", "click Canvas/ShopWindow/Pages/OfferWall", "tree Canvas/OfferWallCover", "wait 0.5", "tree Canvas/OfferWallCover",
+                "click Canvas/BottomBar/ShopButton", "click Canvas/ShopWindow/Pages/OfferWall", "click Canvas/ShopWindow/Pages/OfferWall", "tree Canvas/OfferWallCover", "wait 0.5", "tree Canvas/OfferWallCover",
                 "call /OfferWall MyOfferWallManager.HandleEarnedCurrency Coins 250", "tree Canvas/TopPannel/CoinsText", "prefs");
             Assert.Equal(1, Count(o, "Tapjoy: API binding installed"));
             Assert.Equal(1, Count(o, "Tapjoy: scene loaded Home"));
@@ -124,7 +124,7 @@ namespace Tests
         {
             string o = Run(Play.NewPlayer(), "tree Canvas/CrossPromo/Popup", "get Canvas/CrossPromo/Popup/Frame/Image RectTransform.sizeDelta",
                 "click Canvas/CrossPromo/Popup/Play", "tree Canvas/CrossPromo",
-                "click Canvas/MainWindow/Map/Levels/Level (1)", "wait 1", "click Canvas/DetailsWindow/Play", "wait 3", "click Canvas/PauseScreen/Home", "wait 4", "tree Canvas/CrossPromo");
+                "click Canvas/MainWindow/Map/Levels/Level (1)", "wait 1", "click Canvas/DetailsWindow/Play", "wait 3", "click Canvas/PauseButton", "click Canvas/PauseScreen/Home", "wait 4", "tree Canvas/CrossPromo");
             Assert.Contains("+ Popup", o);
             Assert.Contains("(48.8, 100.0)", Play.Lines(o));
             Assert.Contains("Application.OpenURL: " + StandInServer.Web.PromoLink, o);

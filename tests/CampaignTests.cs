@@ -12,7 +12,7 @@ namespace Tests
 {
     public class CampaignTests
     {
-        const string Map = "Canvas/MainWindow/Map/", Wheel = "Canvas/RouletteWindow/Roulette/Panel/Wheel";
+        const string Map = "Canvas/MainWindow/Map/", Wheel = "Canvas/RouletteWindow/Roulette/Panel/Wheel", Reward = Wheel + "/RewardPanel";
         static string Lv(int k) => Map + "Levels/Level (" + k + ")";
         static string Today => "\"LastDay\": " + DateTime.Now.Day;
 
@@ -154,19 +154,22 @@ namespace Tests
         }
 
         [Fact]
-        public void DailyRouletteGivesItsSegmentAndThePremiumOneIsNotPaid()
+        public void DailyRouletteGivesItsSegmentThenShowsThePremiumOneWhichIsNotPaid()
         {
             string data = Saved("\"BestPerLevel\": \"\"");
-            string o = Play.Run(data, "wait 6", "tree Canvas/RouletteWindow", "click " + Wheel + "/Spin", "wait 12", "get " + Wheel + " RouletteScript.parado",
-                "tree " + Wheel + "/RewardPanel/Box/RewardText", "click " + Wheel + "/Collect", "wait 4",
-                "tree Canvas/TopPannel/CoinsText", "tree Canvas/TopPannel/LivesText", "get Canvas/RouletteWindow Animation.played",
-                "click Canvas/RouletteWindow/PremiumRoulette/Panel/Wheel/Spin", "wait 1", "tree Canvas/TopPannel/CoinsText", "prefs");
+            const string Premium = "Canvas/RouletteWindow/PremiumRoulette/Panel/Wheel/RewardPanel";
+            // Collect shows only when the wheel stops; after it the RuletaSwitch clip shows the premium wheel, whose Collect asks the purchase
+            string o = Play.Run(data, "wait 6", "tree Canvas/RouletteWindow", "click " + Reward + "/Collect", "click " + Reward + "/Spin", "wait 12", "get " + Wheel + " RouletteScript.parado",
+                "tree " + Reward + "/Box/RewardText", "click " + Reward + "/Collect", "wait 4",
+                "tree Canvas/TopPannel/CoinsText", "tree Canvas/TopPannel/LivesText", "get Canvas/RouletteWindow/Roulette Transform.gameObject.activeSelf",
+                "click " + Premium + "/Spin", "wait 12", "click " + Premium + "/Collect", "wait 1", "tree Canvas/TopPannel/CoinsText", "prefs");
             Assert.StartsWith("+ RouletteWindow", Play.Lines(o).First(l => l.Contains("RouletteWindow [")));
             int won = int.Parse(Regex.Matches(o, "RewardText \\[Text\\] \"(\\d+)\"").Last().Groups[1].Value);
             int coins = won > 10 ? 500 + won : 500;
-            InOrder(o, "True", "+ CoinsText [Text, AudioSource, GainCoinSound] \"" + coins + "\"", "+ LivesText [Text] \"" + (won > 10 ? 5 : 5 + won) + "/5\"", "[RuletaSwitch]",
+            InOrder(o, "failed: " + Reward + "/Collect is not active", "True", "+ CoinsText [Text, AudioSource, GainCoinSound] \"" + coins + "\"",
+                "+ LivesText [Text] \"" + (won > 10 ? 5 : 5 + won) + "/5\"", "False", "Purchase of premium_roulette failed: PaymentDeclined",
                 "+ CoinsText [Text, AudioSource, GainCoinSound] \"" + coins + "\"");
-            Assert.Contains("premium_roulette", o);
+            Assert.Single(Play.Lines(o), l => l.StartsWith("failed"));
             Assert.Contains(won > 10 ? "\\\"coin\\\":" + coins : "\"Lives\": " + (5 + won), o);
         }
     }

@@ -10,7 +10,7 @@ namespace Tests
     // Each test has a stand-in server of its own, so that its Facebook users are each other's only friends.
     public class FacebookTests
     {
-        static readonly string[] SignIn = { "wait 3", "click Canvas/Accept", "wait 7", "click Canvas/TopPannel/FacebookButton", "wait 3" };
+        static readonly string[] SignIn = { "wait 3", "click Canvas/Accept", "wait 7", "click Canvas/BottomBar/GameModeButton", "wait 1", "click Canvas/TopPannel/FacebookButton", "wait 3" };
         const string Panel = "Canvas/FriendsWindow/Scroll/Content/FriendPanel(Clone)";
 
         static Server NewServer()
@@ -98,7 +98,7 @@ namespace Tests
         {
             using (var s = NewServer())
             {
-                string[] ana = { "wait 11", "click Canvas/TopPannel/FriendsButton", "wait 2", "click " + Panel + "/Button",
+                string[] ana = { "wait 10", "click Canvas/BottomBar/GameModeButton", "wait 1", "click Canvas/TopPannel/FriendsButton", "wait 2", "click " + Panel + "/Button",
                     "click Canvas/BackButton", "get PlayFabHandler PlayFabHandler.matchmaker.matchType",
                     "click " + Panel + "/Button", "get PlayFabHandler PlayFabHandler.matchmaker.matchType", "click Canvas/OnlineWindow/Modes/Mode (1)", "wait 30", "scene" };
                 string[] ben = { "wait 36", "tree Canvas/FriendNotification", "click Canvas/FriendNotification/Open", "tree Canvas/ChallengePanel",

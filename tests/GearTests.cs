@@ -104,9 +104,9 @@ namespace Tests
             string[] get = { "scene", "get Characters CharactersLoader.localUniformMat.textures", "get Characters CharactersLoader.localSkinMat.textures",
                 "get Characters CharactersLoader.oppUniformMat.textures", "get Characters CharactersLoader.oppSkinMat.textures" };
             var a = Play.RunAsync(Play.NewPlayer(), Script(Home, new[] { Tab("Uniform"), "click " + C + "/Next", "click " + C + "/Buy", Tab("Skin"), "click " + C + "/Next", "click " + C + "/Buy",
-                "click " + C + "/Back", "click Canvas/OnlineWindow/Modes/Mode (0)", "wait 20" }, get));
+                "click " + C + "/Back", "wait 1", "click Canvas/BottomBar/GameModeButton", "wait 1", "click Canvas/OnlineWindow/Modes/Mode (0)", "wait 20" }, get));
             // B publishes a skin id one past this build's textures, as a newer build with more skins would
-            var b = Play.RunAsync(Prefs(Play.NewPlayer(), "{\"CurrentSkin\": 6}"), Script(new[] { "wait 3", "click Canvas/Accept", "wait 14", "click Canvas/OnlineWindow/Modes/Mode (0)", "wait 20" }, get));
+            var b = Play.RunAsync(Prefs(Play.NewPlayer(), "{\"CurrentSkin\": 6}"), Script(new[] { "wait 3", "click Canvas/Accept", "wait 13", "click Canvas/BottomBar/GameModeButton", "wait 1", "click Canvas/OnlineWindow/Modes/Mode (0)", "wait 20" }, get));
             // the shirt material carries the uniform and the two shirt-number textures
             InOrder(a.Result, "MultiPlayerScene", "*[_MainTex, uniforms (1) (UnityEngine.Texture2D)]", "[[_MainTex, skins (1) (UnityEngine.Texture2D)]]",
                 "*[_MainTex, uniforms (0) (UnityEngine.Texture2D)]", "[]");

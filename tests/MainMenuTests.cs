@@ -97,10 +97,10 @@ namespace Tests
         [Fact]
         public void ViewsGoBackThroughTheScreensAndTheNameEditKeepsOnlyValidNames()
         {
-            Run(Play.NewPlayer(), new[] { "wait 2", "click Canvas/Accept", "wait 6", "click Canvas/TopPannel/FacebookButton", "wait 4" }, Fb("10201", "Ivo"));
+            Run(Play.NewPlayer(), new[] { "wait 2", "click Canvas/Accept", "wait 6", "click Canvas/BottomBar/GameModeButton", "wait 1", "click Canvas/TopPannel/FacebookButton", "wait 4" }, Fb("10201", "Ivo"));
             string p = Play.NewPlayer(), names = "get " + P + "/profilePanel PlayerPanel.playerName.text";
             Play.Run(p, Script(First, Menu, Guest));
-            string output = Run(p, Script(Again, new[] { "click Canvas/TopPannel/FacebookButton", "wait 5" }, Menu,
+            string output = Run(p, Script(Again, new[] { "click Canvas/BottomBar/GameModeButton", "wait 1", "click Canvas/TopPannel/FacebookButton", "wait 5" }, Menu,
                 new[] { "click " + P + "/mainScreen/Online", "click " + P + "/loginScreen/Facebook", "wait 5", "click " + P + "/Friends", "wait 3", "get " + M + "currentState",
                     "tree " + P + "/friendListPanel/Scroll/Content", "call " + M + "ShowFullFriendProfile 0", "get " + M + "currentState",
                     "click " + P + "/Back", "get " + M + "currentState", "click " + P + "/Back", "get " + M + "currentState",

@@ -44,16 +44,19 @@ namespace Tests
             Assert.Contains("'coin':400", User(a.Result));
             Assert.Contains("'coin':400", User(b.Result));
 
-            var c = Play.Lines(Play.Run(Play.NewPlayer(), "wait 2", "click Canvas/Accept", "wait 6", "click Canvas/BottomBar/GameModeButton", "wait 1",
-                "click Canvas/OnlineWindow/Modes/Mode (2)", Message, "get Canvas/VSWindow VSWindow.gameObject.activeSelf"));
+            // the game-mode button opens the online tab with the Facebook button; the back key goes back to the campaign
+            string fb = "get Canvas/TopPannel/FacebookButton Image.gameObject.activeSelf";
+            var c = Play.Lines(Play.Run(Play.NewPlayer(), "wait 2", "click Canvas/Accept", "wait 6", fb, "click Canvas/BottomBar/GameModeButton", "wait 1",
+                "get Canvas/OnlineWindow Animation.gameObject.activeSelf", fb, "click Canvas/OnlineWindow/Modes/Mode (2)", Message, "get Canvas/VSWindow VSWindow.gameObject.activeSelf",
+                "key Escape", "wait 1", "get Canvas/MainWindow Animation.gameObject.activeSelf", fb));
             Assert.Contains("YOU DON'T HAVE ENOUGH COINS (1000 needed)", c);
-            Assert.Contains("False", c);
+            Assert.Equal(new[] { "False", "True", "True", "False", "True", "False" }, c.Where(l => l == "True" || l == "False"));
         }
 
         [Fact]
         public void AnOpponentWhoNeverArrivesSendsThePlayerBackToTheOnlineTabWithTheFeeAndASearchCanBeCancelled()
         {
-            var a = Play.RunAsync(Play.NewPlayer(), Find(true, "wait 10", "scene", "prefs", "wait 30", "scene", "call Canvas AnimatorControler.ChangeStateEvent 0",
+            var a = Play.RunAsync(Play.NewPlayer(), Find(true, "wait 10", "scene", "prefs", "wait 30", "scene",
                 "get Canvas/OnlineWindow Animation.gameObject.activeSelf", "prefs", "click Canvas/OnlineWindow/Modes/Mode (0)", "wait 4",
                 "click Canvas/VSWindow/Cancel", "wait 1", "get Canvas/VSWindow VSWindow.gameObject.activeSelf"));
             // the second player joins and closes the game before the match scene

@@ -430,6 +430,8 @@ namespace UnityEngine
                 LoadNow(index);
                 if (op != null) { op.progress = 1; op.isDone = true; }
             }
+            // the clips step before Start: an animator's default state is set when the scene is
+            Clips.Step();
             foreach (var b in behaviours.ToArray())
                 if (b.onEnabled && !b.started && !b.destroyed)
                 {
@@ -456,7 +458,7 @@ namespace UnityEngine
             deferred.Clear(); pendingLoads.Clear(); scenes.Clear();
             defer = 0; active = default;
             SceneManager.ClearEvents();
-            Time.Reset(); Input.Reset(); Application.Reset(); PlayerPrefs.Reset(); Social.reported.Clear();
+            Time.Reset(); Input.Reset(); Application.Reset(); PlayerPrefs.Reset(); Social.reported.Clear(); Clips.Reset();
         }
     }
 }

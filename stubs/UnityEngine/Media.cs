@@ -1,4 +1,5 @@
 // Stands in for Unity's assets and scene components: audio, animation, sprites, textures, materials, renderers, physics bodies, cameras, canvases.
+// A playing clip raises its events and sets the m_IsActive curves it holds; nothing else of animation is computed.
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -48,13 +49,96 @@ namespace UnityEngine
         {
             played.Add(stateName);
             state = new AnimatorStateInfo { name = stateName, start = Time.time - normalizedTime / Math.Max(speed, 1e-6f), speed = speed };
+            var s = StateMachine?.states.FirstOrDefault(x => x.name == stateName);
+            if (s != null) Clips.Play(this, (AnimationClip)s.motion);
         }
         public AnimatorStateInfo GetCurrentAnimatorStateInfo(int layerIndex) => state;
+        RuntimeAnimatorController controller;
+        public RuntimeAnimatorController runtimeAnimatorController { get => controller; set { controller = value; Clips.animators.Add(this); } }
+        UnityEditor.Animations.AnimatorStateMachine StateMachine => (controller as UnityEditor.Animations.AnimatorController)?.layers[0].stateMachine;
+
+        // the default state first, then the state whose bool conditions hold
+        internal void Step()
+        {
+            var sm = StateMachine;
+            if (sm == null || !isActiveAndEnabled) return;
+            if (state.name == null && sm.defaultState != null) Play(sm.defaultState.name);
+            var t = sm.anyStateTransitions.FirstOrDefault(x => x.destinationState.name != state.name && x.conditions.All(c => GetBool(c.parameter) == (c.mode == UnityEditor.Animations.AnimatorConditionMode.If)));
+            if (t != null) Play(t.destinationState.name);
+        }
     }
 
-    public class AnimationClip : Object
+    public class RuntimeAnimatorController : Object { }
+    public class Motion : Object { }
+
+    public sealed class AnimationEvent
+    {
+        public string functionName, stringParameter;
+        public float time, floatParameter;
+        public int intParameter;
+        public Object objectReferenceParameter;
+    }
+
+    public class AnimationClip : Motion
     {
         public float length = 1;
+        internal List<AnimationEvent> eventList = new List<AnimationEvent>();
+        internal List<(string path, string property, AnimationCurve curve)> curves = new List<(string, string, AnimationCurve)>();
+        public AnimationEvent[] events => eventList.ToArray();
+        public void AddEvent(AnimationEvent evt) => eventList.Add(evt);
+        public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) => curves.Add((relativePath, propertyName, curve));
+    }
+
+    // The clips playing now: each frame a clip raises the events it has passed on the animated object's scripts and sets its children's m_IsActive.
+    internal static class Clips
+    {
+        class Run { public Behaviour owner; public AnimationClip clip; public float start, last = -1; }
+        static List<Run> runs = new List<Run>();
+        internal static HashSet<Animator> animators = new HashSet<Animator>();
+
+        internal static void Play(Behaviour owner, AnimationClip clip)
+        {
+            runs.RemoveAll(r => r.owner == owner);
+            if (clip != null && owner.isActiveAndEnabled) runs.Add(new Run { owner = owner, clip = clip, start = Time.time });
+        }
+
+        internal static void Stop(Behaviour owner) => runs.RemoveAll(r => r.owner == owner);
+
+        internal static void Step()
+        {
+            animators.RemoveWhere(a => a.destroyed);
+            foreach (var a in animators.ToArray()) a.Step();
+            foreach (var r in runs.ToArray())
+            {
+                if (!runs.Contains(r)) continue;
+                if (r.owner.destroyed) { runs.Remove(r); continue; }
+                float t = Math.Min(Time.time - r.start, r.clip.length);
+                GameObject g = r.owner.gameObject;
+                foreach (var c in r.clip.curves.Where(c => c.property == "m_IsActive"))
+                    (c.path == "" ? g.transform : g.transform.Find(c.path))?.gameObject.SetActive(c.curve.Evaluate(t) > 0.5f);
+                foreach (var e in r.clip.eventList.Where(e => e.time > r.last && e.time <= t).OrderBy(e => e.time).ToArray())
+                {
+                    if (!runs.Contains(r)) break;
+                    Raise(g, e);
+                }
+                r.last = t;
+                if (t >= r.clip.length) runs.Remove(r);
+            }
+        }
+
+        static void Raise(GameObject g, AnimationEvent e)
+        {
+            foreach (var b in g.GetComponents<MonoBehaviour>())
+            {
+                var m = Loop.Method(b.GetType(), e.functionName);
+                if (m == null) continue;
+                Type p = m.GetParameters().Select(x => x.ParameterType).FirstOrDefault();
+                Loop.Call(b, e.functionName, p == typeof(int) ? e.intParameter : p == typeof(float) ? e.floatParameter : p == typeof(string) ? e.stringParameter
+                    : p == typeof(AnimationEvent) ? e : (object)e.objectReferenceParameter);
+            }
+        }
+
+        internal static void Reset() { runs.Clear(); animators.Clear(); }
     }
 
     public class AnimationState
@@ -77,10 +161,16 @@ namespace UnityEngine
             if (!states.ContainsKey(name)) states[name] = new AnimationState { name = name, clip = new AnimationClip { name = name } };
             return states[name].clip;
         }
-        public bool Play() => clip != null && Play(clip.name);
+        public void AddClip(AnimationClip clip, string newName) => states[newName] = new AnimationState { name = newName, clip = clip };
+        public bool Play()
+        {
+            if (clip == null) return false;
+            if (this[clip.name] == null) AddClip(clip, clip.name);
+            return Play(clip.name);
+        }
         public bool Play(string name)
         {
-            GetClip(name);
+            Clips.Play(this, GetClip(name));
             played.Add(name);
             current = name;
             started = Time.time;
@@ -88,7 +178,7 @@ namespace UnityEngine
         }
         public bool isPlaying => current != null && Time.time < started + states[current].clip.length / Math.Max(states[current].speed, 1e-6f);
         public bool IsPlaying(string name) => isPlaying && current == name;
-        public void Stop() => current = null;
+        public void Stop() { current = null; Clips.Stop(this); }
     }
 
     [Serializable]
@@ -104,6 +194,7 @@ namespace UnityEngine
         public Keyframe[] keys;
         public AnimationCurve(params Keyframe[] keys) { this.keys = keys; }
         public static AnimationCurve Linear(float t0, float v0, float t1, float v1) => new AnimationCurve(new Keyframe(t0, v0), new Keyframe(t1, v1));
+        public static AnimationCurve Constant(float timeStart, float timeEnd, float value) => Linear(timeStart, value, timeEnd, value);
         public float Evaluate(float t)
         {
             if (keys == null || keys.Length == 0) return 0;
@@ -183,5 +274,56 @@ namespace UnityEngine
     {
         public float alpha = 1;
         public bool interactable = true, blocksRaycasts = true;
+    }
+}
+
+// The editor's API for an animator controller, as a scene builder makes one: states holding clips, entered from any state when their bool conditions hold.
+namespace UnityEditor.Animations
+{
+    public enum AnimatorConditionMode { If = 1, IfNot = 2 }
+
+    public class AnimatorState
+    {
+        public string name;
+        public UnityEngine.Motion motion;
+    }
+
+    public class AnimatorStateTransition
+    {
+        public AnimatorState destinationState;
+        internal List<(AnimatorConditionMode mode, string parameter)> conditions = new List<(AnimatorConditionMode, string)>();
+        public void AddCondition(AnimatorConditionMode mode, float threshold, string parameter) => conditions.Add((mode, parameter));
+    }
+
+    public class AnimatorStateMachine
+    {
+        public AnimatorState defaultState;
+        internal List<AnimatorState> states = new List<AnimatorState>();
+        internal List<AnimatorStateTransition> anyStateTransitions = new List<AnimatorStateTransition>();
+        public AnimatorStateTransition AddAnyStateTransition(AnimatorState destinationState)
+        {
+            var t = new AnimatorStateTransition { destinationState = destinationState };
+            anyStateTransitions.Add(t);
+            return t;
+        }
+    }
+
+    public class AnimatorControllerLayer
+    {
+        public AnimatorStateMachine stateMachine = new AnimatorStateMachine();
+    }
+
+    public class AnimatorController : UnityEngine.RuntimeAnimatorController
+    {
+        public AnimatorControllerLayer[] layers = { new AnimatorControllerLayer() };
+        /// <summary>A state named after the motion in the first layer; the first state made is the default one.</summary>
+        public AnimatorState AddMotion(UnityEngine.Motion motion)
+        {
+            var sm = layers[0].stateMachine;
+            var s = new AnimatorState { name = motion.name, motion = motion };
+            sm.states.Add(s);
+            if (sm.defaultState == null) sm.defaultState = s;
+            return s;
+        }
     }
 }
