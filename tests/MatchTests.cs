@@ -34,7 +34,7 @@ namespace Tests
         public void TwoPlayersMeetInARoomAndLoadTheMatchAndTooFewCoinsDoNotSearch()
         {
             // each stays until the other has saved: a player who closes the game loses the match
-            var a = Play.RunAsync(Play.NewPlayer(), Find(true, "wait 1.5", "tree Canvas/VSWindow", "wait 2", "tree Canvas/VSWindow", "wait 7", "scene", "prefs", "wait 5"));
+            var a = Play.RunAsync(Play.NewPlayer(), Find(true, "wait 1.5", "tree Canvas/VSWindow", "wait 3", "tree Canvas/VSWindow", "wait 6", "scene", "prefs", "wait 5"));
             var b = Play.RunAsync(Play.NewPlayer(), Find(false, "wait 6", "scene", "prefs", "wait 5"));
             var one = Play.Lines(a.Result);
             Assert.Contains("+ StatusText [Text] \"Waiting for opponent...\"", one);
