@@ -1,4 +1,5 @@
 using System;
+using System.IO;
 using System.Linq;
 using Xunit;
 
@@ -35,10 +36,14 @@ namespace Tests
         {
             // each stays until the other has saved: a player who closes the game loses the match
             var a = Play.RunAsync(Play.NewPlayer(), Find(true, "wait 1.5", "tree Canvas/VSWindow", "wait 3", "tree Canvas/VSWindow", "wait 6", "scene", "prefs", "wait 5"));
-            var b = Play.RunAsync(Play.NewPlayer(), Find(false, "wait 6", "scene", "prefs", "wait 5"));
+            // the second has a name but no cloud profile: the VS window shows the name the handshake brings
+            string named = Play.NewPlayer();
+            File.WriteAllText(Path.Combine(named, "PlayerPrefs.json"), "{\"GDPR\": 1, \"LocalUser\": \"{\\\"name\\\":\\\"Ben\\\",\\\"coin\\\":500}\"}");
+            var b = Play.RunAsync(named, Find(false, "wait 6", "scene", "prefs", "wait 5"));
             var one = Play.Lines(a.Result);
             Assert.Contains("+ StatusText [Text] \"Waiting for opponent...\"", one);
             Assert.Contains("+ Cancel [Image, Button]", one);
+            Assert.Contains("+ P2Name [Text] \"Ben\"", one);
             Assert.Contains("+ P2Level [Text] \"1\"", one);
             Assert.Contains("MultiPlayerScene", one);
             Assert.Contains("MultiPlayerScene", Play.Lines(b.Result));
