@@ -74,9 +74,8 @@ namespace UnityEngine
     public sealed class AnimationEvent
     {
         public string functionName, stringParameter;
-        public float time, floatParameter;
+        public float time;
         public int intParameter;
-        public Object objectReferenceParameter;
     }
 
     public class AnimationClip : Motion
@@ -84,7 +83,6 @@ namespace UnityEngine
         public float length = 1;
         internal List<AnimationEvent> eventList = new List<AnimationEvent>();
         internal List<(string path, string property, AnimationCurve curve)> curves = new List<(string, string, AnimationCurve)>();
-        public AnimationEvent[] events => eventList.ToArray();
         public void AddEvent(AnimationEvent evt) => eventList.Add(evt);
         public void SetCurve(string relativePath, Type type, string propertyName, AnimationCurve curve) => curves.Add((relativePath, propertyName, curve));
     }
@@ -131,10 +129,7 @@ namespace UnityEngine
             foreach (var b in g.GetComponents<MonoBehaviour>())
             {
                 var m = Loop.Method(b.GetType(), e.functionName);
-                if (m == null) continue;
-                Type p = m.GetParameters().Select(x => x.ParameterType).FirstOrDefault();
-                Loop.Call(b, e.functionName, p == typeof(int) ? e.intParameter : p == typeof(float) ? e.floatParameter : p == typeof(string) ? e.stringParameter
-                    : p == typeof(AnimationEvent) ? e : (object)e.objectReferenceParameter);
+                if (m != null) Loop.Call(b, e.functionName, m.GetParameters().Select(x => x.ParameterType).FirstOrDefault() == typeof(int) ? e.intParameter : (object)e.stringParameter);
             }
         }
 
@@ -280,7 +275,7 @@ namespace UnityEngine
 // The editor's API for an animator controller, as a scene builder makes one: states holding clips, entered from any state when their bool conditions hold.
 namespace UnityEditor.Animations
 {
-    public enum AnimatorConditionMode { If = 1, IfNot = 2 }
+    public enum AnimatorConditionMode { If = 1 }
 
     public class AnimatorState
     {
