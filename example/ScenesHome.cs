@@ -82,6 +82,7 @@ namespace Example
             Btn(bar + "/HomeButton", () => ac.ChangeIconSize(3));
             foreach (Transform b in Obj(bar).transform) b.gameObject.tag = "UIZoomable";
             Btn("Canvas/TopPannel/SettingsButton", () => { settings.SetActive(true); ac.OpenSettings(); });
+            Btn("Canvas/TopPannel/StatisticsButton", () => { windows[5].SetActive(true); ac.OpenStatistics(); });
             Btn("Canvas/ExitWindow/Yes", () => ac.ExitAnswer(true));
             Btn("Canvas/ExitWindow/No", () => ac.ExitAnswer(false));
             Btn("Canvas/RateWindow/Rate", () => ac.RateWindow());
@@ -172,6 +173,8 @@ namespace Example
                 Btn("Canvas/ChallengePanel/Decline", f.CancelFriendChallenge);
                 f.backCustomButton = customBack;
             });
+            Btn("Canvas/FriendsWindow/Share", () => FacebookManager.Instance.AppShare());
+            Btn("Canvas/FriendsWindow/Invite", () => FacebookManager.Instance.AppInvite());
 
             // customization
             Add<TextureHolder>("TextureHolder", t => t.maxSize = 6);

@@ -1,6 +1,7 @@
 // The pitch scenes: "Level1" (a campaign level) and "MultiPlayerScene" (an online match), with the soccer kit's ball, keeper,
 // wall, goal and camera.
 using System.Linq;
+using UnityEditor.Animations;
 using UnityEngine;
 using UnityEngine.EventSystems;
 using UnityEngine.UI;
@@ -72,7 +73,10 @@ namespace Example
                 m.AfterUI = Many<Text>(end + "/Text", 12);
                 m.Stars = stars;
                 m.StarsAnim = Obj(end + "/Stars").AddComponent<Animation>();
-                m.StarsAnim.clip = new AnimationClip { name = "StarsAppear" };
+                // the StarsAppear clip raises a star sound for each star (ChangeAnimMainClip.PlaySound, its pitch rising)
+                m.StarsAnim.clip = Clip("StarsAppear", 1, null);
+                for (int i = 0; i < stars.Length; i++)
+                    m.StarsAnim.clip.AddEvent(new AnimationEvent { functionName = "PlaySound", objectReferenceParameter = Asset<AudioClip>("StarSound"), time = 0.25f * (i + 1) });
                 m.Rewards = rewards;
                 m.AnalyticsObj = top;
                 m.PauseScreen = Obj("Canvas/PauseScreen", false);
@@ -136,7 +140,7 @@ namespace Example
             Add<TurnTimer>(gm);
             MultiplayerLevelManager mlm = null;
             var tr = gm + "/Emoticons";
-            Add<MultiplayerGUI>(gm, g =>
+            var gui = Add<MultiplayerGUI>(gm, g =>
             {
                 g.waitPlayerPanel = Obj(gm + "/WaitPlayerPanel");
                 g.waitPlayerPanel.AddComponent<Animation>();
@@ -154,6 +158,18 @@ namespace Example
                 g.emoticonP1 = Add<Image>(tr + "/P1/Emoticon");
                 g.emoticonP2 = Add<Image>(tr + "/P2/Emoticon");
             });
+            // the emoticons button opens the picker (chatP1Animator's Open trigger, whose clip shows it) and closes it; a picked emoticon goes to the opponent
+            Btn(tr + "/Button", gui.ShowEmoticons);
+            Obj(tr + "/P1/Picker", false);
+            for (int i = 0; i < gui.emoticons.Length; i++)
+            {
+                int e = i;
+                Btn(tr + "/P1/Picker/Emoticon (" + i + ")", () => gui.SendEmoticonToOpponent(e));
+            }
+            var chat = new AnimatorController();
+            foreach (var (trigger, on) in new[] { ("Close", false), ("Open", true) })
+                chat.layers[0].stateMachine.AddAnyStateTransition(chat.AddMotion(Clip(trigger, 0.3f, new[] { ("Picker", on) }))).AddCondition(AnimatorConditionMode.If, 0, trigger);
+            gui.chatP1Animator.runtimeAnimatorController = chat;
             Add<MultiplayerCoins>(gm, c =>
             {
                 c.P1Pool = CoinPool(gm + "/Coins/P1Pool", 3, Obj(gm + "/Coins/Pot").transform);

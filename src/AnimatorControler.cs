@@ -179,6 +179,7 @@ public partial class AnimatorControler : MonoBehaviour
     public void OpenStatistics()
     {
         current_status = STATUS.STATISTICS;
+        AllWindows[5].GetComponent<PlayerPanel>().ShowProfile();
     }
 
     public void OpenSettings()

@@ -75,7 +75,7 @@ public class GameInitializer : MonoBehaviour
     public void SetLocalUser(string json)
     {
         UserData u = new UserData(JsonUtility.FromJson<UserData>(json));
-        u.CompareProgress();
+        bool localAhead = u.CompareProgress();
         MultiplayerParams.Instance.SetUser(u);
         MultiplayerParams.Instance._internetAvailable = true;
         u.SaveDataToLocal();
@@ -84,6 +84,8 @@ public class GameInitializer : MonoBehaviour
             DataBaseManager.Instance.GetCountryCode();
         else if (u.GetNormalizedLevel() == 0)
             u.NormalizeLevel();
+        else if (localAhead)
+            MultiplayerParams.Instance.SendAfterTimeWindow(DataBaseManager.Instance.UpdateUserData);
         else
             StartCoroutine(LoadHome());
     }

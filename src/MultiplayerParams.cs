@@ -1,3 +1,5 @@
+using System;
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -28,9 +30,27 @@ public class MultiplayerParams
         user = localUser;
     }
 
+    // A cloud profile taken in the conflict screen has no database id: it keeps this device's and goes up to the database.
     public void SetUser(UserData user)
     {
+        if (user.id == 0 && localUser.id != 0)
+        {
+            user.id = localUser.id;
+            SendAfterTimeWindow(DataBaseManager.Instance.UpdateUserData);
+        }
         localUser = user;
+    }
+
+    // The database skips a save sooner than its time window after the last query, so the profile goes once that has passed.
+    public void SendAfterTimeWindow(Action<UserData> send)
+    {
+        DataBaseManager.Instance.StartCoroutine(AfterTimeWindow(send));
+    }
+
+    IEnumerator AfterTimeWindow(Action<UserData> send)
+    {
+        yield return new WaitForSeconds(DataBaseManager.Instance.timeWindow);
+        send(localUser);
     }
 
     public void SetOpponent(UserData user)
@@ -80,6 +100,7 @@ public class MultiplayerParams
         localUser.coin = Mathf.Max(0, localUser.coin + delta);
         localUser.SaveDataToLocal();
         GPGSManager.Instance.UnlockProfileAchievements(localUser);
+        SendAfterTimeWindow(DataBaseManager.Instance.UpdateCoins);
     }
 
     // Takes the entry fee of the chosen cup.
@@ -140,5 +161,6 @@ public class MultiplayerParams
         localUser.SaveDataToLocal();
         GPGSManager.Instance.UnlockProfileAchievements(localUser);
         PlayerDataUpdater.UpdateUserData();
+        SendAfterTimeWindow(DataBaseManager.Instance.UpdateUserData);
     }
 }

@@ -65,7 +65,7 @@ public partial class MyOfferWallManager : MonoBehaviour {
 
         // The amount is added before saving and refreshing, so the saved data and the coin display
         // both include the award.
-        MultiplayerParams.Instance.localUser.coin += amount;
+        MultiplayerParams.Instance.ModifyUserCoins(amount);
         DataSaveManager.SaveData();
         PlayerDataUpdater.UpdateUserData();
         TopPannelInfo.UpdateCoins();

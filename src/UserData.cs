@@ -112,8 +112,8 @@ public class UserData
         DataBaseManager.Instance.UpdateNormalizeLevel(id, level, currentexp, flag);
     }
 
-    // Keeps the progress saved on this device when it is ahead of the server's copy.
-    public void CompareProgress()
+    // Keeps the progress saved on this device when it is ahead of the server's copy, and answers whether it was.
+    public bool CompareProgress()
     {
         UserData local = Local();
         if (local != null && (local.totalgames > totalgames || local.level > level || local.level == level && local.currentexp > currentexp))
@@ -121,7 +121,9 @@ public class UserData
             int dbId = id;
             Copy(local);
             id = dbId;
+            return true;
         }
+        return false;
     }
 
     public void SaveDataToLocal()

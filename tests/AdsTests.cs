@@ -31,6 +31,7 @@ namespace Tests
             Assert.Contains("- rewardedButtonFeedback", o);
             Assert.Contains("+ CoinsText [Text, AudioSource, GainCoinSound] \"1,000\"", o);
             Assert.Contains("\\\"coin\\\":1000", o);
+            Assert.Equal(1000, (int)Play.Row(Path.GetFileName(data))["coin"]);
             Assert.Contains("+ LivesText [Text] \"6/5\"", o);
             Assert.Contains("\"Lives\": 6", o);
             Assert.Contains("+ LivesText [Text] \"7/5\"", o);
@@ -106,9 +107,10 @@ namespace Tests
         public void OfferWallOpensBehindItsCoverAndCreditsEarnedCoins()
         {
             // each wall shown earns 125 coins, reported by the balance check as the game resumes
-            string o = Play.RunAsync(Play.NewPlayer(), ToHome.Concat(new[] { "wait 1", "click Canvas/BottomBar/ShopButton",
+            string data = Play.NewPlayer();
+            string o = Play.RunAsync(data, ToHome.Concat(new[] { "wait 1", "click Canvas/BottomBar/ShopButton",
                 "click Canvas/ShopWindow/Pages/OfferWall", "click Canvas/ShopWindow/Pages/OfferWall", "tree Canvas/OfferWallCover", "wait 0.5", "tree Canvas/OfferWallCover",
-                "pause", "resume", "wait 0.5", "tree Canvas/TopPannel/CoinsText", "prefs" }).ToArray(), "--offer-wall", "125").Result;
+                "pause", "resume", "wait 1.5", "tree Canvas/TopPannel/CoinsText", "prefs" }).ToArray(), "--offer-wall", "125").Result;
             Assert.Equal(1, Count(o, "Tapjoy: API binding installed"));
             Assert.Equal(1, Count(o, "Tapjoy: scene loaded Home"));
             Assert.Equal(1, Count(o, "Tapjoy: active scene InitScene -> Home"));
@@ -119,6 +121,7 @@ namespace Tests
             Assert.Equal(new[] { "+ OfferWallCover", "- OfferWallCover" }, Play.Lines(o).Where(l => l.EndsWith(" OfferWallCover")));
             Assert.Contains("+ CoinsText [Text, AudioSource, GainCoinSound] \"750\"", o);
             Assert.Contains("\\\"coin\\\":750", o);
+            Assert.Equal(750, (int)Play.Row(Path.GetFileName(data))["coin"]);
         }
 
         [Fact]

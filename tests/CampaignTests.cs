@@ -44,12 +44,13 @@ namespace Tests
                 "shoot 3 2", "wait 2.5", "tree Canvas/UIObjects (1)",
                 "click Canvas/TutorialMessage/Close", "shoot 3 2", "wait 2.5", "tree Canvas/UIObjects (0)",
                 "shoot 0 1", "wait 2.5", "shoot -3 2", "wait 6", "tree Canvas/AfterGame/Text (4)", "tree Canvas/TopPannel/CoinsText",
+                "get Canvas/AfterGame/Stars AudioSource.clip.name", "get Canvas/AfterGame/Stars AudioSource.pitches",
                 "click Canvas/AfterGame/Home", "wait 6", "scene",
                 "get " + Lv(1) + " Animation.played", "get " + Lv(2) + "/CurrentLevel Animation.played",
                 "get " + Lv(2) + " LevelScriptMenu.locked", "get " + Lv(3) + " LevelScriptMenu.locked", "prefs");
             InOrder(o, "+ ModeTitle [Text] \"Free Kick\"", "+ BestScore [Text] \"Best : ?\"", "+ LevelNumberText [Text] \"Level 1\"", "Level1",
                 "+ UIObjects (1) [Text] \"5\"", "Goal! CornerRight", "+ UIObjects (0) [Text] \"100\"", "Saved by the keeper", "Goal! CornerLeft",
-                "+ Text (4) [Text] \"Score 200\"", "+ CoinsText [Text] \"560\"", "Home", "[LevelStars]", "[CurrentLevel]", "False", "True");
+                "+ Text (4) [Text] \"Score 200\"", "+ CoinsText [Text] \"560\"", "StarSound", "[0.25, 0.35, 0.4]", "Home", "[LevelStars]", "[CurrentLevel]", "False", "True");
             Assert.Equal(3, Regex.Matches(o, "Shoot at").Count);
             Assert.Contains("\"BestPerLevel\": \"0,200\"", o);
             Assert.Contains("200", (string)Cloud(Path.GetFileName(data))["Levels"]["Value"]);
@@ -144,6 +145,7 @@ namespace Tests
                 "+ CoinsText [Text, AudioSource, GainCoinSound] \"" + coins + "\"");
             Assert.Single(Play.Lines(o), l => l.StartsWith("failed"));
             Assert.Contains(won > 10 ? "\\\"coin\\\":" + coins : "\"Lives\": " + (5 + won), o);
+            Assert.Equal(coins, (int)Row(Path.GetFileName(data))["coin"]);
         }
     }
 }

@@ -109,8 +109,8 @@ namespace Tests
         {
             using (var s = Play.NewServer())
             {
-                string[] o = Play.Lines(await Run(s, Play.NewPlayer(), null, null, "wait 3", "click Canvas/Accept", "wait 9",
-                    "call FacebookManager FacebookManager.AppShare", "wait 1", "call FacebookManager FacebookManager.AppInvite", "wait 1", "scene", "pause", "resume", "wait 1"));
+                string[] o = Play.Lines(await Run(s, Play.NewPlayer(), null, null, "wait 3", "click Canvas/Accept", "wait 9", "click Canvas/TopPannel/FriendsButton", "wait 1",
+                    "click Canvas/FriendsWindow/Share", "wait 1", "click Canvas/FriendsWindow/Invite", "wait 1", "scene", "pause", "resume", "wait 1"));
                 var after = o.SkipWhile(l => l != "Facebook app event: App Share").ToArray();
 
                 Assert.Contains(after, l => l.StartsWith("Facebook: feed share https://play.google.com/store/apps/details?id=") && l.Contains(" \"Play now!\" "));

@@ -68,9 +68,10 @@ namespace Tests
             Assert.Equal("[0,1]", JObject.Parse((string)cloud["Gear"]["Value"])["unlockedGear"][0]["unlockedGear"].ToString(Newtonsoft.Json.Formatting.None));
             Assert.Equal(250, (int)JObject.Parse((string)cloud["Data"]["Value"])["coin"]);
 
-            output = Play.Run(data, "wait 8", "click Canvas/MainWindow/Customize", "wait 1.2", Tex("camiseta"), Tex("piel"),
+            Assert.Equal(250, (int)Row(Path.GetFileName(data))["coin"]);
+            output = Play.Run(data, "wait 8", "get Canvas/TopPannel/CoinsText Text.text", "click Canvas/MainWindow/Customize", "wait 1.2", Tex("camiseta"), Tex("piel"),
                 "click " + C + "/Tabs/Uniform", "wait 1.2", "click " + C + "/Previous", "wait 0.6", Tex("camiseta"), "get " + C + "/equipPriceText Text.text", "get " + C + "/currentPowerFill Image.color");
-            InOrder(output, "uniforms (1) (UnityEngine.Texture2D)", "skins (1) (UnityEngine.Texture2D)", "uniforms (0) (UnityEngine.Texture2D)", "0", Red);
+            InOrder(output, "250", "uniforms (1) (UnityEngine.Texture2D)", "skins (1) (UnityEngine.Texture2D)", "uniforms (0) (UnityEngine.Texture2D)", "0", Red);
         }
 
         [Fact]

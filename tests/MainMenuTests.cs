@@ -122,6 +122,17 @@ namespace Tests
         }
 
         [Fact]
+        public void AProfileSavedAheadOfItsDatabaseRowGoesUpBeforeHome()
+        {
+            // a save from before this device had a database user: its new row has no games, so the start sends the saved profile
+            string p = Play.NewPlayer();
+            File.WriteAllText(Path.Combine(p, "PlayerPrefs.json"), "{\"GDPR\": 1, \"LocalUser\": \"{\\\"flag\\\":5,\\\"coin\\\":900,\\\"totalgames\\\":3,\\\"wongames\\\":2}\"}");
+            InOrder(Play.Run(p, "wait 5", "scene"), "Home");
+            var row = Row(Path.GetFileName(p));
+            Assert.Equal((900, 3, 2), ((int)row["coin"], (int)row["totalgames"], (int)row["wongames"]));
+        }
+
+        [Fact]
         public void NoGeolocationTimesTheLoginOutAndGivesTheFixedFlagAnUnknownCountryLeavesTheDefault()
         {
             // an unknown country leaves the default flag, which the account's Facebook login on another device asks again, and with no answer times out

@@ -81,7 +81,7 @@ namespace Tests
         {
             string end = "tree " + G, winner = Play.NewPlayer();
             var a = Play.RunAsync(winner, Find(true, 1, Shots(true, new[] { "3.3 2.2", "3 1", "6 1" }).Concat(new[] { "wait 4", end, Elo, "get OpponentBall FollowPath.positions", "get GoalKeeper GoalKeeperFlyFaker._ballTarget",
-                "call " + G + " MultiplayerGUI.SendEmoticonToOpponent 2", "click " + G + "/AfterGame/Retry", "wait 10", "get " + G + "/NotificationPanel/Text Text.text", "prefs" }).ToArray()));
+                "click " + G + "/Emoticons/Button", "wait 0.5", "click " + G + "/Emoticons/P1/Picker/Emoticon (2)", "click " + G + "/AfterGame/Retry", "wait 10", "get " + G + "/NotificationPanel/Text Text.text", "prefs" }).ToArray()));
             // the loser asks for a rematch it can't pay, then goes Home while the winner's request waits
             var b = Play.RunAsync(Play.NewPlayer(), Find(false, 1, Shots(false, new[] { "3 1", "6 1", "6 1" }).Concat(new[] { end, Elo, "wait 3",
                 "click " + G + "/AfterGame/Retry", "get " + G + "/NotificationPanel/Text Text.text", "get " + G + "/Emoticons/P2/Emoticon Image.sprite.name", "prefs", "click " + G + "/AfterGame/Home", "wait 10" }).ToArray()));
@@ -103,6 +103,8 @@ namespace Tests
             // the winner watched the loser's shots: the ball followed the last one, the keeper dived to the last it reached
             Assert.Contains(one, l => l.EndsWith("(6.0, 1.0, 0.0)]"));
             Assert.Contains("(3.0, 1.0, 0.0)", one);
+            var row = Play.Row(Path.GetFileName(winner));
+            Assert.Equal((1000, 1, 1), ((int)row["coin"], (int)row["totalgames"], (int)row["wongames"]));
             var again = User(Play.Run(winner, "wait 8", "prefs"));
             Assert.Contains("'coin':1000", again);
             Assert.Contains("'totalgames':1,'wongames':1,'losegames':0", again);

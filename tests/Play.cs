@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -73,6 +74,17 @@ namespace Tests
                 int i = Array.FindIndex(lines, at + 1, l => l == e || e[0] == '*' && l.Contains(e.Substring(1)));
                 Assert.True(i > at, "missing \"" + e + "\" after line " + at + " in:\n" + output);
                 at = i;
+            }
+        }
+
+        /// <summary>The device's profile row in the stand-in database, read as the game reads it (getUser, then getUserData).</summary>
+        public static JObject Row(string device)
+        {
+            using (var http = new HttpClient())
+            {
+                string Post(string php, string field, string value) =>
+                    http.PostAsync(Server + "db/" + php, new FormUrlEncodedContent(new[] { KeyValuePair.Create(field, value) })).Result.Content.ReadAsStringAsync().Result;
+                return JObject.Parse(Post("getUserData.php", "id", Post("getUser.php", "device_id", device)));
             }
         }
 

@@ -108,7 +108,8 @@ namespace Tests
             Assert.NotEqual(500, bUser.GetProperty("coin").GetInt32());
 
             // C compares its new save with B's and takes the cloud one
-            string c = Run(Play.NewPlayer(), fb, Home, signIn, compare, "click " + Acc + "/comparePopUp/Cloud", "click " + Acc + "/warningErasePopUp/Yes", "wait 3", "tree " + Acc, "prefs");
+            string cData = Play.NewPlayer();
+            string c = Run(cData, fb, Home, signIn, compare, "click " + Acc + "/comparePopUp/Cloud", "click " + Acc + "/warningErasePopUp/Yes", "wait 3", "tree " + Acc, "prefs");
             string coins = bUser.GetProperty("coin").ToString(), levels = bPrefs.GetProperty("BestPerLevel").GetString();
             InOrder(c, "+ warningPopUp", "500", coins, levels.Split(',').Length.ToString(), "- comparePopUp");
             var (cPrefs, cUser) = Prefs(c);
@@ -116,6 +117,11 @@ namespace Tests
                 Assert.Equal(bPrefs.GetProperty(key).ToString(), cPrefs.GetProperty(key).ToString());
             foreach (string key in new[] { "coin", "level", "currentexp" })
                 Assert.Equal(bUser.GetProperty(key).ToString(), cUser.GetProperty(key).ToString());
+            // C's database row holds the cloud's profile under C's id: C starts again, also as a guest, with the cloud's coins
+            var row = Row(System.IO.Path.GetFileName(cData));
+            Assert.Equal((coins, cUser.GetProperty("id").ToString()), (row["coin"].ToString(), row["id"].ToString()));
+            foreach (string facebookId in new[] { fb, "" })
+                Assert.Equal(coins, Prefs(Run(cData, facebookId, "wait 8", "prefs")).user.GetProperty("coin").ToString());
 
             // D keeps its own save against C's (B's) and uploads it, then logs out of Facebook: the device is relinked and Facebook unlinked
             string d = Run(Play.NewPlayer(), fb, Home, signIn, compare, "click " + Acc + "/comparePopUp/Local", "click " + Acc + "/warningErasePopUp/Yes", "wait 3",

@@ -18,9 +18,12 @@ namespace UnityEngine
         public AudioClip clip;
         public float volume = 1, pitch = 1;
         public List<AudioClip> played = new List<AudioClip>();
+        public List<float> pitches = new List<float>();
         public bool isPlaying => playing && clip != null && Time.time < started + clip.length;
-        public void Play() { playing = true; started = Time.time; played.Add(clip); }
-        public void PlayOneShot(AudioClip c) => played.Add(c);
+        public void Play() { playing = true; started = Time.time; Record(clip); }
+        public void PlayOneShot(AudioClip c) => Record(c);
+        // each sound played, with the pitch it was played at
+        void Record(AudioClip c) { played.Add(c); pitches.Add(pitch); }
         public void Stop() => playing = false;
     }
 
@@ -57,14 +60,16 @@ namespace UnityEngine
         public RuntimeAnimatorController runtimeAnimatorController { get => controller; set { controller = value; Clips.animators.Add(this); } }
         UnityEditor.Animations.AnimatorStateMachine StateMachine => (controller as UnityEditor.Animations.AnimatorController)?.layers[0].stateMachine;
 
-        // the default state first, then the state whose bool conditions hold
+        // the default state first, then the state whose bool or trigger conditions hold; a transition taken uses up its triggers
         internal void Step()
         {
             var sm = StateMachine;
             if (sm == null || !isActiveAndEnabled) return;
             if (state.name == null && sm.defaultState != null) Play(sm.defaultState.name);
-            var t = sm.anyStateTransitions.FirstOrDefault(x => x.destinationState.name != state.name && x.conditions.All(c => GetBool(c.parameter) == (c.mode == UnityEditor.Animations.AnimatorConditionMode.If)));
-            if (t != null) Play(t.destinationState.name);
+            var t = sm.anyStateTransitions.FirstOrDefault(x => x.destinationState.name != state.name && x.conditions.All(c => (GetBool(c.parameter) || triggers.Contains(c.parameter)) == (c.mode == UnityEditor.Animations.AnimatorConditionMode.If)));
+            if (t == null) return;
+            triggers.ExceptWith(t.conditions.Select(c => c.parameter));
+            Play(t.destinationState.name);
         }
     }
 
@@ -76,6 +81,7 @@ namespace UnityEngine
         public string functionName, stringParameter;
         public float time;
         public int intParameter;
+        public Object objectReferenceParameter;
     }
 
     public class AnimationClip : Motion
@@ -129,7 +135,9 @@ namespace UnityEngine
             foreach (var b in g.GetComponents<MonoBehaviour>())
             {
                 var m = Loop.Method(b.GetType(), e.functionName);
-                if (m != null) Loop.Call(b, e.functionName, m.GetParameters().Select(x => x.ParameterType).FirstOrDefault() == typeof(int) ? e.intParameter : (object)e.stringParameter);
+                if (m == null) continue;
+                Type p = m.GetParameters().Select(x => x.ParameterType).FirstOrDefault();
+                Loop.Call(b, e.functionName, p == typeof(int) ? e.intParameter : p == typeof(string) ? e.stringParameter : (object)e.objectReferenceParameter);
             }
         }
 
@@ -272,7 +280,7 @@ namespace UnityEngine
     }
 }
 
-// The editor's API for an animator controller, as a scene builder makes one: states holding clips, entered from any state when their bool conditions hold.
+// The editor's API for an animator controller, as a scene builder makes one: states holding clips, entered from any state when their bool or trigger conditions hold.
 namespace UnityEditor.Animations
 {
     public enum AnimatorConditionMode { If = 1 }
