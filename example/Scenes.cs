@@ -68,8 +68,8 @@ namespace Example
             Add<SFX>("SFX");
             Add<Notification>("Notification", n => { n.notification = Obj("Notification/Popup", false); n.notificationText = Add<Text>("Notification/Popup/Message"); });
             Add<PhotonView>(mp, v => v.viewID = 3);
-            foreach (var n in new[] { "loginScreen", "modesScreen", "playerPanel", "matchingPanel", "profilePanel", "friendListPanel", "errorPanel" }) Obj(mp + "/" + n, false);
-            var fr = Friends(mp + "/friendListPanel");
+            foreach (var n in new[] { "loginScreen", "modesScreen", "playerPanel", "matchingPanel", "profilePanel", "friendListPanel", "friendProfilePanel", "errorPanel" }) Obj(mp + "/" + n, false);
+            var fr = Friends(mp + "/friendListPanel", f => { f.friendProfile = Obj(mp + "/friendProfilePanel"); f.statsObject = Obj(mp + "/friendProfilePanel/Stats", false); });
             MultiplayerManager m = null;
             m = Add<MultiplayerManager>(mp, x =>
             {

@@ -39,6 +39,12 @@ public partial class FriendPanel : MonoBehaviour
 
     public void ShowFriend()
     {
+        GameObject mpPanel = GameObject.Find("MultiplayerPanel");
+        if (mpPanel != null)
+        {
+            mpPanel.GetComponent<MultiplayerManager>().ShowFullFriendProfile(id);
+            return;
+        }
         GameObject.Find("Canvas").GetComponent<MultiplayerManagerV2>().ShowFullFriendProfile(id);
         GameObject.Find("Canvas").GetComponent<AnimatorControler>().OpenFriendProfile();
     }

@@ -92,16 +92,20 @@ namespace Tests
         [Fact]
         public void ViewsGoBackThroughTheScreensAndTheNameEditKeepsOnlyValidNames()
         {
-            Run(Play.NewPlayer(), new[] { "wait 2", "click Canvas/Accept", "wait 6", "click Canvas/BottomBar/GameModeButton", "wait 1", "click Canvas/TopPannel/FacebookButton", "wait 4" }, Fb("10201", "Ivo"));
+            // a server of its own: there Ivo is Zoe's only Facebook friend who plays
+            using var server = Play.NewServer();
+            string[] own = { "--server", server.Url };
+            Run(Play.NewPlayer(), new[] { "wait 2", "click Canvas/Accept", "wait 6", "click Canvas/BottomBar/GameModeButton", "wait 1", "click Canvas/TopPannel/FacebookButton", "wait 4" }, Fb("10201", "Ivo").Concat(own).ToArray());
             string p = Play.NewPlayer(), names = "get " + P + "/profilePanel PlayerPanel.playerName.text";
-            Play.Run(p, Script(First, Menu, Guest));
+            Run(p, Script(First, Menu, Guest), own);
             string output = Run(p, Script(Again, new[] { "click Canvas/BottomBar/GameModeButton", "wait 1", "click Canvas/TopPannel/FacebookButton", "wait 5" }, Menu,
                 new[] { "click " + P + "/mainScreen/Online", "click " + P + "/loginScreen/Facebook", "wait 5", "click " + P + "/Friends", "wait 3", "get " + M + "currentState",
-                    "tree " + P + "/friendListPanel/Scroll/Content", "click " + P + "/Back", "get " + M + "currentState",
+                    "tree " + P + "/friendListPanel/Scroll/Content", "click " + P + "/friendListPanel/Scroll/Content/FriendPanel(Clone)", "get " + M + "currentState",
+                    "get UIScripts FriendUI.friendName.text", "click " + P + "/Back", "get " + M + "currentState", "click " + P + "/Back", "get " + M + "currentState",
                     "click " + P + "/playerPanel/Store", "get " + M + "currentState", "click " + P + "/Back", "click " + P + "/playerPanel/Profile", "get " + M + "currentState" },
                 new[] { "Olga", "Al", "Bad/Name", "It's", "AVeryLongNameIndeed" }.SelectMany(n => new[] { "type " + P + "/profilePanel/NameInput " + n, "prefs" }).ToArray(),
-                new[] { "click " + P + "/Back", "get " + M + "currentState" }, LogOut, new[] { "tree " + P + "/friendListPanel/Scroll/Content" }), Fb("10202", "Zoe"));
-            InOrder(output, "FRIENDLISTVIEW", "*FriendPanel(Clone)", "SELECTING_MODE", "STOREVIEW", "PROFILEVIEW");
+                new[] { "click " + P + "/Back", "get " + M + "currentState" }, LogOut, new[] { "tree " + P + "/friendListPanel/Scroll/Content" }), Fb("10202", "Zoe").Concat(own).ToArray());
+            InOrder(output, "FRIENDLISTVIEW", "*FriendPanel(Clone)", "FRIENDPROFILEVIEW", "Ivo", "FRIENDLISTVIEW", "SELECTING_MODE", "STOREVIEW", "PROFILEVIEW");
             var prefs = output.Split("\"LocalUser\"").Skip(1).Select(s => s.Substring(0, s.IndexOf('\n'))).ToArray();
             Assert.Equal(5, prefs.Length);
             Assert.All(prefs, s => Assert.Contains("\\\"name\\\":\\\"Olga\\\"", s));
