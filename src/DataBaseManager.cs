@@ -10,10 +10,7 @@ public partial class DataBaseManager : MonoBehaviour
 
     public string server_url = "";
     public string folder = "";
-    public string db_host = "";
-    public string db_user = "";
-    public string db_password = "";
-    public string db_name = "";
+    //the database connection (host, user, password, name) stays with the PHP scripts on the server; requests carry only their own fields
     public float timeWindow = 1f; /*a stats or coins save sooner than this after the last query is skipped*/
 
     public string getUserPHP = "getUser.php";
@@ -44,10 +41,6 @@ public partial class DataBaseManager : MonoBehaviour
     void InsertUser(string device_id)
     {
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
         form.AddField("device_id", device_id);
 
         WWW www = new WWW(server_url + folder + insertUserPHP, form);
@@ -128,10 +121,6 @@ public partial class DataBaseManager : MonoBehaviour
     public void GetUserID(string device_id)
     {
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
         form.AddField("device_id", device_id);
 
         _lastQueryTime = Time.time;
@@ -151,10 +140,6 @@ public partial class DataBaseManager : MonoBehaviour
         if (Time.time - _lastQueryTime >= timeWindow)
         {
             WWWForm form = new WWWForm();
-            form.AddField("db_host", db_host);
-            form.AddField("db_username", db_user);
-            form.AddField("db_password", db_password);
-            form.AddField("db_name", db_name);
 
             form.AddField("id", userData.GetDBIndex().ToString());
 
@@ -175,10 +160,6 @@ public partial class DataBaseManager : MonoBehaviour
     internal void GetFriendFullData(int index)
     {
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
         form.AddField("id", index.ToString());
 
         WWW www = new WWW(server_url + folder + getUserDataPHP, form);
@@ -195,10 +176,6 @@ public partial class DataBaseManager : MonoBehaviour
     public void CreateUserData(UserData userData)
     {
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
         form.AddField("id", userData.GetDBIndex().ToString());
         form.AddField("name", userData.GetName());
         form.AddField("level", userData.GetLevel());
@@ -257,10 +234,6 @@ public partial class DataBaseManager : MonoBehaviour
             
 
             WWWForm form = new WWWForm();
-            form.AddField("db_host", db_host);
-            form.AddField("db_username", db_user);
-            form.AddField("db_password", db_password);
-            form.AddField("db_name", db_name);
 
             form.AddField("id", userData.GetDBIndex().ToString());
             form.AddField("level", userData.GetLevel().ToString());
@@ -290,10 +263,6 @@ public partial class DataBaseManager : MonoBehaviour
     public void GetUserData(string index)
     {
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
         form.AddField("id", index);
 
         WWW www = new WWW(server_url + folder + getUserDataPHP, form);
@@ -306,10 +275,6 @@ public partial class DataBaseManager : MonoBehaviour
     public void UpdateProfilePic(int index, int pic)
     {
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
 
         form.AddField("id", index.ToString());
         form.AddField("profilepic", pic.ToString());
@@ -323,10 +288,6 @@ public partial class DataBaseManager : MonoBehaviour
     public void UpdateFlag(int index, int flag)
     {
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
 
         form.AddField("id", index.ToString());
         form.AddField("flag", flag.ToString());
@@ -339,10 +300,6 @@ public partial class DataBaseManager : MonoBehaviour
     public void UpdateName(int index, string newName)
     {
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
 
         form.AddField("id", index.ToString());
         form.AddField("name", newName);
@@ -356,10 +313,6 @@ public partial class DataBaseManager : MonoBehaviour
     public void UpdateNormalizeLevel(int index, int level, int exp, int flag)
     {
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
 
         form.AddField("id", index.ToString());
         form.AddField("level", level.ToString());
@@ -376,10 +329,6 @@ public partial class DataBaseManager : MonoBehaviour
     {
         currentRequest = TypeOfRequest.GET_FBID;
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
         form.AddField("fb_id", FacebookManager.Instance.GetFBId());
 
         _lastQueryTime = Time.time;
@@ -390,17 +339,12 @@ public partial class DataBaseManager : MonoBehaviour
 
     internal IEnumerator GetFacebookFriendID(string fb_id, int index = -1)
     {
-        currentRequest = TypeOfRequest.GET_FRIENDID;
         if(index!=-1)
         {
             //we want to know which friend index was asked to know wether it is a user we already have in the RemoteFriendsList
             friend_index = index;
         }
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
         form.AddField("fb_id", fb_id);
 
         _lastQueryTime = Time.time;
@@ -408,6 +352,8 @@ public partial class DataBaseManager : MonoBehaviour
         WWW www = new WWW(server_url + folder + getFBUserPHP, form);
 
         yield return www;
+
+        currentRequest = TypeOfRequest.GET_FRIENDID;
 
         if (www.error == null)
         {
@@ -428,14 +374,7 @@ public partial class DataBaseManager : MonoBehaviour
 
     internal IEnumerator GetFriendBasicData(string id, int friendIndex)
     {
-        currentRequest = TypeOfRequest.GET_LEVELGAMES;
-        friend_index = friendIndex;
-
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
         form.AddField("id", id);
 
         _lastQueryTime = Time.time;
@@ -443,6 +382,10 @@ public partial class DataBaseManager : MonoBehaviour
         WWW www = new WWW(server_url + folder + getLevelGamesPHP, form);
 
         yield return www;
+
+        //set once the answer is here, as other requests sent meanwhile set them too
+        currentRequest = TypeOfRequest.GET_LEVELGAMES;
+        friend_index = friendIndex;
 
         if (www.error == null)
         {
@@ -467,10 +410,6 @@ public partial class DataBaseManager : MonoBehaviour
         currentRequest = TypeOfRequest.LINK_FBACCOUNT;
 
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
         form.AddField("id", id);
         form.AddField("fb_id", fb_id);
 
@@ -486,10 +425,6 @@ public partial class DataBaseManager : MonoBehaviour
         currentRequest = TypeOfRequest.CHECK_USERID;
 
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
         form.AddField("id", id);
 
         _lastQueryTime = Time.time;
@@ -505,10 +440,6 @@ public partial class DataBaseManager : MonoBehaviour
         currentRequest = TypeOfRequest.GET_LEVELGAMES;
 
         WWWForm form = new WWWForm();
-        form.AddField("db_host", db_host);
-        form.AddField("db_username", db_user);
-        form.AddField("db_password", db_password);
-        form.AddField("db_name", db_name);
         form.AddField("id", id);
 
         _lastQueryTime = Time.time;
@@ -520,7 +451,10 @@ public partial class DataBaseManager : MonoBehaviour
     //generic handler for responses from the DB (main connector for other classes)
     IEnumerator WaitForDBAnswer(WWW request)
     {
+        //the answer is handled as the request it answers, whatever was sent meanwhile
+        TypeOfRequest type = currentRequest;
         yield return request;
+        currentRequest = type;
 
         if (request.error == null)
         {
@@ -581,8 +515,8 @@ public partial class DataBaseManager : MonoBehaviour
                     }
                     else
                     {
-                        //if the creation on DB fails with id already in use, ask for a new id
-                        GetUserID(FacebookManager.Instance.GetFBId());
+                        //if the creation on DB fails with id already in use, ask again for the device's id
+                        GetUserID(SystemInfo.deviceUniqueIdentifier);
                     }
                 }
                 else if (_mp)
@@ -858,6 +792,10 @@ public partial class DataBaseManager : MonoBehaviour
                     if (_mpManager)
                     {
                         _mpManager.ErrorReadingDB(error);
+                    }
+                    if(_init)
+                    {
+                        _init.ErrorReadingDB();
                     }
                 }
                 break;
