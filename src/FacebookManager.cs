@@ -289,6 +289,10 @@ public partial class FacebookManager : MonoBehaviour
       friendPictureURL = picture["url"] as string;
       StartCoroutine(PlayFabHandler.Instance.friends.FriendPicture(photoIDqueue.Peek(), friendPictureURL));
     }
+    else
+    {
+      FriendPictureReceived();
+    }
   }
 
   public void FriendPictureReceived()
@@ -372,7 +376,7 @@ public partial class FacebookManager : MonoBehaviour
 
   public string GetFBName()
   {
-    if (facebookName != null)
+    if (!string.IsNullOrEmpty(facebookName))
     {
       return facebookName;
     }
@@ -438,9 +442,12 @@ public partial class FacebookManager : MonoBehaviour
 
   private void RequestFriendsCallback(IGraphResult result)
   {
-    friends = new FriendsManager();
-    friends.ParseFriends(result.RawResult);
-    _dataLoaded = true;
+    if (string.IsNullOrEmpty(result.Error) && !result.Cancelled)
+    {
+      friends = new FriendsManager();
+      friends.ParseFriends(result.RawResult);
+      _dataLoaded = true;
+    }
   }
 
   internal bool HasFriendDataLoaded()

@@ -43,6 +43,7 @@ public class FriendsManager
 	private List<FriendQueryData> fbFriends;
 	private PlayFabFriends playFabFriends;
 	public UserData friendFullData;
+	private string friendFullDataId; //the Facebook id of the friend whose profile was last requested
 
 	/// <summary>
 	/// totalFriendsLoaded is where the next picture batch starts, and _currentMaxFriends is its
@@ -257,15 +258,16 @@ public class FriendsManager
 	}
 
 	/// <summary>
-	/// Skips the request when the cached profile already has this friend's first name. Otherwise it
+	/// Skips the request when the cached profile is already this friend's, by Facebook id. Otherwise it
 	/// subscribes FriendDataReceived before requesting, so the reply is handled.
 	/// </summary>
 	public void GetFriendData (int index)
 	{
 		if (friendFullData != null)
 		{
-			if (!IsFriendLoaded (fbFriends [index].first_name))
+			if (!IsFriendLoaded (fbFriends [index].facebook_id))
 			{
+				friendFullDataId = fbFriends [index].facebook_id;
 				PlayFabHandler.onPlayerDataReceived += FriendDataReceived;
 				PlayFabHandler.Instance.GetPlayerData (fbFriends [index].playfab_id);
 			}
@@ -276,14 +278,15 @@ public class FriendsManager
 		}
 		else
 		{	
+			friendFullDataId = fbFriends [index].facebook_id;
 			PlayFabHandler.onPlayerDataReceived += FriendDataReceived;
 			PlayFabHandler.Instance.GetPlayerData (fbFriends [index].playfab_id);
 		}
 	}
 
-	internal bool IsFriendLoaded (string name)
+	internal bool IsFriendLoaded (string facebook_id)
 	{
-		return name == friendFullData.GetName();
+		return facebook_id == friendFullDataId;
 	}
 
 	internal void SetFriendData (string json)

@@ -1143,7 +1143,7 @@ public partial class PlayFabHandler : MonoBehaviour
 
                 if (result.Games[i].Tags.TryGetValue("RANK", out expectedRank))
                 {
-                    currentGames.Add(new RankedGameInfo(result.Games[i].LobbyID, "result.Games[i].PlayerUserIds[0]", expectedRank, result.Games[i].RunTime));
+                    currentGames.Add(new RankedGameInfo(result.Games[i].LobbyID, result.Games[i].PlayerUserIds.Count > 0 ? result.Games[i].PlayerUserIds[0] : null, expectedRank, result.Games[i].RunTime));
                 }
                 else
                 {
@@ -1223,7 +1223,7 @@ public partial class PlayFabHandler : MonoBehaviour
 
         for (int i = 0; i < result.GameCount; i++)
         {
-            currentGames.Add(new FriendGameInfo(result.Games[i].LobbyID, result.Games[i].PlayerUserIds[0], result.Games[i].GameServerStateEnum == GameInstanceState.Open));
+            currentGames.Add(new FriendGameInfo(result.Games[i].LobbyID, result.Games[i].PlayerUserIds.Count > 0 ? result.Games[i].PlayerUserIds[0] : null, result.Games[i].GameServerStateEnum == GameInstanceState.Open));
 
             if (result.Games[i].Tags.ContainsKey("ExpectedFriend"))
             {

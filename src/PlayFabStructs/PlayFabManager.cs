@@ -215,9 +215,9 @@ public static   class PlayFabManager
             StatisticName = statisticName
         };
 
-        PlayFabClientAPI.GetPlayerStatisticVersions(request, OnGetStatisticVersion, OnPlayFabError);
-
         lastRequest = request;
+
+        PlayFabClientAPI.GetPlayerStatisticVersions(request, OnGetStatisticVersion, OnPlayFabError);
     }
 
     /// <summary>

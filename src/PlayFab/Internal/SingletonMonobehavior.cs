@@ -2,7 +2,7 @@
  * Gives each subclass T one shared component, reached through the static instance property. The
  * first read finds an existing T in the scene, or creates a GameObject named after T and adds one
  * to it. It then runs Initialize once. Awake keeps the object across scene loads and destroys the
- * extra object when an instance is already stored.
+ * extra object when another instance is already stored.
  */
 using UnityEngine;
 
@@ -58,8 +58,8 @@ namespace PlayFab.Internal
                 DontDestroyOnLoad(this);
             }
 
-            // If an instance is already set, we should delete the newly created instance
-            if (SingletonMonoBehaviour<T>._instance != null)
+            // If another instance is already set, we should delete the newly created instance
+            if (SingletonMonoBehaviour<T>._instance != null && SingletonMonoBehaviour<T>._instance != this)
             {
                 DestroyImmediate(this.gameObject);
             }
