@@ -197,8 +197,9 @@ public partial class AccountConflictComparer : MonoBehaviour
         warningPopUp.SetActive(false);
         loadingCompareAccounts.SetActive(false);
         PlayFabHandler.onFacebookAccountLinked -= FacebookAccountLinked;
-        PlayFabHandler.Instance.FullPlayerUpdate();
-        if (onLinkingDone != null)
+        if (valid)
+            PlayFabHandler.Instance.FullPlayerUpdate();
+        if (valid && onLinkingDone != null)
         {
             onLinkingDone();
         }
