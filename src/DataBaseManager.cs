@@ -339,11 +339,6 @@ public partial class DataBaseManager : MonoBehaviour
 
     internal IEnumerator GetFacebookFriendID(string fb_id, int index = -1)
     {
-        if(index!=-1)
-        {
-            //we want to know which friend index was asked to know wether it is a user we already have in the RemoteFriendsList
-            friend_index = index;
-        }
         WWWForm form = new WWWForm();
         form.AddField("fb_id", fb_id);
 
@@ -354,6 +349,11 @@ public partial class DataBaseManager : MonoBehaviour
         yield return www;
 
         currentRequest = TypeOfRequest.GET_FRIENDID;
+        if(index!=-1)
+        {
+            //we want to know which friend index was asked to know wether it is a user we already have in the RemoteFriendsList
+            friend_index = index;
+        }
 
         if (www.error == null)
         {
