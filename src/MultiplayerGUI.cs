@@ -175,7 +175,7 @@ public partial class MultiplayerGUI : MonoBehaviour
         {
             score_local.text = mp.turnSystem.currentRoundLocalScore.ToString();
         }        
-        if (mp.IsLocalFinished())
+        if (mp.IsLocalFinished() && PhotonNetwork.otherPlayers.Length > 0)
         {
             int remote_score = PhotonNetwork.otherPlayers[0].GetScore();
             scorep2.text = remote_score.ToString();

@@ -629,7 +629,8 @@ public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 	public void CancelLeave()
 	{
 		
-		shoot.UnlockInput ();
+		if (gameActive && IsLocalTurn ())
+			shoot.UnlockInput ();
 		ui.LeaveAnswer (false);
 	}
 

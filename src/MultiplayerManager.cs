@@ -72,6 +72,7 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
         currentState = SCREEN_STATE.SELECTING_MODE;
         errorPanel.SetActive(true);
         errorText.text = "COULDN'T FIND ROOM TO PLAY.";
+        UpdateScreen();
     }
 
     internal void LoadLobby()
@@ -598,6 +599,7 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
             currentState = SCREEN_STATE.SELECTING_MODE;
             errorPanel.SetActive(true);
             errorText.text = "There was an error retrieving opponent data. Please try again";
+            UpdateScreen();
         }
     }
 

@@ -82,8 +82,9 @@ namespace Tests
             string end = "tree " + G, winner = Play.NewPlayer();
             var a = Play.RunAsync(winner, Find(true, 1, Shots(true, new[] { "3.3 2.2", "3 1", "6 1" }).Concat(new[] { "wait 4", end, Elo, "get OpponentBall FollowPath.positions", "get GoalKeeper GoalKeeperFlyFaker._ballTarget",
                 "click " + G + "/Emoticons/Button", "wait 0.5", "click " + G + "/Emoticons/P1/Picker/Emoticon (2)", "click " + G + "/AfterGame/Retry", "wait 10", "get " + G + "/NotificationPanel/Text Text.text", "prefs" }).ToArray()));
-            // the loser asks for a rematch it can't pay, then goes Home while the winner's request waits
-            var b = Play.RunAsync(Play.NewPlayer(), Find(false, 1, Shots(false, new[] { "3 1", "6 1", "6 1" }).Concat(new[] { end, Elo, "wait 3",
+            // the loser cancels leaving after the match (the ball stays locked), asks for a rematch it can't pay, then goes Home while the winner's request waits
+            var b = Play.RunAsync(Play.NewPlayer(), Find(false, 1, Shots(false, new[] { "3 1", "6 1", "6 1" }).Concat(new[] { end, Elo,
+                "click " + G + "/LeaveButton", "click " + G + "/LeavePanel/No", "get Ball_AI ShootAI._enableTouch", "wait 3",
                 "click " + G + "/AfterGame/Retry", "get " + G + "/NotificationPanel/Text Text.text", "get " + G + "/Emoticons/P2/Emoticon Image.sprite.name", "prefs", "click " + G + "/AfterGame/Home", "wait 10" }).ToArray()));
             var one = Play.Lines(a.Result);
             var two = Play.Lines(b.Result);
@@ -92,6 +93,7 @@ namespace Tests
             Assert.Contains("+ winnerText [Text] \"DEFEAT\"", two);
             Assert.Contains("1016", one);
             Assert.Contains("984", two);
+            Assert.Equal("False", two.SkipWhile(l => l != "984").First(l => l == "True" || l == "False"));
             Assert.Contains("Sorry! Not enough gold to play!", two);
             Assert.Contains("'coin':1000", User(a.Result));
             Assert.Contains("'totalgames':1,'wongames':1,'losegames':0", User(a.Result));
