@@ -20,11 +20,12 @@ public partial class ModeManager : MonoBehaviour
 			this.modes[i].SetConnected(PhotonConnection.Instance.peopleConnected);
 		}
 		yield return new WaitForSeconds(5f);
-		yield break;
+		base.StartCoroutine(this.UpdateConnected());
 	}
 
 	public void Connected()
 	{
+		base.StopAllCoroutines();
 		base.StartCoroutine(this.UpdateConnected());
 		for (int i = 0; i < this.modes.Length; i++)
 		{

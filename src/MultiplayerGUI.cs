@@ -541,8 +541,9 @@ public partial class MultiplayerGUI : MonoBehaviour
 
     public void CloseEmoticons()
     {
-        if (_isMaster)
+        if (_emoting)
         {    
+            _emoting = false;
             chatP1Animator.SetTrigger("Close");
             chatP1Animator.SetBool("Emoticon", false);
         }

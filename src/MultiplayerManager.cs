@@ -847,7 +847,7 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
         WWW www = new WWW(url);
         yield return www;
 
-        if (www.texture != null)
+        if (www.error == null)
         {
             ProfilePicMatchAnimator.StopAnimation();
             oppPic.sprite = TextureToSprite.ToSprite(www.texture);
@@ -855,6 +855,7 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
         {
             MultiplayerParams.Instance._opponentIsLoggedWithFB = false;
         }
+        www.Dispose();
     }
 
 

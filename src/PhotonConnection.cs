@@ -498,6 +498,7 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		if (!PhotonNetwork.connectedAndReady)
 		{
 			PhotonNetwork.ConnectUsingSettings(PhotonConnection.GAMEVER);
+			return;
 		}
 
 		PhotonNetwork.CreateRoom(string.Empty, new RoomOptions

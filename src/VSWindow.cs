@@ -95,7 +95,7 @@ public partial class VSWindow : MonoBehaviour
             {
                 GoldZone.sprite = CoinsStates[2];
             }
-            if (joinedGold >= PlayersGold)
+            if (joinedGold >= PlayersGold * 0.75f)
             {
                 GoldZone.sprite = CoinsStates[3];
             }
