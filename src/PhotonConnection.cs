@@ -533,6 +533,7 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		if (!PhotonNetwork.connectedAndReady)
 		{
 			PhotonNetwork.ConnectUsingSettings(PhotonConnection.GAMEVER);
+			return;
 		}
 		if (PhotonNetwork.countOfRooms > 0)
 		{
