@@ -163,10 +163,11 @@ public class MultiplayerManagerV2 : MonoBehaviour
     {
         WWW www = new WWW(url);
         yield return www;
-        if (www.texture != null)
+        if (www.error == null)
             oppPic.sprite = TextureToSprite.ToSprite(www.texture);
         else
             MultiplayerParams.Instance._opponentIsLoggedWithFB = false;
+        www.Dispose();
     }
 
     void ShowMessage(string text)
