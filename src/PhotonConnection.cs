@@ -498,6 +498,7 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		if (!PhotonNetwork.connectedAndReady)
 		{
 			PhotonNetwork.ConnectUsingSettings(PhotonConnection.GAMEVER);
+			return;
 		}
 
 		PhotonNetwork.CreateRoom(string.Empty, new RoomOptions
@@ -532,6 +533,7 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		if (!PhotonNetwork.connectedAndReady)
 		{
 			PhotonNetwork.ConnectUsingSettings(PhotonConnection.GAMEVER);
+			return;
 		}
 		if (PhotonNetwork.countOfRooms > 0)
 		{
