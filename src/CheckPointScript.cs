@@ -55,10 +55,14 @@ public partial class CheckPointScript : MonoBehaviour
 				locked = true;
 
 
-			if (DataSaveManager.completedlevels == ( CheckPointInt -1 ) && DataSaveManager.completedlevels != 0 && CheckPointInt != 0)
+			// The life for reaching a checkpoint is given once: the highest checkpoint that gave one is kept.
+			if (DataSaveManager.completedlevels == ( CheckPointInt -1 ) && DataSaveManager.completedlevels != 0 && CheckPointInt != 0
+				&& PlayerPrefs.GetInt("CheckPointLife", 0) < CheckPointInt)
 			{
+				PlayerPrefs.SetInt("CheckPointLife", CheckPointInt);
 				DataSaveManager.lives += 1;
 				DataSaveManager.energy.UpdateEnergyFromManager();
+				DataSaveManager.SaveData();
 			}
 
 			if (locked == false) 

@@ -131,15 +131,15 @@ public partial class LevelManager : MonoBehaviour {
 			}
 
 			if (DataContainer.SelectedGameMode == 3) {
-				LevelGameMode = GameMode.TimeGoal;
-			}
-
-			if (DataContainer.SelectedGameMode == 4) {
 				LevelGameMode = GameMode.Palo;
 			}
 
-			if (DataContainer.SelectedGameMode == 5) {
+			if (DataContainer.SelectedGameMode == 4) {
 				LevelGameMode = GameMode.Diana;
+			}
+
+			if (DataContainer.SelectedGameMode == 5) {
+				LevelGameMode = GameMode.BoxTakeDown;
 			}
 
 			if (DataContainer.SelectedGameMode == 6) {

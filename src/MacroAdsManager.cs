@@ -32,7 +32,7 @@ public partial class MacroAdsManager: MonoBehaviour {
 	}
 
 	/// <summary>
-	/// Stored by ShowRewarded; invoked when the video closes, which also clears loadingRewarded.
+	/// Stored by ShowRewarded; invoked when the video closes unrewarded. The close also clears loadingRewarded.
 	/// </summary>
 	private Action videoClosedCb;
 	private Action videoRewardedCb;
@@ -59,12 +59,14 @@ public partial class MacroAdsManager: MonoBehaviour {
 
 	void OnVideoRewarded(string page) {
 		Debug.Log("test video rewarded:" + page);
+		AdCompleted = true;
 		videoRewardedCb();
 	}
 
 	void OnVideoClosed(string page) {
 		Debug.Log("test video rewarded closed:" + page);
-		videoClosedCb();
+		if (!AdCompleted)
+			videoClosedCb();
 		loadingRewarded = false;
 	}
 	
@@ -131,6 +133,7 @@ public partial class MacroAdsManager: MonoBehaviour {
 	public void ShowInterstitial(){
 		if (!NoAds)
 		{
+			noAdAfterOnPause = true;
 			UDK.showInterstitial("");
 		}
 	}
@@ -198,6 +201,7 @@ public partial class MacroAdsManager: MonoBehaviour {
 
 		this.noAdAfterOnPause = true;
 		loadingRewarded = true;
+		AdCompleted = false;
 		videoRewardedCb = OnAdComplete;
 		videoClosedCb = OnAdIncomplete;
 		UDK.showVideo("");

@@ -3,13 +3,12 @@ using UnityEngine;
 public partial class ScriptDorsalElmero : MonoBehaviour {
 	public GameObject cuerpo;
 
-	Vector2 Numero;
+	// The shirt number's digits, x the left one and y the right one: 10 unless the scene sets another.
+	public Vector2 Numero = new Vector2(1, 0);
 
 	// Use this for initialization
 	void Start ()
     {
-        Numero = new Vector2(1, 0);        
-
         if (Numero.x <= 9)
         {
             cuerpo.transform.Find("futbolista").GetComponent<Renderer>().materials[1].SetTexture("_Detail", Resources.Load<Texture>("DORSALES/" + Numero.y.ToString()));

@@ -38,6 +38,7 @@ namespace Tests
             Assert.Contains("+ Price [Text] \"0.99 USD\"", o);
             Assert.Contains("- Carrusel [Carrusel]", o);
             Assert.Contains("\"Lives\": 7", o);
+            Assert.DoesNotContain("Heyzap Incomplete", o);
         }
 
         [Fact]
@@ -74,11 +75,11 @@ namespace Tests
         public void InterstitialsShowAtStartAndOnResumeButNotAfterTheGamesOwnAd()
         {
             string o = Run(Play.NewPlayer(), "get MacroAdsManager MacroAdsManager.initialized", "wait 2", "scene",
-                "pause", "resume", "scene", "click " + Video, "wait 0.5", "pause", "resume", "scene", "pause", "resume", "scene",
+                "pause", "resume", "scene", "pause", "resume", "scene", "pause", "resume", "scene", "click " + Video, "wait 0.5", "pause", "resume", "scene",
                 "call " + Video + " AdsShower.ShowInterstitial", "scene", Banner, "call MacroAdsManager MacroAdsManager.HideBanner");
             Assert.Contains("True", Play.Lines(o));
             var seen = Play.Lines(o).Where(l => l.StartsWith(Shown) || l == "Home").Select(l => l == "Home" ? "|" : "ad");
-            Assert.Equal("ad | ad | | ad | ad |", string.Join(" ", seen));
+            Assert.Equal("ad | | ad | | | ad |", string.Join(" ", seen));
             Assert.Contains("(x:540.00, y:0.00, width:320.00, height:50.00)", o);
             Assert.Contains("AdinCube: banner hidden", o);
         }

@@ -98,9 +98,10 @@ namespace Tests
             string data = Saved(Today + ", \"BestPerLevel\": \"" + bests + "\", " + Energy(3, DateTime.Now.AddMinutes(10)));
             string o = Play.Run(data, "wait 6", "tree Canvas/TopPannel/LivesText", "get " + Map + "CheckPoints/CheckPoint (11)/UpPart FlagAnim.enabled",
                 "get " + Lv(11) + " LevelScriptMenu.locked", "get " + Lv(12) + " LevelScriptMenu.locked",
-                "click " + Lv(5), "wait 0.5", "tree Canvas/DetailsWindow/CostRewText",
+                "click " + Lv(5), "wait 0.5", "tree Canvas/DetailsWindow/CostRewText", "click Canvas/DetailsWindow/Play", "wait 3",
+                "click Canvas/PauseButton", "click Canvas/PauseScreen/Home", "wait 6", "tree Canvas/TopPannel/LivesText",
                 "click " + Map + "CheckPoints/CheckPoint (11)/Reset", "wait 0.5", "click Canvas/CheckpointWindow/Confirm", "wait 0.3", "prefs", "scene");
-            InOrder(o, "+ LivesText [Text] \"4/5\"", "True", "False", "True", "+ CostRewText [Text] \"0\"", "ok", "Home");
+            InOrder(o, "+ LivesText [Text] \"4/5\"", "True", "False", "True", "+ CostRewText [Text] \"0\"", "+ LivesText [Text] \"4/5\"", "ok", "Home");
             Assert.DoesNotContain(Play.Lines(o), l => l.StartsWith("failed"));
             Assert.Contains("\"BestPerLevel\": \"" + bests.Substring(0, bests.Length - 2) + "0\"", o);
             Assert.Contains("\"CompletedLevels\": 10", o);
