@@ -295,7 +295,7 @@ public partial class AnimatorControler : MonoBehaviour
 
         yield return new WaitForSeconds(0.5f);
 
-        int currDay = DateTime.Now.Day;
+        int currDay = DateTime.Now.Year * 10000 + DateTime.Now.Month * 100 + DateTime.Now.Day;
         if(currDay != DataSaveManager.lastDay)
         {
             LevelScriptMenu.Called = true;

@@ -34,7 +34,7 @@ public partial class CoinRewIngame : MonoBehaviour
 
         transform.SetParent(transform.parent.parent.parent.parent);
 
-        yield return new WaitForSeconds(TimeAfterExplosion + Random.Range(0, 1));
+        yield return new WaitForSeconds(TimeAfterExplosion + Random.Range(0f, 1f));
 
         ClosingDone = true;
         ClosestPos = FinalPos.position;
@@ -50,7 +50,7 @@ public partial class CoinRewIngame : MonoBehaviour
         {
             GetComponent<Image>().color = new Color(1, 1, 1, GetComponent<Image>().color.a * 0.8f);
 
-            if (GetComponent<Image>().color.a > 0.1f && !gaveReward)
+            if (GetComponent<Image>().color.a < 0.1f && !gaveReward)
             {
                 gaveReward = true;
                 if (!IsLife)

@@ -45,6 +45,7 @@ public partial class CrossPromoScript : MonoBehaviour {
         WWW imgLink = new WWW(url1);
         yield return imgLink;
         img.texture = imgLink.texture;
+        imgLink.Dispose();
         img.color = Color.white;
 
         RectTransform imgRect = img.GetComponent<RectTransform>();//aspect ratio
@@ -62,6 +63,7 @@ public partial class CrossPromoScript : MonoBehaviour {
         WWW textLink = new WWW(url);
         yield return textLink;
         texts = textLink.text;
+        textLink.Dispose();
         if (texts == string.Empty) {
             OnClickQuit();
         }

@@ -38,6 +38,7 @@ public partial class CustomizationCamera : MonoBehaviour {
 
     public void Reset()
     {
+        StopAllCoroutines();
         camera.transform.position = defaultPosition;
         camera.transform.rotation = Quaternion.Euler(defaultRotation.x, defaultRotation.y, defaultRotation.z);
 

@@ -51,7 +51,7 @@ public static class GlobalDateTime
 
 			IPAddress[] addresses = Dns.GetHostEntry(new Uri(StandIn.Settings.Redirect("http://pool.ntp.org")).Host).AddressList;
 
-			Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+			using Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
 			socket.Connect(new IPEndPoint(addresses[0], 123));
 			// If no reply arrives, Receive throws after one second, and control goes to the

@@ -115,6 +115,9 @@ public partial class PlayerCustomization : MonoBehaviour
         currentPowerFill.fillAmount = currentPower;
         currentAccFill.fillAmount = currentAcc;
         currentEffectFill.fillAmount = currentEffect;
+        currentPowerFill.color = new Color(0, 0.7f, 1, 1);
+        currentAccFill.color = new Color(0, 0.7f, 1, 1);
+        currentEffectFill.color = new Color(0, 0.7f, 1, 1);
         
         addPowerFill.fillAmount = currentPowerFill.fillAmount;
         lessPowerFill.fillAmount = 0;
@@ -262,6 +265,9 @@ public partial class PlayerCustomization : MonoBehaviour
         float targetPower = currentPower = playerEquipment.GetCurrentPower()/100f;
         float targetEffect = currentEffect = playerEquipment.GetCurrentEffect()/100f;
         float targetAccuracy = currentAcc = playerEquipment.GetCurrentAccuracy()/100f;
+        currentPowerFill.color = new Color(0, 0.7f, 1, 1);
+        currentAccFill.color = new Color(0, 0.7f, 1, 1);
+        currentEffectFill.color = new Color(0, 0.7f, 1, 1);
         
         while (Time.time - startTime < this.animDuration)
         {

@@ -16,8 +16,8 @@ public partial class Reordenator : MonoBehaviour {
         if (lastChilds < transform.childCount)
         {
             transform.GetChild(transform.childCount - 1).SetAsFirstSibling();
-
-            lastChilds = transform.childCount;
         }
+
+        lastChilds = transform.childCount;
     }
 }

@@ -230,6 +230,7 @@ public partial class TopPannelInfo : MonoBehaviour
             Dictionary<string, string> dic = new Dictionary<string, string>();
             dic.Add("Scene: ", SceneManager.GetActiveScene().name);
             dic.Add("Button: ", ButtonName);
+            SendEventHit("ButtonNoLifes", dic);
         }
     }
 

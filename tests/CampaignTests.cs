@@ -13,7 +13,7 @@ namespace Tests
     {
         const string Map = "Canvas/MainWindow/Map/", Wheel = "Canvas/RouletteWindow/Roulette/Panel/Wheel", Reward = Wheel + "/RewardPanel";
         static string Lv(int k) => Map + "Levels/Level (" + k + ")";
-        static string Today => "\"LastDay\": " + DateTime.Now.Day;
+        static string Today => "\"LastDay\": " + DateTime.Now.ToString("yyyyMMdd");
 
         /// <summary>A player whose save already holds these PlayerPrefs (GDPR accepted).</summary>
         static string Saved(string prefs)
