@@ -34,7 +34,7 @@ public partial class CoinRewIngame : MonoBehaviour
 
         transform.SetParent(transform.parent.parent.parent.parent);
 
-        yield return new WaitForSeconds(TimeAfterExplosion + Random.Range(0f, 1f));
+        yield return new WaitForSeconds(TimeAfterExplosion + Random.Range(0, 1));
 
         ClosingDone = true;
         ClosestPos = FinalPos.position;
