@@ -75,11 +75,11 @@ namespace Tests
         public void InterstitialsShowAtStartAndOnResumeButNotAfterTheGamesOwnAd()
         {
             string o = Run(Play.NewPlayer(), "get MacroAdsManager MacroAdsManager.initialized", "wait 2", "scene",
-                "pause", "resume", "scene", "pause", "resume", "scene", "pause", "resume", "scene", "click " + Video, "wait 0.5", "pause", "resume", "scene",
+                "pause", "resume", "wait 0.5", "scene", "click " + Video, "wait 0.5", "pause", "resume", "scene", "pause", "resume", "scene",
                 "call " + Video + " AdsShower.ShowInterstitial", "scene", Banner, "call MacroAdsManager MacroAdsManager.HideBanner");
             Assert.Contains("True", Play.Lines(o));
             var seen = Play.Lines(o).Where(l => l.StartsWith(Shown) || l == "Home").Select(l => l == "Home" ? "|" : "ad");
-            Assert.Equal("ad | | ad | | | ad |", string.Join(" ", seen));
+            Assert.Equal("ad | ad | | ad | ad |", string.Join(" ", seen));
             Assert.Contains("(x:540.00, y:0.00, width:320.00, height:50.00)", o);
             Assert.Contains("AdinCube: banner hidden", o);
         }
@@ -116,7 +116,7 @@ namespace Tests
             Assert.Equal(1, Count(o, "Tapjoy: scene loaded Home"));
             Assert.Equal(1, Count(o, "Tapjoy: active scene InitScene -> Home"));
             Assert.Equal(1, Count(o, "Tapjoy: scene unloaded InitScene"));
-            Assert.Equal(2, Count(o, "Tapjoy: currency balance"));
+            Assert.Equal(3, Count(o, "Tapjoy: currency balance"));
             Assert.Equal(2, Count(o, "Tapjoy: requesting content of OfferWall"));
             Assert.Equal(2, Count(o, "Tapjoy: showing OfferWall"));
             Assert.Equal(new[] { "+ OfferWallCover", "- OfferWallCover" }, Play.Lines(o).Where(l => l.EndsWith(" OfferWallCover")));

@@ -1,4 +1,4 @@
-// Stand-in for the UDK ads wrapper: an interstitial shows and closes, a rewarded video is watched to the end and reports rewarded, then closed, in later frames; the game's store link is a plain link on the stand-in server.
+// Stand-in for the UDK ads wrapper: an interstitial shows and closes (the app is paused under it and resumes in a later frame, as behind a full-screen ad), a rewarded video is watched to the end and reports rewarded, then closed, in later frames; the game's store link is a plain link on the stand-in server.
 using System;
 using StandIn;
 using UnityEngine;
@@ -16,6 +16,7 @@ public static class UDK
     public static void showInterstitial(string placement)
     {
         Debug.Log("UDK: interstitial shown and closed " + placement);
+        MainThread.Post(() => { Engine.Pause(true); Engine.Pause(false); });
     }
 
     public static void showVideo(string placement)
