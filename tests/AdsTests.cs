@@ -38,6 +38,7 @@ namespace Tests
             Assert.Contains("+ Price [Text] \"0.99 USD\"", o);
             Assert.Contains("- Carrusel [Carrusel]", o);
             Assert.Contains("\"Lives\": 7", o);
+            Assert.DoesNotContain("Heyzap Incomplete", o);
         }
 
         [Fact]
@@ -74,7 +75,7 @@ namespace Tests
         public void InterstitialsShowAtStartAndOnResumeButNotAfterTheGamesOwnAd()
         {
             string o = Run(Play.NewPlayer(), "get MacroAdsManager MacroAdsManager.initialized", "wait 2", "scene",
-                "pause", "resume", "scene", "click " + Video, "wait 0.5", "pause", "resume", "scene", "pause", "resume", "scene",
+                "pause", "resume", "wait 0.5", "scene", "click " + Video, "wait 0.5", "pause", "resume", "scene", "pause", "resume", "scene",
                 "call " + Video + " AdsShower.ShowInterstitial", "scene", Banner, "call MacroAdsManager MacroAdsManager.HideBanner");
             Assert.Contains("True", Play.Lines(o));
             var seen = Play.Lines(o).Where(l => l.StartsWith(Shown) || l == "Home").Select(l => l == "Home" ? "|" : "ad");
@@ -115,7 +116,7 @@ namespace Tests
             Assert.Equal(1, Count(o, "Tapjoy: scene loaded Home"));
             Assert.Equal(1, Count(o, "Tapjoy: active scene InitScene -> Home"));
             Assert.Equal(1, Count(o, "Tapjoy: scene unloaded InitScene"));
-            Assert.Equal(2, Count(o, "Tapjoy: currency balance"));
+            Assert.Equal(3, Count(o, "Tapjoy: currency balance"));
             Assert.Equal(2, Count(o, "Tapjoy: requesting content of OfferWall"));
             Assert.Equal(2, Count(o, "Tapjoy: showing OfferWall"));
             Assert.Equal(new[] { "+ OfferWallCover", "- OfferWallCover" }, Play.Lines(o).Where(l => l.EndsWith(" OfferWallCover")));
