@@ -376,7 +376,7 @@ public partial class FacebookManager : MonoBehaviour
 
   public string GetFBName()
   {
-    if (!string.IsNullOrEmpty(facebookName))
+    if (facebookName != null)
     {
       return facebookName;
     }
