@@ -88,19 +88,19 @@ public partial class TopPannelInfo : MonoBehaviour
     {
         if (DataSaveManager.lives < DataSaveManager.maxLives)
         {
-            int s = energy.GetTimeToRecharge();
-            int m = 0;
+            int seconds = energy.GetTimeToRecharge();
+            int minutes = 0;
             string time = string.Empty;
-            while (s >= 60)
+            while (seconds >= 60)
             {
-                s -= 60;
-                m++;
+                seconds -= 60;
+                minutes++;
             }
             
-            if (s < 10)
-                time = m.ToString() + ":0" + s.ToString();
+            if (seconds < 10)
+                time = minutes.ToString() + ":0" + seconds.ToString();
             else
-                time = m.ToString() + ":" + s.ToString();
+                time = minutes.ToString() + ":" + seconds.ToString();
 
             rechargeTimeText.text = "Time left for next life: " + time;
         }
@@ -123,8 +123,7 @@ public partial class TopPannelInfo : MonoBehaviour
     public static void UpdateBar()
     {
         
-        TopPannelInfo topPannelInfo = FindObjectOfType<TopPannelInfo>();
-        topPannelInfo.UpdateIt();
+        FindObjectOfType<TopPannelInfo>().UpdateIt();
     }
 
     public void UpdateIt()
