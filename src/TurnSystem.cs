@@ -90,10 +90,10 @@ public class TurnSystem
         mp.ShowOpponent();
     }
 
-    void Decide(int r)
+    void Decide(int roundIndex)
     {
-        localRounds[r] = localScores[r] > oppScores[r];
-        opponentRounds[r] = oppScores[r] > localScores[r];
+        localRounds[roundIndex] = localScores[roundIndex] > oppScores[roundIndex];
+        opponentRounds[roundIndex] = oppScores[roundIndex] > localScores[roundIndex];
     }
 
     public void CheckFinalResults(int fromRound)
@@ -103,14 +103,14 @@ public class TurnSystem
         mp.ShowEndResult();
     }
 
-    public int GetLocalRoundResult(int r)
+    public int GetLocalRoundResult(int roundIndex)
     {
-        return r < round ? (localRounds[r] ? 2 : 1) : 0;
+        return roundIndex < round ? (localRounds[roundIndex] ? 2 : 1) : 0;
     }
 
-    public int GetOpponentRoundResult(int r)
+    public int GetOpponentRoundResult(int roundIndex)
     {
-        return r < round ? (opponentRounds[r] ? 2 : 1) : 0;
+        return roundIndex < round ? (opponentRounds[roundIndex] ? 2 : 1) : 0;
     }
 
     public int GetLocalRoundsWon()
@@ -125,10 +125,10 @@ public class TurnSystem
 
     static int Count(bool[] won)
     {
-        int n = 0;
+        int wins = 0;
         for (int i = 0; i < won.Length; i++)
             if (won[i])
-                n++;
-        return n;
+                wins++;
+        return wins;
     }
 }
