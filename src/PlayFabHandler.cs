@@ -562,9 +562,9 @@ public partial class PlayFabHandler : MonoBehaviour
         return currentPhotonToken;
     }
 
-    public void SetPhotonToken(string t)
+    public void SetPhotonToken(string token)
     {
-        currentPhotonToken = t;
+        currentPhotonToken = token;
     }
 
     internal void PhotonFriendsUpdated()
