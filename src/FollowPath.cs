@@ -242,7 +242,7 @@ public partial class FollowPath : MonoBehaviour
             positions[i] = points[i];
         }
 
-        maxLerpTime = 1f * animationDuration / positions.Length;
+        maxLerpTime = animationDuration / positions.Length;
 
         points.Clear();
     }
