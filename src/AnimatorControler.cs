@@ -436,20 +436,20 @@ public partial class AnimatorControler : MonoBehaviour
         CheckStatus();
     }
 
-    public void CloseWindow(GameObject Shop)
+    public void CloseWindow(GameObject Window)
     {
 
         ChangeIconSize(20);
-        Shop.GetComponent<Animation>().clip = Shop.GetComponent<Animation>().GetClip("LevelWindowClose");
-        Shop.GetComponent<Animation>().Play();
-        StartCoroutine(WaitForShopToClose(Shop));
+        Window.GetComponent<Animation>().clip = Window.GetComponent<Animation>().GetClip("LevelWindowClose");
+        Window.GetComponent<Animation>().Play();
+        StartCoroutine(WaitForWindowToClose(Window));
     }
 
-    IEnumerator WaitForShopToClose(GameObject Shop)
+    IEnumerator WaitForWindowToClose(GameObject Window)
     {
         yield return new WaitForSeconds(0.4f);
-        Shop.GetComponent<Animation>().clip = Shop.GetComponent<Animation>().GetClip("LevelWindowAnim");
-        Shop.SetActive(false);
+        Window.GetComponent<Animation>().clip = Window.GetComponent<Animation>().GetClip("LevelWindowAnim");
+        Window.SetActive(false);
         CheckStatus();
     }
 
@@ -470,23 +470,23 @@ public partial class AnimatorControler : MonoBehaviour
         ChangeState(lastGameMode);
     }
 
-    public void CloseRuleta(GameObject Shop)
+    public void CloseRuleta(GameObject Window)
     {
 
         ChangeIconSize(20);
-        Shop.GetComponent<Animation>().clip = Shop.GetComponent<Animation>().GetClip("LevelWindowClose");
-        Shop.GetComponent<Animation>().Play();
-        StartCoroutine(WaitForRuletaClose(Shop));
+        Window.GetComponent<Animation>().clip = Window.GetComponent<Animation>().GetClip("LevelWindowClose");
+        Window.GetComponent<Animation>().Play();
+        StartCoroutine(WaitForRuletaClose(Window));
     }
 
-    IEnumerator WaitForRuletaClose(GameObject Shop)
+    IEnumerator WaitForRuletaClose(GameObject Window)
     {
         yield return new WaitForSeconds(0.4f);
-        Shop.GetComponent<Animation>().clip = Shop.GetComponent<Animation>().GetClip("RuletaSwitch");
+        Window.GetComponent<Animation>().clip = Window.GetComponent<Animation>().GetClip("RuletaSwitch");
         PlayerDataUpdater.UpdateUserData();
         DataSaveManager.SaveData();
-        Shop.SetActive(false);
-        Shop.GetComponent<CanvasGroup>().alpha = 1;
+        Window.SetActive(false);
+        Window.GetComponent<CanvasGroup>().alpha = 1;
         CheckStatus();
     }
 
