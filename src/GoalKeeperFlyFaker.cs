@@ -20,22 +20,22 @@ public partial class GoalKeeperFlyFaker : MonoBehaviour
         _jumped = false;
     }
 
-    public void ReceiveAnimParemeters(float h, float distance, float direction, Vector3 target)
+    public void ReceiveAnimParemeters(float height, float distance, float direction, Vector3 target)
     {
-        _height = h;
+        _height = height;
         _distance = distance;
         _direction = direction;
         _ballTarget = target;
     }
 
-    public void ReceiveGKSave(bool v)
+    public void ReceiveGKSave(bool gksave)
     {
-        _gksave = v;
+        _gksave = gksave;
     }
 
-    public void ReceiveJumpDistance(float d)
+    public void ReceiveJumpDistance(float distance)
     {
-        jumpDistance = d;
+        jumpDistance = distance;
     }
 
     public void StartGKAnim()
@@ -67,8 +67,7 @@ public partial class GoalKeeperFlyFaker : MonoBehaviour
 
     private void CalculateFlyingDistance()
     {
-        float localOffset = _ballTarget.x;
-        float distance = localOffset - _cachedTrans.position.x;
+        float distance = _ballTarget.x - _cachedTrans.position.x;
         _sign = Mathf.Sign(distance);
 
         distance = Mathf.Abs(distance);
@@ -92,22 +91,21 @@ public partial class GoalKeeperFlyFaker : MonoBehaviour
     {
         if (_oppShoot) //oppshoot
         {
-            AnimatorStateInfo nextInfo = _gkAnim.GetCurrentAnimatorStateInfo(0);
-            if (nextInfo.IsName("idle")
-            || nextInfo.IsName("move left")
-            || nextInfo.IsName("move right"))
+            AnimatorStateInfo stateInfo = _gkAnim.GetCurrentAnimatorStateInfo(0);
+            if (stateInfo.IsName("idle")
+            || stateInfo.IsName("move left")
+            || stateInfo.IsName("move right"))
             {
                 CalculateFlyingDistance();
             }
-            else if (nextInfo.IsName("save"))
+            else if (stateInfo.IsName("save"))
             {
                 _updateDirection = false;
                 Vector3 pos = _cachedTrans.position;
-                float p = Mathf.Lerp(beginX, endX, _gkhf._curve.Evaluate(nextInfo.normalizedTime));
-                pos.x = p;
+                pos.x = Mathf.Lerp(beginX, endX, _gkhf._curve.Evaluate(stateInfo.normalizedTime));
                 _cachedTrans.position = pos;
             }
-            else if (nextInfo.IsName("save center"))
+            else if (stateInfo.IsName("save center"))
             {
                 _updateDirection = false;
             }
