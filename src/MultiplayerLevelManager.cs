@@ -250,9 +250,9 @@ public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 
 	void GoToMaximize()
 	{
-		var elapsedTime = (System.DateTime.Now - pauseTime).TotalSeconds;
+		var pausedSeconds = (System.DateTime.Now - pauseTime).TotalSeconds;
 
-		this.elapsedTime += (float)elapsedTime;
+		this.elapsedTime += (float)pausedSeconds;
 	}
 
 	void Update()
@@ -344,9 +344,9 @@ public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 		photonView.RPC("GKParams", PhotonTargets.Others, _height, _distance, _direction, _ballTarget);
 	}
 
-	internal void JumpDistance(float d)
+	internal void JumpDistance(float distance)
 	{
-		photonView.RPC ("SendJumpDistance", PhotonTargets.Others, d);
+		photonView.RPC ("SendJumpDistance", PhotonTargets.Others, distance);
 	}
 
 	bool ShouldEndGame()
@@ -812,20 +812,20 @@ public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 		ui.UpdateUI ();
 	}
 
-	void NewTurn(int i, bool isMyTurn)
+	void NewTurn(int turn, bool isMyTurn)
 	{
-		if (i < shootPositions.Length)
+		if (turn < shootPositions.Length)
 		{
 			if (!isMyTurn)
 			{
-				currentShootPosition = shootPositions [i];
-				shoot.PlaceInRandomPos (shootPositions [i]);
+				currentShootPosition = shootPositions [turn];
+				shoot.PlaceInRandomPos (shootPositions [turn]);
 				oppTurn.ActivateOpponent ();
 				oppTurn.ShowBall ();
 			}
 			else
 			{
-				shoot.PlaceInRandomPos (shootPositions [i]);
+				shoot.PlaceInRandomPos (shootPositions [turn]);
 			}
 		}
 	}
@@ -939,15 +939,15 @@ public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 	}
 
 	[PunRPC]
-	void GKParams(float h, float distance, float direction, Vector3 _ballTarget)
+	void GKParams(float height, float distance, float direction, Vector3 _ballTarget)
 	{
-		oppTurn.ReceiveGKParams (h, distance, direction, _ballTarget);
+		oppTurn.ReceiveGKParams (height, distance, direction, _ballTarget);
 	}
 
 	[PunRPC]
-	void SendJumpDistance(float d)
+	void SendJumpDistance(float distance)
 	{
-		oppTurn.AddJumpDistance (d);
+		oppTurn.AddJumpDistance (distance);
 	}
 
 	[PunRPC]
