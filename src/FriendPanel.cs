@@ -66,9 +66,9 @@ public partial class FriendPanel : MonoBehaviour
         GameObject.Find("UIScripts").GetComponent<FriendUI>().ShowChallengePanel();
     }
 
-    internal void UpdateJoin(bool v)
+    internal void UpdateJoin(bool canJoin)
     {
-        if(v)
+        if(canJoin)
         {
             buttonImage.sprite = onlineSprite;
             status.text = "JOIN";
