@@ -76,9 +76,9 @@ public partial class PlayfabTestingUIHandler : MonoBehaviour
         PlayFabHandler.Instance.UpdatePlayerName(newName);
     }
 
-    void OnUpdatedStatistic(bool value)
+    void OnUpdatedStatistic(bool success)
     {
-        if (value)
+        if (success)
         {
             playFabMessage.text = "VALUE UPDATED!";
         }
