@@ -19,11 +19,11 @@ public class PlayFabData
 
     public PlayFabData(UserData user)
     {
-        foreach (FieldInfo f in typeof(PlayFabData).GetFields())
+        foreach (FieldInfo field in typeof(PlayFabData).GetFields())
         {
-            if (f.Name != "adsOff")
+            if (field.Name != "adsOff")
             {
-                f.SetValue(this, typeof(UserData).GetField(f.Name).GetValue(user));
+                field.SetValue(this, typeof(UserData).GetField(field.Name).GetValue(user));
             }
         }
 
