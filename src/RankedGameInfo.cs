@@ -6,9 +6,9 @@
 		uint runningTime;
 
 
-		public RankedGameInfo(string lobbyid, string masterId, string rank, uint time)
+		public RankedGameInfo(string lobbyId, string masterId, string rank, uint time)
 		{
-			this.lobbyId = lobbyid;
+			this.lobbyId = lobbyId;
 			this.masterId = masterId;
 			this.runningTime = time;
 
