@@ -28,7 +28,7 @@ public partial class Mode : MonoBehaviour
 
 	public void SetConnected(int value)
 	{
-		this.connectedText.text = Mathf.RoundToInt(((float)value + UnityEngine.Random.Range(50f, 500f)) * (float)(base.transform.parent.childCount - base.transform.GetSiblingIndex())).ToString("n0");
+		this.connectedText.text = Mathf.RoundToInt((value + UnityEngine.Random.Range(50f, 500f)) * (base.transform.parent.childCount - base.transform.GetSiblingIndex())).ToString("n0");
 	}
 
 	public void HasConnected()
