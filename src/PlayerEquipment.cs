@@ -21,12 +21,11 @@ public partial class PlayerEquipment : MonoBehaviour
     void GetEquippedGear(out List<Gear> playerGear)
     {
         playerGear = new List<Gear>();
-        int i0 = 0;
 
-        int currentSkin = i0;
-        int currentUniform = i0;
-        int currentBoots = i0;
-        int currentBall = i0;
+        int currentSkin = 0;
+        int currentUniform = 0;
+        int currentBoots = 0;
+        int currentBall = 0;
 
         if (PlayerPrefs.HasKey("CurrentSkin"))
         {
