@@ -67,12 +67,12 @@ public partial class CharactersLoader : MonoBehaviour
 
 	public void LoadOppCharacterData()
 	{
-		List<int> list;
-		ScoreExtensions.GetGear(PhotonNetwork.otherPlayers[0], out list);
-		this.oppSkin = list[0];
-		this.oppUniform = list[1];
-		this.oppBoots = list[2];
-		this.oppBall = list[3];
+		List<int> oppGear;
+		ScoreExtensions.GetGear(PhotonNetwork.otherPlayers[0], out oppGear);
+		this.oppSkin = oppGear[0];
+		this.oppUniform = oppGear[1];
+		this.oppBoots = oppGear[2];
+		this.oppBall = oppGear[3];
 		this.LoadOppTextures();
 	}
 
