@@ -247,28 +247,28 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
         if (usertext == "SUCCESS")
             return;
 
-        UserData u = new UserData(JsonUtility.FromJson<UserData>(usertext));
+        UserData userData = new UserData(JsonUtility.FromJson<UserData>(usertext));
 
         if (currentExpectedResponse == DB_RESPONSE.USERDATA || currentExpectedResponse == DB_RESPONSE.FB_USERID || currentExpectedResponse == DB_RESPONSE.USERID)
         {
-            u.CompareProgress();
-            MultiplayerParams.Instance.SetUser(u);
-            u.SaveDataToLocal();
+            userData.CompareProgress();
+            MultiplayerParams.Instance.SetUser(userData);
+            userData.SaveDataToLocal();
 
             //First time user
-            if (u.GetFlag() == 0 && u.GetNormalizedLevel() == 1)
+            if (userData.GetFlag() == 0 && userData.GetNormalizedLevel() == 1)
             {
                 DataBaseManager.Instance.GetCountryCode();
             }
             else
             {
-                if (u.GetNormalizedLevel() != 0)
+                if (userData.GetNormalizedLevel() != 0)
                 {
                     AllowPhotonConnection();
                 }
                 else
                 {
-                    u.NormalizeLevel();
+                    userData.NormalizeLevel();
                     currentExpectedResponse = DB_RESPONSE.NORMALIZEDLEVEL;
                     loadingText.text = "Applying new experience and level progress keeping your current progress.";
                 }
@@ -293,7 +293,7 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
         else if (currentExpectedResponse == DB_RESPONSE.OPPDATA)
         {
 
-            MultiplayerParams.Instance.SetOpponent(u);
+            MultiplayerParams.Instance.SetOpponent(userData);
             ProfilePicMatchAnimator.StopAnimation();
             oppName.text = MultiplayerParams.Instance.opponent.GetName();
             loadingGameText.SetActive(true);
@@ -307,18 +307,18 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
 
     internal void CreateUserID(string text)
     {
-        UserData u = new UserData(text);
-        u.LoadUserFromLocal();
+        UserData user = new UserData(text);
+        user.LoadUserFromLocal();
 
-        MultiplayerParams.Instance.SetUser(u);
+        MultiplayerParams.Instance.SetUser(user);
 
         if (FacebookManager.Instance.IsUserLogged())
         {
-            u.name = FacebookManager.Instance.GetFBName();
-            MultiplayerParams.Instance.SetUser(u);
+            user.name = FacebookManager.Instance.GetFBName();
+            MultiplayerParams.Instance.SetUser(user);
         }
 
-        DataBaseManager.Instance.CreateUserData(u);
+        DataBaseManager.Instance.CreateUserData(user);
         currentExpectedResponse = DB_RESPONSE.USERDATA;
     }
     
@@ -502,9 +502,9 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
         FacebookManager.Instance.FBLogOut();
     }
 
-    internal void UpdateLogingMessage(string v)
+    internal void UpdateLogingMessage(string message)
     {
-        loadingText.text = v;
+        loadingText.text = message;
     }
 
     #endregion
@@ -603,9 +603,9 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
         }
     }
 
-    internal void FBIdFound(bool v)
+    internal void FBIdFound(bool found)
     {
-        if (v)
+        if (found)
         {
             _linkedAccount = true;
             currentExpectedResponse = DB_RESPONSE.USERID;
@@ -867,11 +867,11 @@ public partial class MultiplayerManager : Photon.MonoBehaviour {
         frUI.ShowFriendList();
     }
 
-    internal void ShowFullFriendProfile(int i)
+    internal void ShowFullFriendProfile(int index)
     {
         currentState = SCREEN_STATE.FRIENDPROFILEVIEW;
         UpdateScreen();
-        frUI.ShowFriendProfile(i);
+        frUI.ShowFriendProfile(index);
     }
 
     public void AppInvite()
