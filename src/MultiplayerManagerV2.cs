@@ -262,20 +262,20 @@ public class MultiplayerManagerV2 : MonoBehaviour
 
     internal void CreateUserID(string id)
     {
-        UserData u = new UserData(id);
-        u.LoadUserFromLocal();
-        u.name = FacebookManager.Instance.GetFBName();
-        MultiplayerParams.Instance.SetUser(u);
-        DataBaseManager.Instance.CreateUserData(u);
+        UserData user = new UserData(id);
+        user.LoadUserFromLocal();
+        user.name = FacebookManager.Instance.GetFBName();
+        MultiplayerParams.Instance.SetUser(user);
+        DataBaseManager.Instance.CreateUserData(user);
     }
 
     internal void SetUserData(string json)
     {
         _fbLogging = false;
-        UserData u = new UserData(JsonUtility.FromJson<UserData>(json));
-        u.CompareProgress();
-        MultiplayerParams.Instance.SetUser(u);
-        u.SaveDataToLocal();
+        UserData user = new UserData(JsonUtility.FromJson<UserData>(json));
+        user.CompareProgress();
+        MultiplayerParams.Instance.SetUser(user);
+        user.SaveDataToLocal();
         TopPannelInfo.UpdateBar();
     }
 
