@@ -272,11 +272,11 @@ public partial class FriendUI : MonoBehaviour
 
                 GameObject toClone = Instantiate(friendPanelPrefab, scrollParent);
 
-                PlayFabFacebookFriend f = friends.GetFriend(friendsShown);
+                PlayFabFacebookFriend friend = friends.GetFriend(friendsShown);
                 
-                toClone.GetComponent<FriendPanel>().SetFriend(f, friendsShown);
+                toClone.GetComponent<FriendPanel>().SetFriend(friend, friendsShown);
 
-                f.SetUI(toClone.GetComponent<FriendPanel>());
+                friend.SetUI(toClone.GetComponent<FriendPanel>());
 
                 toClone.GetComponent<RectTransform>().localScale = Vector3.one;
                 toClone.GetComponent<RectTransform>().localPosition = Vector3.zero;
@@ -357,9 +357,9 @@ public partial class FriendUI : MonoBehaviour
 
     public void ShowFriendProfile(int index)
     {
-        Texture2D p;
-        friends.GetFriendPicture(index, out p);
-        profile.sprite = TextureToSprite.ToSprite(p);
+        Texture2D picture;
+        friends.GetFriendPicture(index, out picture);
+        profile.sprite = TextureToSprite.ToSprite(picture);
 
         friendName.text = friends.GetFriendName(index);
 
@@ -435,11 +435,11 @@ public partial class FriendUI : MonoBehaviour
         FacebookManager.Instance.GetFriendsManager(out friends);
         for (int i = 0; i < scrollParent.childCount; i++)//Hack to ensure correct display of friend online status
         {
-            Transform f = scrollParent.GetChild(i);
+            Transform child = scrollParent.GetChild(i);
 
-            if (f.GetComponent<FriendPanel>())
+            if (child.GetComponent<FriendPanel>())
             {
-                f.GetComponent<FriendPanel>().UpdateOnlineStatus(friends.IsFriendOnline(i));
+                child.GetComponent<FriendPanel>().UpdateOnlineStatus(friends.IsFriendOnline(i));
             }
         }
     }
