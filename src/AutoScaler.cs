@@ -14,7 +14,7 @@ public partial class AutoScaler : MonoBehaviour
 		base.GetComponent<HorizontalLayoutGroup>().enabled = false;
 		this.ThisRect = base.gameObject.GetComponent<RectTransform>();
 		this.ParentRect = base.transform.parent.GetComponent<RectTransform>();
-		this.ThisRect.sizeDelta = new Vector2(this.ParentCanvas.GetComponent<RectTransform>().sizeDelta.x * (float)base.gameObject.transform.childCount, this.ParentRect.rect.height);
+		this.ThisRect.sizeDelta = new Vector2(this.ParentCanvas.GetComponent<RectTransform>().sizeDelta.x * base.gameObject.transform.childCount, this.ParentRect.rect.height);
 		base.Invoke("FixHorizontalLayout", 0.1f);
 	}
 
