@@ -130,13 +130,13 @@ public partial class MultiplayerGUI : MonoBehaviour
 
         for(int i = 0; i < 3; i++)
         {
-            int local_bool = mp.turnSystem.GetLocalRoundResult(i);
-            int remote_bool = mp.turnSystem.GetOpponentRoundResult(i);
+            int local_result = mp.turnSystem.GetLocalRoundResult(i);
+            int remote_result = mp.turnSystem.GetOpponentRoundResult(i);
 
-            goals_local[i].sprite = goals_sprite[local_bool];
-            goals_opponent[i].sprite = goals_sprite[remote_bool];
+            goals_local[i].sprite = goals_sprite[local_result];
+            goals_opponent[i].sprite = goals_sprite[remote_result];
 
-            if (local_bool == 0)
+            if (local_result == 0)
             {
                 goals_local[i].color = Color.gray;
             }
@@ -145,7 +145,7 @@ public partial class MultiplayerGUI : MonoBehaviour
                 goals_local[i].color = Color.white;
             }
 
-            if (remote_bool == 0)
+            if (remote_result == 0)
             {
                 goals_opponent[i].color = Color.gray;
             }
@@ -159,13 +159,13 @@ public partial class MultiplayerGUI : MonoBehaviour
         }
     }
 
-    internal void SetPlayerNames(string v1, string v2)
+    internal void SetPlayerNames(string localPlayerName, string opponentName)
     {
-        name_local.text = v1;
-        name_opponent.text = v2;
+        name_local.text = localPlayerName;
+        name_opponent.text = opponentName;
 
-        localName.text = v1;
-        oppName.text = v2;
+        localName.text = localPlayerName;
+        oppName.text = opponentName;
     }
 
     public void UpdateUI()
@@ -369,9 +369,9 @@ public partial class MultiplayerGUI : MonoBehaviour
         endResultText.text = "YOU HAVE LEFT THE GAME WHILE IN PROGRESS\nLOADING MAIN MENU";
     }
 
-    internal void UpdateRetryRequest(bool v)
+    internal void UpdateRetryRequest(bool accepted)
     {
-        if (v)
+        if (accepted)
         {
             clickBlock.enabled = true;
         }
@@ -458,9 +458,9 @@ public partial class MultiplayerGUI : MonoBehaviour
         }
    }
 
-    internal void LeaveAnswer(bool v)
+    internal void LeaveAnswer(bool leave)
     {
-        if (v)
+        if (leave)
         {
             leaveText.text = "Leaving room...";
         }
