@@ -64,26 +64,26 @@ public class GameInitializer : MonoBehaviour
     // A new database id: the profile saved on this device goes up under it.
     public void CreateUserData(string id)
     {
-        UserData u = new UserData(id);
-        u.LoadUserFromLocal();
+        UserData user = new UserData(id);
+        user.LoadUserFromLocal();
         if (FacebookManager.Instance.IsUserLogged())
-            u.name = FacebookManager.Instance.GetFBName();
-        MultiplayerParams.Instance.SetUser(u);
-        DataBaseManager.Instance.CreateUserData(u);
+            user.name = FacebookManager.Instance.GetFBName();
+        MultiplayerParams.Instance.SetUser(user);
+        DataBaseManager.Instance.CreateUserData(user);
     }
 
     public void SetLocalUser(string json)
     {
-        UserData u = new UserData(JsonUtility.FromJson<UserData>(json));
-        bool localAhead = u.CompareProgress();
-        MultiplayerParams.Instance.SetUser(u);
+        UserData user = new UserData(JsonUtility.FromJson<UserData>(json));
+        bool localAhead = user.CompareProgress();
+        MultiplayerParams.Instance.SetUser(user);
         MultiplayerParams.Instance._internetAvailable = true;
-        u.SaveDataToLocal();
+        user.SaveDataToLocal();
 
-        if (u.GetFlag() == 0 && u.GetNormalizedLevel() == 1)
+        if (user.GetFlag() == 0 && user.GetNormalizedLevel() == 1)
             DataBaseManager.Instance.GetCountryCode();
-        else if (u.GetNormalizedLevel() == 0)
-            u.NormalizeLevel();
+        else if (user.GetNormalizedLevel() == 0)
+            user.NormalizeLevel();
         else if (localAhead)
             MultiplayerParams.Instance.SendAfterTimeWindow(DataBaseManager.Instance.UpdateUserData);
         else
