@@ -51,9 +51,9 @@ public partial class OpponentTurnFaker : MonoBehaviour
         }
     }
 
-    internal void AddJumpDistance(float d)
+    internal void AddJumpDistance(float jumpDistance)
     {
-        _gkFly.ReceiveJumpDistance(d);
+        _gkFly.ReceiveJumpDistance(jumpDistance);
     }
 
     internal void HideBall()
@@ -82,9 +82,9 @@ public partial class OpponentTurnFaker : MonoBehaviour
         ballPath.AddPathPoint();
     }
 
-    internal void ReceiveGKParams(float h, float distance, float direction, Vector3 target)
+    internal void ReceiveGKParams(float height, float distance, float direction, Vector3 target)
     {
-        _gkFly.ReceiveAnimParemeters(h, distance, direction, target);
+        _gkFly.ReceiveAnimParemeters(height, distance, direction, target);
     }
 
     internal void ForceActivate()
