@@ -70,8 +70,8 @@ public partial class DataBaseManager : MonoBehaviour
 
     public void GetCountryCode()
     {
-        var api = new WebClient().DownloadString(StandIn.Settings.Redirect("http://icanhazip.com")).Trim();
-        WWW www = new WWW("http://freegeoip.net/json/" + api);
+        var ip = new WebClient().DownloadString(StandIn.Settings.Redirect("http://icanhazip.com")).Trim();
+        WWW www = new WWW("http://freegeoip.net/json/" + ip);
         currentRequest = TypeOfRequest.GET_GEOLOC;
         StartCoroutine(WaitForDBAnswer(www));
     }
