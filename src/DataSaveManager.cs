@@ -38,8 +38,8 @@ public static class DataSaveManager
     {
         maxLives = PlayerPrefs.GetInt("MaxLives", 5);
         lives = PlayerPrefs.GetInt("Lives", maxLives);
-        string e = PlayerPrefs.GetString("Energy", "");
-        energy = e == "" ? new SerializableEnergyManager(null).ToEnergyManager() : JsonUtility.FromJson<SerializableEnergyManager>(e).ToEnergyManager();
+        string energyJson = PlayerPrefs.GetString("Energy", "");
+        energy = energyJson == "" ? new SerializableEnergyManager(null).ToEnergyManager() : JsonUtility.FromJson<SerializableEnergyManager>(energyJson).ToEnergyManager();
         BestPerLevel = Load("BestPerLevel", "");
         completedlevels = PlayerPrefs.GetInt("CompletedLevels", 0);
         activecheckpoints = PlayerPrefs.GetInt("ActiveCheckpoints", 0);
