@@ -33,10 +33,10 @@ public class FriendsManager
 		public int level;
 		public int wongames;
 
-		public BasicInfoQuery(int l, int g)
+		public BasicInfoQuery(int level, int wongames)
 		{
-			level = l;
-			wongames = g;
+			this.level = level;
+			this.wongames = wongames;
 		}
 	}
 
