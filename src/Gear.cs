@@ -76,8 +76,8 @@ public class Gear
 		return this.owned;
 	}
 
-	public void SetId(int i)
+	public void SetId(int id)
 	{
-		this.id = i;
+		this.id = id;
 	}
 }
