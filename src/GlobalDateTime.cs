@@ -23,24 +23,21 @@ public static class GlobalDateTime
 		if (gameSecondsOnStartUp == -1f)
 		{
 			// Only this first call blocks the calling thread on a DNS lookup and a UDP round trip.
-			onlineDateTimeOnStartUp = SecondsToDataTime(NtpTime());
+			onlineDateTimeOnStartUp = SecondsToDateTime(NtpTime());
 			gameSecondsOnStartUp = Time.realtimeSinceStartup;
 		}
 
-		DateTime resultTime = onlineDateTimeOnStartUp.AddSeconds(Time.realtimeSinceStartup - gameSecondsOnStartUp);
-		return resultTime;
+		return onlineDateTimeOnStartUp.AddSeconds(Time.realtimeSinceStartup - gameSecondsOnStartUp);
 	}
 
 	public static DateTime GetOfflineDateTime()
 	{
-		DateTime resultTime = DateTime.UtcNow;
-		return resultTime;
+		return DateTime.UtcNow;
 	}
 
 	public static DateTime GetLocalDateTime()
 	{
-		DateTime resultTime = DateTime.Now;
-		return resultTime;
+		return DateTime.Now;
 	}
 
 	private static double NtpTime()
@@ -69,8 +66,7 @@ public static class GlobalDateTime
 			// The fraction counts 1/2^32 of a second. For example, a fraction of 0x80000000 adds
 			// 500 ms, and integer division drops anything below one millisecond.
 			ulong milliseconds = (intPart * 1000 + (fractPart * 1000) / 0x100000000L);
-			double time = (double)milliseconds / milisecondInASecond;
-			return time;
+			return (double)milliseconds / milisecondInASecond;
 		} catch (Exception ex) {
 			Debug.Log ("Could not get NTP time");
 			Debug.Log (ex);
@@ -83,7 +79,7 @@ public static class GlobalDateTime
 		return DateTime.UtcNow.Subtract(new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds;
 	}
 
-	private static DateTime SecondsToDataTime(double seconds)
+	private static DateTime SecondsToDateTime(double seconds)
 	{
 		DateTime dateTime = new DateTime(1900, 1, 1, 0, 0, 0);
 		dateTime = dateTime.AddSeconds(seconds);
