@@ -305,9 +305,9 @@ public partial class PlayerCustomization : MonoBehaviour
     IEnumerator AnimateAddedBars()
     {
         float startTime = Time.time;
-        float targetPower = (float)(1*(GetSelectedPower()))/100f;
-        float targetEffect = (float)(1*(GetSelectedEffect()))/100f;
-        float targetAccuracy = (float)(1*(GetSelectedAccuracy()))/100f;
+        float targetPower = GetSelectedPower()/100f;
+        float targetEffect = GetSelectedEffect()/100f;
+        float targetAccuracy = GetSelectedAccuracy()/100f;
 
         float basePower = addPowerFill.fillAmount;
         float baseEffect = addEffectFill.fillAmount;
