@@ -8,13 +8,13 @@ public struct ProtectedInt
 
     public static implicit operator ProtectedInt(int value)
     {
-        int k = rng.Next();
-        return new ProtectedInt { key = k, hidden = value ^ k };
+        int newKey = rng.Next();
+        return new ProtectedInt { key = newKey, hidden = value ^ newKey };
     }
 
-    public static implicit operator int(ProtectedInt p)
+    public static implicit operator int(ProtectedInt protectedValue)
     {
-        return p.hidden ^ p.key;
+        return protectedValue.hidden ^ protectedValue.key;
     }
 
     public override string ToString()
