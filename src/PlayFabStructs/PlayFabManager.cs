@@ -456,16 +456,16 @@ public static   class PlayFabManager
             onGetStatisticVersion(getVersionResult);
     }
 
-    private static void OnGetLeaderboard(GetLeaderboardResult obj)
+    private static void OnGetLeaderboard(GetLeaderboardResult result)
     {
         if (onGetLeaderboard != null)
-            onGetLeaderboard(obj);
+            onGetLeaderboard(result);
     }
 
-    private static void OnGetLeaderboardAroundPlayer(GetLeaderboardAroundPlayerResult obj)
+    private static void OnGetLeaderboardAroundPlayer(GetLeaderboardAroundPlayerResult result)
     {
         if (onGetLeaderboardAroundPlayer != null)
-            onGetLeaderboardAroundPlayer(obj);
+            onGetLeaderboardAroundPlayer(result);
     }
 
     private static void OnNameUpdated(UpdateUserTitleDisplayNameResult result)
@@ -513,13 +513,13 @@ public static   class PlayFabManager
     /// <summary>
     /// Reduces the unlink result to a data-free signal; the result object is not passed on.
     /// </summary>
-    private static void OnUnlinkFacebookAccount(UnlinkFacebookAccountResult obj)
+    private static void OnUnlinkFacebookAccount(UnlinkFacebookAccountResult result)
     {
         if (onResponseReceived != null)
             onResponseReceived();
     }
 
-    private static void OnUpdateUserData(UpdateUserDataResult obj)
+    private static void OnUpdateUserData(UpdateUserDataResult result)
     {
         if (onResponseReceived != null)
             onResponseReceived();
@@ -529,49 +529,49 @@ public static   class PlayFabManager
     /// Fires onResponseReceived before onResultInfo, so listeners on the generic signal run before
     /// those that receive the result object.
     /// </summary>
-    private static void OnCustomIDLinked(LinkCustomIDResult obj)
+    private static void OnCustomIDLinked(LinkCustomIDResult result)
     {
         if (onResponseReceived != null)
             onResponseReceived();
 
         if (onResultInfo != null)
-            onResultInfo(obj);
+            onResultInfo(result);
     }
 
-    private static void OnAndroidDeviceUnlinked(UnlinkAndroidDeviceIDResult obj)
+    private static void OnAndroidDeviceUnlinked(UnlinkAndroidDeviceIDResult result)
     {
         if (onResponseReceived != null)
             onResponseReceived();
     }
 
-    private static void OnIOSDeviceUnlinked(UnlinkIOSDeviceIDResult obj)
+    private static void OnIOSDeviceUnlinked(UnlinkIOSDeviceIDResult result)
     {
         if (onResponseReceived != null)
             onResponseReceived();
     }
 
-    private static void OnCustomIDUnlinked(UnlinkCustomIDResult obj)
+    private static void OnCustomIDUnlinked(UnlinkCustomIDResult result)
     {
         if (onResponseReceived != null)
             onResponseReceived();
     }
 
-    private static void OnAndroidDeviceLinked(LinkAndroidDeviceIDResult obj)
-    {
-        if (onResponseReceived != null)
-            onResponseReceived();
-
-        if (onResultInfo != null)
-            onResultInfo(obj);
-    }
-
-    private static void OnIosDeviceLinked(LinkIOSDeviceIDResult obj)
+    private static void OnAndroidDeviceLinked(LinkAndroidDeviceIDResult result)
     {
         if (onResponseReceived != null)
             onResponseReceived();
 
         if (onResultInfo != null)
-            onResultInfo(obj);
+            onResultInfo(result);
+    }
+
+    private static void OnIosDeviceLinked(LinkIOSDeviceIDResult result)
+    {
+        if (onResponseReceived != null)
+            onResponseReceived();
+
+        if (onResultInfo != null)
+            onResultInfo(result);
     }
 
     #endregion
