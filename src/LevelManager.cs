@@ -108,7 +108,7 @@ public partial class LevelManager : MonoBehaviour {
 		startedLoad = false;
 
 		givingReward = false;
-		totalSuperShoots = (int)DataSaveManager.superShots;
+		totalSuperShoots = DataSaveManager.superShots;
 		totalGoals = 0;
 
 		if (GameObject.Find ("LevelData") != null) {
@@ -190,7 +190,7 @@ public partial class LevelManager : MonoBehaviour {
 		UIObjects[0].text = totalGoals.ToString ();
 
 		if (totalGoals <= Req1) {
-			BarFiller.fillAmount = (((float)totalGoals) / ((float)Req1)) * 0.275f;
+			BarFiller.fillAmount = (((float)totalGoals) / Req1) * 0.275f;
 
 
 			if(totalGoals < Req1){
@@ -203,7 +203,7 @@ public partial class LevelManager : MonoBehaviour {
 		}
 
 		if (totalGoals > Req1 && totalGoals <= Req2) {
-			BarFiller.fillAmount = 0.275f + ((((float)(totalGoals - Req1)) / ((float)(Req2 - Req1))) * 0.365f);
+			BarFiller.fillAmount = 0.275f + ((((float)(totalGoals - Req1)) / (Req2 - Req1)) * 0.365f);
 
 			if(totalGoals >= Req2){
 				ReqText.text = "" + Req3;
@@ -212,7 +212,7 @@ public partial class LevelManager : MonoBehaviour {
 		}
 
 		if (totalGoals > Req2 && totalGoals <= Req3) {
-			BarFiller.fillAmount = 0.64f + ((((float)(totalGoals - Req2)) / ((float)(Req3 - Req2))) * 0.36f);
+			BarFiller.fillAmount = 0.64f + ((((float)(totalGoals - Req2)) / (Req3 - Req2)) * 0.36f);
 
 			if(totalGoals < Req3){
 				ReqText.text = "" + Req3;
@@ -421,7 +421,7 @@ public partial class LevelManager : MonoBehaviour {
 
 		shouldreset = false;
 
-		DataSaveManager.superShots = (int)totalSuperShoots;
+		DataSaveManager.superShots = totalSuperShoots;
 
 	}
 

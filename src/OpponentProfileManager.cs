@@ -18,7 +18,7 @@ public partial class OpponentProfileManager : MonoBehaviour
         totalgames.text = "GAMES: " + MultiplayerParams.Instance.opponent.GetTotalGames().ToString();
         gameswon.text = "WON GAMES: " + MultiplayerParams.Instance.opponent.GetWonGames();
         int totalGames = MultiplayerParams.Instance.opponent.GetTotalGames();
-        float ratio = totalGames > 0 ? (float)MultiplayerParams.Instance.opponent.GetWonGames() / (float)totalGames : 0f;
+        float ratio = totalGames > 0 ? (float)MultiplayerParams.Instance.opponent.GetWonGames() / totalGames : 0f;
         winRatio.text = ratio.ToString("P1");
         oppName.text = MultiplayerParams.Instance.opponent.GetName();
         levelProgress.fillAmount = MultiplayerParams.Instance.opponent.GetLevelProgress();
