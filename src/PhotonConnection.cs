@@ -244,9 +244,9 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		{
 			this._mpManager.StartMatchingTime();
 		}
-		List<int> list;
-		MultiplayerParams.Instance.GetCurrentGear(out list);
-		PhotonNetwork.player.SetGear(list);
+		List<int> currentGear;
+		MultiplayerParams.Instance.GetCurrentGear(out currentGear);
+		PhotonNetwork.player.SetGear(currentGear);
 		if (PhotonConnection.updatedStatus != null)
 		{
 			PhotonConnection.updatedStatus.Invoke("Waiting for opponent...", true);
@@ -430,9 +430,9 @@ public partial class PhotonConnection : Photon.PunBehaviour
 
 	private IEnumerator SendJoinedRoomCR()
 	{
-		List<int> list;
-		MultiplayerParams.Instance.GetCurrentGear(out list);
-		PhotonNetwork.player.SetGear(list);
+		List<int> currentGear;
+		MultiplayerParams.Instance.GetCurrentGear(out currentGear);
+		PhotonNetwork.player.SetGear(currentGear);
 		yield return new WaitForSeconds(0.1f);
 		if (FacebookManager.Instance.IsUserLogged())
 		{
@@ -460,9 +460,9 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		return PhotonNetwork.connectedAndReady;
 	}
 
-	internal void SetUsername(string v)
+	internal void SetUsername(string userName)
 	{
-		PhotonNetwork.playerName = v;
+		PhotonNetwork.playerName = userName;
 	}
 
 	internal void TryPlayMode(int mode)
@@ -554,9 +554,9 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		});
 	}
 
-	internal void SetAuthId(string v)
+	internal void SetAuthId(string authId)
 	{
-		PhotonNetwork.AuthValues = new AuthenticationValues(v);
+		PhotonNetwork.AuthValues = new AuthenticationValues(authId);
 	}
 
 	internal void ClearAuth()
@@ -564,9 +564,9 @@ public partial class PhotonConnection : Photon.PunBehaviour
 		PhotonNetwork.AuthValues = null;
 	}
 
-	internal void SetOnConnectAction(int v)
+	internal void SetOnConnectAction(int connectAction)
 	{
-		this.action = (PhotonConnection.ON_CONNECT_ACTION)v;
+		this.action = (PhotonConnection.ON_CONNECT_ACTION)connectAction;
 	}
 
 	public override void OnPhotonJoinRoomFailed(object[] codeAndMsg)
