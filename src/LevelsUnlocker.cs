@@ -32,112 +32,112 @@ public partial class LevelsUnlocker : MonoBehaviour
 		DataSaveManager.activecheckpoints = 0;
 		for (int i = 0; i < base.transform.childCount; i++)
 		{
-			LevelScriptMenu component = base.transform.GetChild(base.transform.childCount - 1 - i).GetComponent<LevelScriptMenu>();
-			component.LevelInt = i + 1;
-			if (component.SelectedGameMode != 6)
+			LevelScriptMenu levelInfo = base.transform.GetChild(base.transform.childCount - 1 - i).GetComponent<LevelScriptMenu>();
+			levelInfo.LevelInt = i + 1;
+			if (levelInfo.SelectedGameMode != 6)
 			{
-				if (component.LevelInt >= DataSaveManager.BestPerLevel.Count)
+				if (levelInfo.LevelInt >= DataSaveManager.BestPerLevel.Count)
 				{
-					component.Best = 0;
+					levelInfo.Best = 0;
 				}
 				else
 				{
-					component.Best = DataSaveManager.BestPerLevel[component.LevelInt];
+					levelInfo.Best = DataSaveManager.BestPerLevel[levelInfo.LevelInt];
 				}
-				if (component.Best >= component.BronzeReq)
+				if (levelInfo.Best >= levelInfo.BronzeReq)
 				{
 					DataSaveManager.completedlevels++;
 				}
-				if (DataSaveManager.completedlevels < component.LevelInt - 1)
+				if (DataSaveManager.completedlevels < levelInfo.LevelInt - 1)
 				{
-					component.locked = true;
+					levelInfo.locked = true;
 				}
-				if (!component.locked)
+				if (!levelInfo.locked)
 				{
-					if (component.LevelInt == LevelScriptMenu.LastLevelPassed + 1 && component.LevelInt == DataSaveManager.completedlevels + 1)
+					if (levelInfo.LevelInt == LevelScriptMenu.LastLevelPassed + 1 && levelInfo.LevelInt == DataSaveManager.completedlevels + 1)
 					{
-						component.LevelItems.DownPart.sprite = this.DownPartLockedClean;
-						component.LevelItems.Lock.gameObject.SetActive(true);
+						levelInfo.LevelItems.DownPart.sprite = this.DownPartLockedClean;
+						levelInfo.LevelItems.Lock.gameObject.SetActive(true);
 					}
 					else
 					{
-						component.LevelItems.DownPart.sprite = this.DownPartNormal;
+						levelInfo.LevelItems.DownPart.sprite = this.DownPartNormal;
 					}
-					if (component.Best >= component.BronzeReq && component.Best < component.SilverReq)
+					if (levelInfo.Best >= levelInfo.BronzeReq && levelInfo.Best < levelInfo.SilverReq)
 					{
 						if (LevelScriptMenu.LastLevelPassed < 0)
 						{
-							component.LevelItems.StarsParent.SetActive(true);
-							component.LevelItems.LevelText.gameObject.SetActive(true);
-							component.LevelItems.LevelText.text = string.Empty + component.LevelInt;
+							levelInfo.LevelItems.StarsParent.SetActive(true);
+							levelInfo.LevelItems.LevelText.gameObject.SetActive(true);
+							levelInfo.LevelItems.LevelText.text = string.Empty + levelInfo.LevelInt;
 						}
-						if (component.LevelInt != LevelScriptMenu.LastLevelPassed && component)
+						if (levelInfo.LevelInt != LevelScriptMenu.LastLevelPassed && levelInfo)
 						{
-							component.LevelItems.StarsParent.SetActive(true);
-							if (component.LevelInt != LevelScriptMenu.LastLevelPassed + 1)
+							levelInfo.LevelItems.StarsParent.SetActive(true);
+							if (levelInfo.LevelInt != LevelScriptMenu.LastLevelPassed + 1)
 							{
-								component.LevelItems.DownPart.sprite = this.DownPartNormal;
-								component.LevelItems.LevelText.gameObject.SetActive(true);
+								levelInfo.LevelItems.DownPart.sprite = this.DownPartNormal;
+								levelInfo.LevelItems.LevelText.gameObject.SetActive(true);
 							}
-							component.LevelItems.LevelText.text = string.Empty + component.LevelInt;
+							levelInfo.LevelItems.LevelText.text = string.Empty + levelInfo.LevelInt;
 						}
-						component.Grade = 1;
-						component.LevelItems.Stars[0].sprite = this.StarGold;
+						levelInfo.Grade = 1;
+						levelInfo.LevelItems.Stars[0].sprite = this.StarGold;
 					}
-					else if (component.Best >= component.SilverReq && component.Best < component.GoldReq)
+					else if (levelInfo.Best >= levelInfo.SilverReq && levelInfo.Best < levelInfo.GoldReq)
 					{
 						if (LevelScriptMenu.LastLevelPassed < 0)
 						{
-							component.LevelItems.StarsParent.SetActive(true);
-							component.LevelItems.LevelText.gameObject.SetActive(true);
-							component.LevelItems.LevelText.text = string.Empty + component.LevelInt;
+							levelInfo.LevelItems.StarsParent.SetActive(true);
+							levelInfo.LevelItems.LevelText.gameObject.SetActive(true);
+							levelInfo.LevelItems.LevelText.text = string.Empty + levelInfo.LevelInt;
 						}
-						if (component.LevelInt != LevelScriptMenu.LastLevelPassed)
+						if (levelInfo.LevelInt != LevelScriptMenu.LastLevelPassed)
 						{
-							component.LevelItems.StarsParent.SetActive(true);
-							if (component.LevelInt != LevelScriptMenu.LastLevelPassed + 1)
+							levelInfo.LevelItems.StarsParent.SetActive(true);
+							if (levelInfo.LevelInt != LevelScriptMenu.LastLevelPassed + 1)
 							{
-								component.LevelItems.DownPart.sprite = this.DownPartNormal;
+								levelInfo.LevelItems.DownPart.sprite = this.DownPartNormal;
 							}
-							component.LevelItems.LevelText.gameObject.SetActive(true);
-							component.LevelItems.LevelText.text = string.Empty + component.LevelInt;
+							levelInfo.LevelItems.LevelText.gameObject.SetActive(true);
+							levelInfo.LevelItems.LevelText.text = string.Empty + levelInfo.LevelInt;
 						}
-						component.Grade = 2;
-						component.LevelItems.Stars[0].sprite = this.StarGold;
-						component.LevelItems.Stars[1].sprite = this.StarGold;
+						levelInfo.Grade = 2;
+						levelInfo.LevelItems.Stars[0].sprite = this.StarGold;
+						levelInfo.LevelItems.Stars[1].sprite = this.StarGold;
 					}
-					else if (component.Best >= component.GoldReq)
+					else if (levelInfo.Best >= levelInfo.GoldReq)
 					{
 						if (LevelScriptMenu.LastLevelPassed < 0)
 						{
-							component.LevelItems.StarsParent.SetActive(true);
-							component.LevelItems.LevelText.gameObject.SetActive(true);
-							component.LevelItems.LevelText.text = string.Empty + component.LevelInt;
+							levelInfo.LevelItems.StarsParent.SetActive(true);
+							levelInfo.LevelItems.LevelText.gameObject.SetActive(true);
+							levelInfo.LevelItems.LevelText.text = string.Empty + levelInfo.LevelInt;
 						}
-						if (component.LevelInt != LevelScriptMenu.LastLevelPassed)
+						if (levelInfo.LevelInt != LevelScriptMenu.LastLevelPassed)
 						{
-							component.LevelItems.StarsParent.SetActive(true);
-							if (component.LevelInt != LevelScriptMenu.LastLevelPassed + 1)
+							levelInfo.LevelItems.StarsParent.SetActive(true);
+							if (levelInfo.LevelInt != LevelScriptMenu.LastLevelPassed + 1)
 							{
-								component.LevelItems.DownPart.sprite = this.DownPartNormal;
+								levelInfo.LevelItems.DownPart.sprite = this.DownPartNormal;
 							}
-							component.LevelItems.LevelText.gameObject.SetActive(true);
-							component.LevelItems.LevelText.text = string.Empty + component.LevelInt;
+							levelInfo.LevelItems.LevelText.gameObject.SetActive(true);
+							levelInfo.LevelItems.LevelText.text = string.Empty + levelInfo.LevelInt;
 						}
-						component.Grade = 3;
-						component.LevelItems.Stars[0].sprite = this.StarGold;
-						component.LevelItems.Stars[1].sprite = this.StarGold;
-						component.LevelItems.Stars[2].sprite = this.StarGold;
+						levelInfo.Grade = 3;
+						levelInfo.LevelItems.Stars[0].sprite = this.StarGold;
+						levelInfo.LevelItems.Stars[1].sprite = this.StarGold;
+						levelInfo.LevelItems.Stars[2].sprite = this.StarGold;
 					}
-					DataSaveManager.totalStars += component.Grade;
-					if (LevelScriptMenu.LastLevelPassed == component.LevelInt)
+					DataSaveManager.totalStars += levelInfo.Grade;
+					if (LevelScriptMenu.LastLevelPassed == levelInfo.LevelInt)
 					{
-						base.StartCoroutine(this.PlayStarsAnim(component));
-						justGot3Stars = (component.Grade == 3);
+						base.StartCoroutine(this.PlayStarsAnim(levelInfo));
+						justGot3Stars = (levelInfo.Grade == 3);
 					}
-					if (component.Best < component.BronzeReq)
+					if (levelInfo.Best < levelInfo.BronzeReq)
 					{
-						base.StartCoroutine(this.PlayCurrLevelAnim(component));
+						base.StartCoroutine(this.PlayCurrLevelAnim(levelInfo));
 					}
 				}
 			}
