@@ -36,8 +36,8 @@ namespace PlayFab.Internal
                 SingletonMonoBehaviour<T>._instance = FindObjectOfType<T>();
                 if (SingletonMonoBehaviour<T>._instance == null)
                 {
-                    GameObject gameObject = new GameObject(typeof(T).Name);
-                    SingletonMonoBehaviour<T>._instance = gameObject.AddComponent<T>();
+                    GameObject singletonObject = new GameObject(typeof(T).Name);
+                    SingletonMonoBehaviour<T>._instance = singletonObject.AddComponent<T>();
                 }
 
                 // The initialized flag keeps Initialize from running twice on the same component.
