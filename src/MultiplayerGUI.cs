@@ -128,7 +128,7 @@ public partial class MultiplayerGUI : MonoBehaviour
             }
         }
 
-        for(int i = 0; i < 3; i++)
+        for(int i = 0; i < TurnSystem.ROUNDS; i++)
         {
             int local_result = mp.turnSystem.GetLocalRoundResult(i);
             int remote_result = mp.turnSystem.GetOpponentRoundResult(i);
@@ -226,7 +226,7 @@ public partial class MultiplayerGUI : MonoBehaviour
         scorep1.text = localscore.ToString();
         scorep2.text = remotescore.ToString();
 
-        for (int i = 0; i < 3; i++)
+        for (int i = 0; i < TurnSystem.ROUNDS; i++)
         {
             balonesP1[i].sprite = goals_sprite[Convert.ToInt32(mp.turnSystem.localRounds[i]) + 1];
             goals_local[i].sprite = balonesP1[i].sprite;

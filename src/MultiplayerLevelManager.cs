@@ -351,7 +351,7 @@ public partial class MultiplayerLevelManager : Photon.MonoBehaviour
 
 	bool ShouldEndGame()
 	{
-		if (turnSystem.GetCurrentRound () >= 3)
+		if (turnSystem.GetCurrentRound () >= TurnSystem.ROUNDS)
 		{
 			return true;
 		}

@@ -1,7 +1,7 @@
 // Turns and rounds of an online match: in each of the three rounds the master shoots first, then the other player; the higher score wins the round.
 public class TurnSystem
 {
-    const int ROUNDS = 3;
+    internal const int ROUNDS = 3;
 
     public int currentRoundLocalScore, currentRoundOppScore;
     public bool[] localRounds = new bool[ROUNDS], opponentRounds = new bool[ROUNDS];
